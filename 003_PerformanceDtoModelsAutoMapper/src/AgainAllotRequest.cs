@@ -1,0 +1,7 @@
+namespace Performance.DtoModels
+{
+    public class AgainAllotRequest
+    {
+        public int AgainAllotID { get; set; }
+    }
+}

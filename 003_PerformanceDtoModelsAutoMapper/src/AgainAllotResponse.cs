@@ -1,0 +1,9 @@
+namespace Performance.DtoModels
+{
+    public class AgainAllotResponse
+    {
+        public int? AllotID { get; set; }
+        public int Month { get; set; }
+        public int Year { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Performance.DtoModels
+{
+    public class CofAgainRequest
+    {
+        public string Department { get; set; }
+        public int ID { get; set; }
+        public int? Type { get; set; }
+        public string TypeName { get; set; }
+        public decimal? Value { get; set; }
+    }
+}

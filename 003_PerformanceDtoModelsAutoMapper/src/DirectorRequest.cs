@@ -1,0 +1,10 @@
+namespace Performance.DtoModels
+{
+    public class DirectorRequest
+    {
+        public int ID { get; set; }
+        public string JobTitle { get; set; }
+        public string TypeName { get; set; }
+        public decimal? Value { get; set; }
+    }
+}

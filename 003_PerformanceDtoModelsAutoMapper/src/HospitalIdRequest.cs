@@ -1,0 +1,7 @@
+namespace Performance.DtoModels
+{
+    public class HospitalIdRequest
+    {
+        public int? HospitalId { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Performance.DtoModels
+{
+    public class HospitalResponse
+    {
+        public int HasConfig { get; set; }
+        public int HosID { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Performance.DtoModels
+{
+    public class IncomeResponse
+    {
+    }
+}

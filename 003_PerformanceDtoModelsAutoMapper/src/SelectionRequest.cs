@@ -1,0 +1,7 @@
+namespace Performance.DtoModels
+{
+    public class SelectionRequest
+    {
+        public int GroupId { get; set; }
+    }
+}

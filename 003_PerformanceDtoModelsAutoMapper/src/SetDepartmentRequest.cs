@@ -1,0 +1,7 @@
+namespace Performance.DtoModels
+{
+    public class SetDepartmentRequest
+    {
+        public int HospitalID { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Performance.DtoModels
+{
+    public class SheetResponse
+    {
+        public int SheetID { get; set; }
+    }
+}

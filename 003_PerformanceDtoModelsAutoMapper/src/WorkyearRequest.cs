@@ -1,0 +1,10 @@
+namespace Performance.DtoModels
+{
+    public class WorkyearRequest
+    {
+        public int ID { get; set; }
+        public decimal? MaxRange { get; set; }
+        public decimal? MinRange { get; set; }
+        public decimal? Value { get; set; }
+    }
+}
