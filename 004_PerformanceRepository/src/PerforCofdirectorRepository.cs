@@ -68,7 +68,7 @@ namespace Performance.Repository {
         /// cof_drugtype rows gets nothing inserted.
         /// </summary>
         public int SupplementaryData(int allotid) {
-            using (var connection = context.Database.GetDbConnection())
+            var connection = context.Database.GetDbConnection();
             {
                 var script = @"insert into cof_drugtype(allotid,charge) select 
 distinct @allotid allotid,typename charge

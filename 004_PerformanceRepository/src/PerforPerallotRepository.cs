@@ -36,7 +36,7 @@ namespace Performance.Repository
         /// </summary>
         public bool ImportData(rep_importconfig import, Dictionary<string, object> pairs)
         {
-            using (var connection = context.Database.GetDbConnection())
+            var connection = context.Database.GetDbConnection();
             {
                 var data = connection.Query(import.ImportScript, new DynamicParameters(pairs), null, true, 60 * 60);
                 ImportData(import, pairs, data);
@@ -53,7 +53,7 @@ namespace Performance.Repository
         {
             if (data != null && data.Any())
             {
-                using (var connection = context.Database.GetDbConnection())
+                var connection = context.Database.GetDbConnection();
                 {
                     if (connection.State != System.Data.ConnectionState.Open)
                     {
@@ -111,7 +111,7 @@ namespace Performance.Repository
         /// <returns></returns>
         public bool UpdateData(rep_importconfig import, Dictionary<string, object> pairs)
         {
-            using (var connection = context.Database.GetDbConnection())
+            var connection = context.Database.GetDbConnection();
             {
                 // True only when the script affected at least one row.
                 return connection.Execute(import.ImportScript, new DynamicParameters(pairs),commandTimeout:60 * 60) > 0;
