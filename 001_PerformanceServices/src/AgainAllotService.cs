@@ -315,7 +315,7 @@ namespace Performance.Services
             }
             return (sheetExport, situation);
         }
-        public (SheetExportResponse, PerAgainSituation) Detail(AgainAllotRequest request)
+        public (SheetExportResponse sheet, PerAgainSituation Situation) Detail(AgainAllotRequest request)
         {
             EntityModels.per_againallot againAllot = this.perforPeragainallotRepository.GetEntity(t => t.ID == request.AgainAllotID);
             if (againAllot == null || againAllot.ID == 0)

@@ -326,7 +326,7 @@ namespace Performance.Services
                 // First pass of the final calculation, with isminimum true. Only its
                 // administrative and support-staff norms are used, to complete the minimum
                 // standards.
-                var resultNorms = resultComputeService.Compute(allot, perexcel, deptResults, isminimum: true);
+                var resultNorms = resultComputeService.Compute(allot, perexcel, deptResults, isMinimum: true);
                 // Only the first entry whose position is the W type is taken. That entry is
                 // renamed to the LH minimum type and added to minimums. If there is no such entry,
                 // minimums are saved without a logistics average.
@@ -351,7 +351,7 @@ namespace Performance.Services
                 processComputService.Save(deptResults, allot.ID);
                 //计算绩效
                 logManageService.WriteMsg("正在生成绩效", $"计算最终绩效数据", (int)LogLevel.Information, allot.ID);
-                var resultNorm = resultComputeService.Compute(allot, perexcel, deptResults, isminimum: false);
+                var resultNorm = resultComputeService.Compute(allot, perexcel, deptResults, isMinimum: false);
                 logManageService.WriteMsg("正在生成绩效", $"计算最终特殊科室绩效数据", (int)LogLevel.Information, allot.ID);
                 resultComputeService.SpecialUnitCompute(perexcel, allot, resultNorm);
                 //保存绩效人均参考标准

@@ -19,7 +19,7 @@ namespace Performance.Services
             this.hubContext = hubContext;
             this.logdbug = logdbug;
         }
-        public void WriteMsg(string tag, string message,int level,int allotId,string method, bool isDebug = false)
+        public void WriteMsg(string tag, string message,int level,int allotId,string method = "ReceiveMessage", bool isDebug = false)
         {
             logger.LogInformation(String.Format("method:{0};tag:{1}; message:{2}; level:{3}", method, tag, message, level));
             hubContext.Clients.Group(allotId.ToString()).SendAsync(method, tag, message, level);

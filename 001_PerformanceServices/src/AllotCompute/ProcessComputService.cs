@@ -147,7 +147,7 @@ namespace Performance.Services.AllotCompute
         {
             foreach (var perSheet in perSheets)
             {
-                logManageService.WriteMsg("正在生成绩效", $"保存核算数据 - {perSheet.SheetName}", LogType.Success, allotId);
+                logManageService.WriteMsg("正在生成绩效", $"保存核算数据 - {perSheet.SheetName}", (int)LogType.Success, allotId);
                 // Doctor and nurse account sheets go to res_account, and every other sheet goes to
                 // im_header and im_data.
                 if (perSheet.SheetType == SheetType.科室核算临床医生组 || perSheet.SheetType == SheetType.科室核算临床护理组)
@@ -172,15 +172,15 @@ namespace Performance.Services.AllotCompute
             List<cof_income> incomes = perforCofincomeRepository.GetEntities();
             PerSheetDataComputeEconomic eco = new PerSheetDataComputeEconomic();
 
-            logManageService.WriteMsg("正在生成绩效", "计算科室经济核算汇总表", LogType.Success, allotid);
+            logManageService.WriteMsg("正在生成绩效", "计算科室经济核算汇总表", (int)LogType.Success, allotid);
             var merge = eco.MergeCompute(excel, incomes);
-            logManageService.WriteMsg("正在生成绩效", "计算科室经济核算汇总表 -- 第一次计算", LogType.Success, allotid);
+            logManageService.WriteMsg("正在生成绩效", "计算科室经济核算汇总表 -- 第一次计算", (int)LogType.Success, allotid);
             var once = eco.OnceCompute(merge);
-            logManageService.WriteMsg("正在生成绩效", "计算科室经济核算汇总表 -- 第二次计算", LogType.Success, allotid);
+            logManageService.WriteMsg("正在生成绩效", "计算科室经济核算汇总表 -- 第二次计算", (int)LogType.Success, allotid);
             var twice = eco.TwiceCompute(once);
             twice.Item1.SheetType = SheetType.医院核算等级医院;
             sheets.Add(twice.Item1);
-            logManageService.WriteMsg("正在生成绩效", "计算科室经济核算汇总表 -- 计算完成", LogType.Success, allotid);
+            logManageService.WriteMsg("正在生成绩效", "计算科室经济核算汇总表 -- 计算完成", (int)LogType.Success, allotid);
 
 
             #region 医生组工作量
@@ -190,13 +190,13 @@ namespace Performance.Services.AllotCompute
             var doctord = excel.PerSheet.FirstOrDefault(t => t.SheetType == SheetType.工作量 && t.SheetName.Contains("医生组"));
             doctord.SheetName = "医生组工作量绩效测算表";
 
-            logManageService.WriteMsg("正在生成绩效", "获取药品费用分割比例", LogType.Success, allotid);
+            logManageService.WriteMsg("正在生成绩效", "获取药品费用分割比例", (int)LogType.Success, allotid);
             // Drug split factors are built before either workload computation, because both use
             // them.
             List<CofDrugProp> cofDrugProps = GetDrugConfig(excel, allotid);
             List<cof_workitem> workitems = perforCofworkitemRepository.GetEntities(t => t.AllotID == allotid);
 
-            logManageService.WriteMsg("正在生成绩效", "医生组工作量计算", LogType.Success, allotid);
+            logManageService.WriteMsg("正在生成绩效", "医生组工作量计算", (int)LogType.Success, allotid);
             var doctorWorkload = workload.TwiceCompute(doctord, cofDrugProps, workitems);
             doctorWorkload.Item1.SheetType = SheetType.医院核算医生组;
             sheets.Add(doctorWorkload.Item1);
@@ -205,7 +205,7 @@ namespace Performance.Services.AllotCompute
             #region 护理组工作量
             var nurse = excel.PerSheet.FirstOrDefault(t => t.SheetType == SheetType.工作量 && t.SheetName.Contains("护理组"));
             nurse.SheetName = "护理组工作量绩效测算表";
-            logManageService.WriteMsg("正在生成绩效", "护理组工作量计算", LogType.Success, allotid);
+            logManageService.WriteMsg("正在生成绩效", "护理组工作量计算", (int)LogType.Success, allotid);
             var nurseWorkload = workload.TwiceCompute(nurse, cofDrugProps, workitems);
             nurseWorkload.Item1.SheetType = SheetType.医院核算护理组;
             sheets.Add(nurseWorkload.Item1);
