@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
-using Microsoft.AspNetCore.Http.Internal;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
@@ -50,7 +49,7 @@ namespace Performance.Api
             _logger.LogInformation("请求内容 " + Performance.Infrastructure.JsonHelper.Serialize(parameters));
 
             //使HttpContext.Request.Body可用
-            BufferingHelper.EnableRewind(request);
+            request.EnableBuffering();
 
             //判断禁用的action
             if (context.Filters.Any(item => item is ApiDisableAttribute))

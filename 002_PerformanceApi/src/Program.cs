@@ -24,14 +24,14 @@ namespace Performance.Api
             WebHost.CreateDefaultBuilder(args)
                 .ConfigureAppConfiguration((context, config) =>
                 {
-                    IHostingEnvironment env = context.HostingEnvironment;
+                    var env = context.HostingEnvironment;
                     config.AddJsonFile("appsettings.json", true, true);
                     // Both files are optional and reloaded on change; this one is added later, so
                     // its values override appsettings.json.
                     config.AddJsonFile($"appsettings.{env.EnvironmentName}.json", true, true);
 
                     // NLog is set up while configuration is built, before Startup runs.
-                    env.ConfigureNLog("nlog.config");
+                    NLog.LogManager.Configuration = new NLog.Config.XmlLoggingConfiguration(System.IO.Path.Combine(env.ContentRootPath, "nlog.config"));
                 })
                 .UseStartup<Startup>();
 

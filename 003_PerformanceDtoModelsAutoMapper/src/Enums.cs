@@ -98,26 +98,27 @@ namespace Performance.DtoModels
 
     /// <summary>
     /// 核算单元类型（im_data、im_accountbasic、res_account 的 UnitType）
-    /// 医生组、护理组、医技组为 Sheet 中的名称，临床、护理、医技为其别名
+    /// 医生组、护理组、医技组为 Sheet 中的名称，同值成员为其别名
     /// </summary>
     public enum UnitType
     {
+        // 成员按值升序声明，同值时首个成员为 ToString 的名称
         医生组 = 1,
+        临床 = 1,
+        住院 = 1,
+        正副主任 = 1,
         护理组 = 2,
+        护理 = 2,
+        科室 = 2,
+        正副护士长 = 2,
         医技组 = 3,
-        临床 = 医生组,
-        护理 = 护理组,
-        医技 = 医技组,
+        医技 = 3,
+        正副科长 = 3,
         临床辅助 = 4,
         医技临床 = 5,
-        住院 = 6,
         护士 = 7,
         护士站 = 8,
         护士长 = 9,
-        正副主任 = 10,
-        正副护士长 = 11,
-        正副科长 = 12,
-        科室 = 13,
         职能 = 14,
         药房 = 15,
         门诊护士长 = 16,
@@ -171,16 +172,19 @@ namespace Performance.DtoModels
         医生绩效 = Income,
         门诊收入 = Income,
         门诊_住院药占比 = Income,
+        医技组 = Income,
         [Description("其他收入")]
         OtherIncome = 4,
         其他收入 = OtherIncome,
         其他绩效 = OtherIncome,
         全成本支出至酬金测算表 = OtherIncome,
+        护理组 = OtherIncome,
         [Description("支出")]
         Expend = 5,
         支出项目 = Expend,
         成本支出表 = Expend,
         成本支出统计表 = Expend,
+        手术组 = Expend,
         [Description("工作量")]
         Workload = 7,
         工作量项目 = Workload,
@@ -204,19 +208,13 @@ namespace Performance.DtoModels
         医院核算护理组 = 12,
         [Description("科室核算临床医生组")]
         科室核算临床医生组 = 13,
-        医生工作量统计 = 科室核算临床医生组,
+        科室工作量统计 = 科室核算临床医生组,
         [Description("科室核算临床护理组")]
         科室核算临床护理组 = 14,
-        科室工作量统计 = 科室核算临床护理组,
+        医生工作量统计 = 科室核算临床护理组,
         [Description("特殊科室核算")]
         SpecialAccounting = 16,
         AccountBasicSpecial = SpecialAccounting,
-        [Description("医技组")]
-        医技组 = 17,
-        [Description("护理组")]
-        护理组 = 18,
-        [Description("手术组")]
-        手术组 = 19,
         [Description("特一科室")]
         特一科室 = 20,
         [Description("公式计算")]

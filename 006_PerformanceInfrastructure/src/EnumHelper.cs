@@ -26,9 +26,9 @@ namespace Performance.Infrastructure
         /// </summary>
         public static string GetDescription(this Enum value)
         {
-            var name = value.ToString();
-            var field = value.GetType().GetField(name);
-            return field?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? name;
+            // 同值的别名中取带 [Description] 的成员
+            return value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).Where(t => t.GetValue(null).Equals(value))
+                .Select(t => t.GetCustomAttribute<DescriptionAttribute>()?.Description).FirstOrDefault(t => t != null) ?? value.ToString();
         }
     }
 
