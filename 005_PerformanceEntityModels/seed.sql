@@ -5,7 +5,7 @@ INSERT INTO `sys_hospital` (`ID`, `HosName`, `ShortName`, `HosLevel`, `HosType`,
 VALUES (1, '示例人民医院', '示例医院', '三级甲等', '综合医院', '000000', 1, NOW(), 1, 1, 1, 1, 1);
 
 INSERT INTO `sys_user` (`ID`, `Login`, `Password`, `RealName`, `Mail`, `Mobile`, `Department`, `States`, `CreateDate`, `CreateUser`)
-VALUES (1, 'admin', MD5('123456'), '管理员', NULL, NULL, NULL, 1, NOW(), 1);
+VALUES (1, 'admin', MD5('123456'), '管理员', 'admin@localhost', NULL, NULL, 1, NOW(), 1);
 
 INSERT INTO `sys_role` (`ID`, `RoleName`, `Remark`, `Type`, `States`, `CreateDate`, `CreateUser`)
 VALUES (1, '管理员', '系统管理员', 1, 1, NOW(), 1);
@@ -38,6 +38,9 @@ INSERT INTO `cof_workyear` (`AllotID`, `MinRange`, `MaxRange`, `Value`) VALUES
 (-1, 5, 10, 1.1),
 (-1, 10, 100, 1.2);
 
+-- 数据校验：1.x 收入表（SheetType 3）必须有“科室名称”列
+INSERT INTO `cof_check` (`Type`, `CellName`) VALUES (3, '科室名称');
+
 INSERT INTO `cof_drugtype` (`AllotID`, `Charge`, `ChargeType`) VALUES
 (-1, '西药费', '药费'),
 (-1, '中成药费', '药费'),
@@ -48,3 +51,17 @@ INSERT INTO `cof_again` (`AllotID`, `Department`, `Type`, `TypeName`, `Value`) V
 (-1, NULL, 1, '工作量绩效占比', 0.5),
 (-1, NULL, 2, '职称绩效占比', 0.5),
 (-1, NULL, 3, '满勤天数', 30);
+
+-- 二次分配模板：Type 为 HeadType（1 Config 表头行取配置、2 UserWrite 按人填写），SourceType 1 Person；
+-- 模板 6 为“其他来源”，数据存 ag_othersource（SecondAllotService.AuditSubmit 按 UseTempId == 6 判断）
+INSERT INTO `ag_temp` (`Id`, `TempName`, `UnitType`) VALUES
+(1, '科室二次分配模板', NULL),
+(6, '其他来源', NULL);
+
+INSERT INTO `ag_tempitem` (`TempId`, `FiledId`, `FiledName`, `Sort`, `Type`, `SourceType`, `IsBring`) VALUES
+(1, 'Temp1Field1', '发放月份', 1, 1, NULL, 0),
+(1, 'Temp1Field2', '绩效合计(考核后)', 2, 1, NULL, 0),
+(1, 'Temp1Field3', '满勤天数', 3, 1, NULL, 0),
+(1, 'Temp1Field4', '姓名', 1, 2, 1, 1),
+(1, 'Temp1Field5', '岗位', 2, 2, 1, 1),
+(1, 'Temp1Field6', '实发绩效工资金额', 9, 2, 1, 0);

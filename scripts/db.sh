@@ -1,6 +1,7 @@
 #!/bin/bash
 # MariaDB for the API and the tests (run as root): installs and starts it, creates the user perf/perf.
 # `db.sh reset [dbname]` drops and recreates the database (default performance) from schema.sql and seed.sql.
+# `db.sh his [dbname]` drops and recreates the HIS stand-in (default his) from scripts/his*.sql.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
@@ -29,4 +30,10 @@ if [ "${1:-}" = reset ]; then
   mariadb -e "DROP DATABASE IF EXISTS \`$db\`; CREATE DATABASE \`$db\` CHARACTER SET utf8mb4;"
   mariadb "$db" < 005_PerformanceEntityModels/schema.sql
   mariadb "$db" < 005_PerformanceEntityModels/seed.sql
+fi
+
+if [ "${1:-}" = his ]; then
+  db=${2:-his}
+  mariadb -e "DROP DATABASE IF EXISTS \`$db\`; CREATE DATABASE \`$db\` CHARACTER SET utf8mb4;"
+  for f in scripts/his*.sql; do mariadb "$db" < "$f"; done
 fi
