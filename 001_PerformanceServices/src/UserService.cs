@@ -56,15 +56,15 @@ namespace Performance.Services
         }
 
         /// <summary>
-        /// 修改本人信息
+        /// 修改本人信息，未传的字段保留原值
         /// </summary>
         public UserResponse UpdateSelf(UserRequest request)
         {
             sys_user user = GetEntity(request.ID);
-            user.RealName = request.RealName;
-            user.Mail = request.Mail;
-            user.Mobile = request.Mobile;
-            user.Department = request.Department;
+            user.RealName = request.RealName ?? user.RealName;
+            user.Mail = request.Mail ?? user.Mail;
+            user.Mobile = request.Mobile ?? user.Mobile;
+            user.Department = request.Department ?? user.Department;
             if (!_userRepository.Update(user))
                 throw new PerformanceException("保存失败");
             return ToResponse(user);
@@ -111,10 +111,10 @@ namespace Performance.Services
                     throw new PerformanceException("登录名重复");
                 user.Login = request.Login;
             }
-            user.RealName = request.RealName;
-            user.Mail = request.Mail;
-            user.Mobile = request.Mobile;
-            user.Department = request.Department;
+            user.RealName = request.RealName ?? user.RealName;
+            user.Mail = request.Mail ?? user.Mail;
+            user.Mobile = request.Mobile ?? user.Mobile;
+            user.Department = request.Department ?? user.Department;
             user.States = request.States ?? user.States;
             if (!string.IsNullOrEmpty(request.Password))
                 user.Password = Md5(request.Password);
@@ -165,7 +165,7 @@ namespace Performance.Services
             var allotIds = _perallotRepository.GetEntities(t => t.HospitalId == hospitalId)?.Select(t => t.ID).ToList();
             if (allotIds == null)
                 return new List<TitleValue>();
-            var list = _imemployeeRepository.GetEntities(t => t.Department != "" && allotIds.Contains(t.AllotID.Value))?
+            var list = _imemployeeRepository.GetEntities(t => !string.IsNullOrEmpty(t.Department) && allotIds.Contains(t.AllotID.Value))?
                 .Select(t => t.Department).Distinct().ToList();
             return list?.Select(t => new TitleValue { Title = t, Value = t }).ToList() ?? new List<TitleValue>();
         }

@@ -14,6 +14,7 @@ namespace Performance.Api
                 RuleFor(x => x.Login).NotEmpty();
                 RuleFor(x => x.Password).NotEmpty();
                 RuleFor(x => x.RealName).NotEmpty();
+                RuleFor(x => x.Mail).NotEmpty();
                 RuleFor(x => x.Role).NotEmpty();
             });
             RuleSet("Delete", () =>
