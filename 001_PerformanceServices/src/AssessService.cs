@@ -179,7 +179,7 @@ namespace Performance.Services
         {
             // Sorting by ParentID first lists top-level items (ParentID 0) before the children,
             // each group ordered by Sort.
-            var data = perforAscolumnsRepository.GetEntities(t => t.AssessID == assessID).OrderBy(t => t.ParentID).ThenBy(t => t.Sort);
+            var data = perforAscolumnsRepository.GetEntities(t => t.AssessID == assessID)?.OrderBy(t => t.ParentID).ThenBy(t => t.Sort);
 
             return new ApiResponse(ResponseType.OK, data);
         }
@@ -207,7 +207,7 @@ namespace Performance.Services
             // Opens a slot at the requested position. Siblings at or after it are renumbered
             // consecutively from sort + 1. For example, inserting at 2 among sorts 1, 2, 5 turns
             // them into 1, 3, 4, and the new item takes 2.
-            var columnList = perforAscolumnsRepository.GetEntities(t => t.ParentID == parentID && t.AssessID == assessID && t.Sort >= sort).OrderBy(t => t.Sort).ToList();
+            var columnList = perforAscolumnsRepository.GetEntities(t => t.ParentID == parentID && t.AssessID == assessID && t.Sort >= sort)?.OrderBy(t => t.Sort).ToList();
             if (columnList != null && columnList.Count > 0)
             {
                 int newsort = sort;

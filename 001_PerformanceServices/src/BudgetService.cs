@@ -115,7 +115,8 @@ namespace Performance.Services
             }
             #endregion
 
-            var data = perbudgetamountRepository.GetEntities(w => request.Where(t => t.Type == 1).Select(t => t.Id).Contains(w.Id));
+            var amountIds = request.Where(t => t.Type == 1).Select(t => t.Id).ToList();
+            var data = perbudgetamountRepository.GetEntities(w => amountIds.Contains(w.Id));
             if (data != null && data.Any())
             {
                 foreach (var item in data)
@@ -147,7 +148,8 @@ namespace Performance.Services
                 perbudgetamountRepository.UpdateRange(data.ToArray());
             }
 
-            var data1 = perbudgetratioRepository.GetEntities(w => request.Where(t => t.Type == 2).Select(t => t.Id).Contains(w.Id));
+            var ratioIds = request.Where(t => t.Type == 2).Select(t => t.Id).ToList();
+            var data1 = perbudgetratioRepository.GetEntities(w => ratioIds.Contains(w.Id));
             if (data1 != null && data1.Any())
             {
                 foreach (var item in data1)

@@ -149,7 +149,8 @@ namespace Performance.Services
             {
                 // Here type is an AccountUnitType without an accountDic entry, matched against
                 // AccountType by its enum name.
-                List<res_compute> resList = _perforRescomputeRepository.GetEntities(t => t.AllotID == allotId && t.AccountType == accountTypeList.FirstOrDefault(p => p.Value == type).Name);
+                var accountType = accountTypeList.FirstOrDefault(p => p.Value == type).Name;
+                List<res_compute> resList = _perforRescomputeRepository.GetEntities(t => t.AllotID == allotId && t.AccountType == accountType);
                 var result = Mapper.Map<List<ResComputeResponse>>(resList == null ? null : resList.OrderByDescending(t => t.RealGiveFee).ThenBy(t=>t.FitPeople).ThenBy(t=>t.AccountingUnit).ToList());
                 result?.ForEach(t => { t.WorkTime = string.IsNullOrEmpty(t.WorkTime) ? null : Convert.ToDateTime(t.WorkTime).ToString("yyyy-MM-dd"); });
                 // OrderByDescending is stable, so within one accounting unit the earlier

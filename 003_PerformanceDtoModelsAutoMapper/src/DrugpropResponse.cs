@@ -2,5 +2,10 @@ namespace Performance.DtoModels
 {
     public class DrugpropResponse
     {
+        public int? AllotID { get; set; }
+        public int ID { get; set; }
+        public decimal? MaxRange { get; set; }
+        public decimal? MinRange { get; set; }
+        public decimal? Value { get; set; }
     }
 }

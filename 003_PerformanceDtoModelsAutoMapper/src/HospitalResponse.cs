@@ -2,7 +2,14 @@ namespace Performance.DtoModels
 {
     public class HospitalResponse
     {
+        public string AreaCode { get; set; }
         public int HasConfig { get; set; }
         public int HosID { get; set; }
+        public string HosLevel { get; set; }
+        public string HosName { get; set; }
+        public string HosType { get; set; }
+        public int? IsOpenDrugprop { get; set; }
+        public string ShortName { get; set; }
+        public int? States { get; set; }
     }
 }

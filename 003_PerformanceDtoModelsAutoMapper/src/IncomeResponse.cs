@@ -2,5 +2,10 @@ namespace Performance.DtoModels
 {
     public class IncomeResponse
     {
+        public int? AllotID { get; set; }
+        public int ID { get; set; }
+        public string SheetNameKeyword { get; set; }
+        public string UnitName { get; set; }
+        public decimal? Value { get; set; }
     }
 }

@@ -6,5 +6,9 @@ namespace Performance.DtoModels
     {
         public List<MenuResponse> Children { get; set; }
         public int MenuID { get; set; }
+        public string MenuName { get; set; }
+        public string MenuUrl { get; set; }
+        public int ParentID { get; set; }
+        public int? Sort { get; set; }
     }
 }
