@@ -65,3 +65,9 @@ INSERT INTO `ag_tempitem` (`TempId`, `FiledId`, `FiledName`, `Sort`, `Type`, `So
 (1, 'Temp1Field4', '姓名', 1, 2, 1, 1),
 (1, 'Temp1Field5', '岗位', 2, 2, 1, 1),
 (1, 'Temp1Field6', '实发绩效工资金额', 9, 2, 1, 0);
+
+-- 医院 1 的 HIS（scripts/db.sh his 建的 his 库，DataBaseType 2 = MySql）；itemsql 为收入模板默认收费项查询（ModExtractService.AddItems，每行一项）
+INSERT INTO `sys_hospitalconfig` (`HospitalId`, `DbSource`, `DbName`, `DbUser`, `DbPassword`, `DataBaseType`)
+VALUES (1, '127.0.0.1', 'his', 'perf', 'perf', 2);
+INSERT INTO `mod_dic` (`HospitalId`, `Type`, `Content`, `ConfigId`, `Remark`)
+VALUES (1, 'itemsql', 'select distinct fee_type from dic_fee order by fee_type', LAST_INSERT_ID(), '默认收费项');

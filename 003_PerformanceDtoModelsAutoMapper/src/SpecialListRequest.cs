@@ -5,7 +5,7 @@ namespace Performance.DtoModels
 {
     public class SpecialListRequest
     {
-        public int? HospitalId { get; set; }
+        public int HospitalId { get; set; }
         public List<mod_special> Items { get; set; }
     }
 }

@@ -66,7 +66,7 @@ namespace Performance.Api.Controllers
                 return new ApiResponse(ResponseType.ParameterError,"HospitalId 参数错误！");
             }
             var result = HttpHelper.HttpPost(url.HttpPost + "/modextract/source",JsonHelper.Serialize(request), true);
-            var response = JsonHelper.Deserialize<ApiResponse>(result);
+            var response = JsonHelper.Deserialize<ApiResponse<ModFeeResponse>>(result);
             return new ApiResponse(ResponseType.Success, response.Data);
         }
 
