@@ -394,7 +394,7 @@ namespace Performance.Services
                 });
                 perforPeragainallotRepository.AddRange(models.ToArray());
             }
-            againallots = this.perforPeragainallotRepository.GetEntities(t => allotId.Contains(t.AllotID.Value) && t.CreateUser == userid);
+            againallots = this.perforPeragainallotRepository.GetEntities(t => allotId.Contains(t.AllotID.Value) && t.Department == user.Department);
 
             List<AgainAllotResponse> response = Mapper.Map<List<AgainAllotResponse>>(againallots);
 
