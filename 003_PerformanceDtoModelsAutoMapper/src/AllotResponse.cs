@@ -2,6 +2,8 @@ namespace Performance.DtoModels
 {
     public class AllotResponse
     {
+        public int ID { get; set; }
+        public int HospitalId { get; set; }
         public string ExtractPath { get; set; }
         public int HasConfig { get; set; }
         public bool IsDown { get; set; }
