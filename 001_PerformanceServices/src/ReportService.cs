@@ -252,7 +252,7 @@ namespace Performance.Services
         {
             var dict = new Dictionary<string, object>() { { "@allotid", allot.ID }, { "@hospitalid", allot.HospitalId } };
             var viewNameList = this.repimportconfigRepository.GetEntities(w => w.ScriptType == 2);
-            foreach (var view in viewNameList)
+            foreach (var view in viewNameList ?? new List<rep_importconfig>())
             {
                 // A failing script is logged and skipped, so the remaining scripts still run. The
                 // method returns 0 even when some scripts failed.
@@ -280,7 +280,7 @@ namespace Performance.Services
             // Same as ImportData, but for configs with ScriptType 3. A failure in one script does
             // not stop the others.
             var viewNameList = this.repimportconfigRepository.GetEntities(w => w.ScriptType == 3);
-            foreach (var view in viewNameList)
+            foreach (var view in viewNameList ?? new List<rep_importconfig>())
             {
                 try
                 {
