@@ -33,7 +33,7 @@ namespace Performance.Api.Controllers{
         [Route("rank"), HttpPost()]
         public ApiResponse Rank([FromBody] HospitalIdRequest request)
         {
-            var list = allotService.GetAllotList(request.HospitalId);
+            var list = allotService.GetAllotList(request.HospitalId) ?? new List<AllotResponse>();
             int[] states = { 6, 8 };
             var query = list.Where(w => states.Contains((int)w.States))
             .Select(w => new { Year = w.Year, Month = w.Month }).OrderByDescending(w => w.Year).ThenByDescending(w => w.Month);
