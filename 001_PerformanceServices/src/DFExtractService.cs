@@ -619,7 +619,7 @@ namespace Performance.Services
             List<im_specialunit> lastallot = new List<im_specialunit>();
             if (lastAllot != null)
             {
-                lastallot = perforImspecialunitRepository.GetEntities(t => t.AllotID == lastAllot.ID);
+                lastallot = perforImspecialunitRepository.GetEntities(t => t.AllotID == lastAllot.ID) ?? new List<im_specialunit>();
             }
             //2.清除sheet原来所有的合并单元格
             for (int r = sheet.NumMergedRegions - 1; r >= 0; r--)
@@ -690,7 +690,7 @@ namespace Performance.Services
                             }
                     }
                     if (!new List<string> { "量化指标", "数量", "量化指标绩效分值" }.Contains(cell.StringCellValue) //量化指标 数量 量化指标绩效分值
-                    && rowIndex == headerRow)
+                    && rowIndex == headerRow && falg > headerRow)
                     {
                         // Merges this column over the department's rows. 量化指标, 数量 and 量化指标绩效分值
                         // stay one cell per special.
@@ -721,7 +721,7 @@ namespace Performance.Services
             IRow headTotalRow = GetOrCreate(sheet, sheetRead.Point.HeaderFirstRowNum.Value); //列头总览行
             logManageService.WriteMsg("提取绩效数据", "写入列头信息 -- " + sheet.SheetName, (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
             Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 提取绩效数据 写入列头信息 -- " + sheet.SheetName);
-            var modItemList = items;
+            var modItemList = items.ToList();
             //增加模式
             if (!isNewTemp)
             {
@@ -731,9 +731,6 @@ namespace Performance.Services
                     string cellvalue = headTotalRow.GetCell(col)?.ToString();
                     if (!string.IsNullOrEmpty(cellvalue))
                     {
-                        // modItemList is the same list the caller passed in. Items already headed
-                        // in the sheet are removed from it here, and so also from the caller's
-                        // later extract query and header list.
                         modItemList.RemoveAll(t => t.ItemName == cellvalue);
                     }
                 }
@@ -903,7 +900,7 @@ namespace Performance.Services
             //1.写入列头和系数
             IRow headTotalRow = GetOrCreate(sheet, sheetRead.Point.HeaderFirstRowNum.Value); //列头总览行
             IRow factorRow = GetOrCreate(sheet, sheetRead.Point.HeaderFirstRowNum.Value + 1);//系数行
-            var modItemList = items;
+            var modItemList = items.ToList();
             //增加模式
             if (!isNewTemp)
             {

@@ -243,7 +243,7 @@ namespace Performance.Services
             // All import scripts with ScriptType 1 are loaded. The check below keeps only those
             // whose data source is one of this hospital's configs.
             var imports = repimportconfigRepository.GetEntities(w => w.ScriptType == 1);
-            foreach (var import in imports)
+            foreach (var import in imports ?? new List<rep_importconfig>())
             {
                 //数据源信息
                 var config =configs.FirstOrDefault(w => w.HospitalId == allot.HospitalId && w.Id == import.ConfigId);

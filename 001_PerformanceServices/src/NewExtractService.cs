@@ -100,7 +100,7 @@ namespace Performance.Services
             // or file-generated state. Its ID is the source of the staff, accounting-basic and
             // accounting-unit data copied forward. When no allot qualifies, it is null and the
             // sheets that depend on it are skipped.
-            var perallotLastId = perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && statesArray.Contains(t.States)).OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).FirstOrDefault();
+            var perallotLastId = perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && statesArray.Contains(t.States))?.OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).FirstOrDefault();
             //分配模板
             var moduleList = perforModmoduleRepository.GetEntities(t => t.HospitalId == hospitalId);
             var moduleIdList = moduleList.Select(t => t.Id).ToList();
@@ -850,7 +850,7 @@ namespace Performance.Services
                     }
                     // Every column except these three is merged vertically over the whole
                     // department group. Only the group's first row does the merging.
-                    if (!new List<string>() { "量化指标", "数量", "量化指标绩效分值" }.Contains(cell.StringCellValue) && rowIndex == index)
+                    if (!new List<string>() { "量化指标", "数量", "量化指标绩效分值" }.Contains(cell.StringCellValue) && rowIndex == index && firstRowIndex > index)
                     {
                         var cellRangeAddress = new CellRangeAddress(index, firstRowIndex, j, j);
                         sheet.AddMergedRegion(cellRangeAddress);

@@ -118,7 +118,7 @@ namespace Performance.Services
             var selctionIds = groupselectionRepository.GetEntities(w=>w.GroupId == groupId)?.Select(w => w.SelectionId) ?? new List<int?>();
             // Filtering uses states 1 and 2, while the option list hides 2 and 3. So state 1 is
             // shown and applied, state 2 is applied without being shown, and state 3 is neither.
-            var dispaly = new List<int> { 1, 2 };
+            var dispaly = new int[] { 1, 2 };
             var selections = selectionRepository.GetEntities(w => selctionIds.Contains(w.ID) && w.State.HasValue && dispaly.Contains(w.State.Value)) ?? new List<rep_selection>();
             var medical = IsMedical(userId);
             var department = GetUserDepartment(userId);

@@ -136,7 +136,7 @@ namespace Performance.Services
             seconList = this.perforAgsecondallotRepository.GetEntities(seconwhere);
 
             // 查询科室下分配的所有绩效
-            accountList = this.perforResaccountRepository.GetEntities(t => allotListId.Contains(t.AllotID.Value) && t.Department == user.Department);
+            accountList = this.perforResaccountRepository.GetEntities(t => allotListId.Contains(t.AllotID.Value) && t.Department == user.Department) ?? new List<res_account>();
 
             // 获取需要生成的二次绩效
             var generateAllotList = seconList != null ? allotListId.Except(seconList.Select(t => t.AllotId.Value)) : allotListId;
@@ -558,7 +558,7 @@ namespace Performance.Services
                     var allotList = perforPerallotRepository.GetEntities(t => t.HospitalId == request.HospitalId);
 
                     // 状态为已发送的二次绩效
-                    var secondList = AutoMapper.Mapper.Map<List<SecondListResponse>>(perforAgsecondallotRepository.GetEntities(t => allotList.Select(a => a.ID).Contains(t.AllotId.Value) && new List<int> { 1, 4 }.Contains(t.Status ?? 1)));
+                    var secondList = AutoMapper.Mapper.Map<List<SecondListResponse>>(perforAgsecondallotRepository.GetEntities(t => allotList.Select(a => a.ID).Contains(t.AllotId.Value) && t.Department == request.Department && t.UnitType == request.UnitType && new List<int> { 1, 4 }.Contains(t.Status ?? 1)));
                     secondList?.ForEach(t => t.IsArchive = allotList.FirstOrDefault(a => a.ID == t.AllotId) == null ? 0 : allotList.FirstOrDefault(a => a.ID == t.AllotId).States == 8 ? 1 : 0);
                     var secondId = secondList?.Where(s => s.IsArchive == 0)?.Select(s => s.Id);
 
@@ -658,7 +658,7 @@ namespace Performance.Services
                 // 更新排序依赖
                 fixatList.ForEach(t =>
                 {
-                    t.Sort = workItem?.FirstOrDefault(w => w.ItemName == t.ItemName)?.Sort;
+                    t.Sort = workItem?.FirstOrDefault(w => w.ItemName == t.ItemName)?.Sort ?? t.Sort;
                     t.FactorValue = workItem?.FirstOrDefault(w => w.ItemName == t.ItemName)?.FactorValue;
                 });
 
@@ -818,7 +818,7 @@ namespace Performance.Services
                 throw new PerformanceException("二次绩效无效！");
             }
 
-            ag_usetemp usetemp = perforAgusetempRepository.GetEntity(t => t.HospitalId == allot.HospitalId);
+            ag_usetemp usetemp = perforAgusetempRepository.GetEntity(t => t.HospitalId == allot.HospitalId && t.Department == second.Department && t.UnitType == second.UnitType);
             if (usetemp == null)
             {
                 throw new PerformanceException("选择模板不可用，请确定模板及数据是否存在！");

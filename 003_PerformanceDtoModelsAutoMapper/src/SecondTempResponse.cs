@@ -4,5 +4,7 @@ namespace Performance.DtoModels
     {
         public int Id { get; set; }
         public bool IsSelected { get; set; }
+        public string TempName { get; set; }
+        public string UnitType { get; set; }
     }
 }

@@ -23,7 +23,7 @@ namespace Performance.Repository
 
             using (connection)
             {
-                var reader = connection.ExecuteReader(sql, param, null, 24 * 60 * 60 * 1000);
+                var reader = connection.ExecuteReader(sql, param, null, 24 * 60 * 60);
                 int rowNumber = 0;
 
                 while (reader.Read())
