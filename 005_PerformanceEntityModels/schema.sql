@@ -954,7 +954,6 @@ CREATE TABLE `sys_menu` (
 CREATE TABLE `sys_role` (
     `ID` int NOT NULL AUTO_INCREMENT,
     `RoleName` longtext CHARACTER SET utf8mb4 NULL,
-    `Remark` longtext CHARACTER SET utf8mb4 NULL,
     `Type` int NULL,
     `States` int NULL,
     `CreateDate` datetime(6) NULL,
@@ -985,7 +984,6 @@ CREATE TABLE `sys_user` (
     `Password` longtext CHARACTER SET utf8mb4 NULL,
     `RealName` longtext CHARACTER SET utf8mb4 NULL,
     `Mail` longtext CHARACTER SET utf8mb4 NULL,
-    `Mobile` longtext CHARACTER SET utf8mb4 NULL,
     `Department` longtext CHARACTER SET utf8mb4 NULL,
     `States` int NULL,
     `CreateDate` datetime(6) NULL,

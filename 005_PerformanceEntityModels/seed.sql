@@ -4,11 +4,11 @@ SET NAMES utf8mb4;
 INSERT INTO `sys_hospital` (`ID`, `HosName`, `ShortName`, `HosLevel`, `HosType`, `AreaCode`, `States`, `CreateDate`, `CreateUser`, `IsOpenDrugprop`, `IsOpenDirector`, `IsOpenIncome`, `IsOpenWorkYear`)
 VALUES (1, '示例人民医院', '示例医院', '三级甲等', '综合医院', '000000', 1, NOW(), 1, 1, 1, 1, 1);
 
-INSERT INTO `sys_user` (`ID`, `Login`, `Password`, `RealName`, `Mail`, `Mobile`, `Department`, `States`, `CreateDate`, `CreateUser`)
-VALUES (1, 'admin', MD5('123456'), '管理员', 'admin@localhost', NULL, NULL, 1, NOW(), 1);
+INSERT INTO `sys_user` (`ID`, `Login`, `Password`, `RealName`, `Mail`, `Department`, `States`, `CreateDate`, `CreateUser`)
+VALUES (1, 'admin', MD5('123456'), '管理员', 'admin@localhost', NULL, 1, NOW(), 1);
 
-INSERT INTO `sys_role` (`ID`, `RoleName`, `Remark`, `Type`, `States`, `CreateDate`, `CreateUser`)
-VALUES (1, '管理员', '系统管理员', 1, 1, NOW(), 1);
+INSERT INTO `sys_role` (`ID`, `RoleName`, `Type`, `States`, `CreateDate`, `CreateUser`)
+VALUES (1, '管理员', 1, 1, NOW(), 1);
 
 INSERT INTO `sys_user_role` (`UserID`, `RoleID`) VALUES (1, 1);
 INSERT INTO `sys_user_hospital` (`UserID`, `HospitalID`) VALUES (1, 1);

@@ -63,7 +63,6 @@ namespace Performance.Services
             sys_user user = GetEntity(request.ID);
             user.RealName = request.RealName ?? user.RealName;
             user.Mail = request.Mail ?? user.Mail;
-            user.Mobile = request.Mobile ?? user.Mobile;
             user.Department = request.Department ?? user.Department;
             if (!_userRepository.Update(user))
                 throw new PerformanceException("保存失败");
@@ -113,7 +112,6 @@ namespace Performance.Services
             }
             user.RealName = request.RealName ?? user.RealName;
             user.Mail = request.Mail ?? user.Mail;
-            user.Mobile = request.Mobile ?? user.Mobile;
             user.Department = request.Department ?? user.Department;
             user.States = request.States ?? user.States;
             if (!string.IsNullOrEmpty(request.Password))

@@ -46,7 +46,7 @@ namespace Performance.DtoModels
     }
 
     /// <summary>
-    /// 图表数据，列名与属性名一致
+    /// 图表数据，列名与属性名一致（对应报表的 X、Y、N、V 轴）
     /// </summary>
     public class ChartData
     {
@@ -54,6 +54,5 @@ namespace Performance.DtoModels
         public string Y { get; set; }
         public string Name { get; set; }
         public decimal? Value { get; set; }
-        public string Type { get; set; }
     }
 }

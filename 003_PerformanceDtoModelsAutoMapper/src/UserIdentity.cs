@@ -11,7 +11,6 @@ namespace Performance.DtoModels
         public string Login { get; set; }
         public string RealName { get; set; }
         public string Mail { get; set; }
-        public string Mobile { get; set; }
         public string Department { get; set; }
         public bool IsAgainAdmin { get; set; }
         public List<RoleResponse> Role { get; set; }

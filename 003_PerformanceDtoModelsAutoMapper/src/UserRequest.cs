@@ -7,7 +7,6 @@ namespace Performance.DtoModels
         public string Password { get; set; }
         public string RealName { get; set; }
         public string Mail { get; set; }
-        public string Mobile { get; set; }
         public string Department { get; set; }
         public int? States { get; set; }
         /// <summary>

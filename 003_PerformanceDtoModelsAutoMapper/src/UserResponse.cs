@@ -6,7 +6,6 @@ namespace Performance.DtoModels
         public string Login { get; set; }
         public string RealName { get; set; }
         public string Mail { get; set; }
-        public string Mobile { get; set; }
         public string Department { get; set; }
         public int? States { get; set; }
         public int[] Role { get; set; }

@@ -22,11 +22,6 @@ namespace Performance.EntityModels
         public string RoleName { get; set; }
 
         /// <summary>
-        /// 备注
-        /// </summary>
-        public string Remark { get; set; }
-
-        /// <summary>
         /// 角色类型
         /// </summary>
         public int? Type { get; set; }

@@ -37,11 +37,6 @@ namespace Performance.EntityModels
         public string Mail { get; set; }
 
         /// <summary>
-        /// 手机号码
-        /// </summary>
-        public string Mobile { get; set; }
-
-        /// <summary>
         /// 科室
         /// </summary>
         public string Department { get; set; }
