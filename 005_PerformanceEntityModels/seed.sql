@@ -8,7 +8,10 @@ INSERT INTO `sys_user` (`ID`, `Login`, `Password`, `RealName`, `Mail`, `Departme
 VALUES (1, 'admin', MD5('123456'), '管理员', 'admin@localhost', NULL, 1, NOW(), 1);
 
 INSERT INTO `sys_role` (`ID`, `RoleName`, `Type`, `States`, `CreateDate`, `CreateUser`)
-VALUES (1, '管理员', 1, 1, NOW(), 1);
+VALUES (1, '管理员', 1, 1, NOW(), 1),
+-- 二次分配按角色 Type 判断：Application.DirectorRole = 2 科主任，Application.NurseRole = 3 护士长
+(2, '科主任', 2, 1, NOW(), 1),
+(3, '护士长', 3, 1, NOW(), 1);
 
 INSERT INTO `sys_user_role` (`UserID`, `RoleID`) VALUES (1, 1);
 INSERT INTO `sys_user_hospital` (`UserID`, `HospitalID`) VALUES (1, 1);

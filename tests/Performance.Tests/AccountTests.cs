@@ -19,7 +19,7 @@ namespace Performance.Tests
 
         public AccountTests(ApiFixture api) => this.api = api;
 
-        private static int NewRole(int type, int states = 1)
+        private static int NewRole(int type, int states)
         {
             using var db = TestDb.Context();
             var role = new sys_role { RoleName = "账户测试角色" + type, Type = type, States = states };
@@ -74,7 +74,7 @@ namespace Performance.Tests
         {
             var admin = api.Login();
             int hospital = NewHospital();
-            var (login, _) = Insert(admin, NewRole(3), hospital);
+            var (login, _) = Insert(admin, 3, hospital);
 
             var self = api.Post("api/account/selfinfo", new { }, api.Login(login, "abc123"))["Data"];
             Assert.Equal(3, (int)self["Role"][0]["Type"]);
@@ -93,7 +93,7 @@ namespace Performance.Tests
             JsonNode Listed() => api.Post("api/account/list", new { }, admin)["Data"].AsArray().SingleOrDefault(t => (int)t["UserID"] == id);
             Assert.Equal(login, (string)Listed()["Login"]);
 
-            int role = NewRole(1);
+            int role = 2;
             var updated = api.Post("api/account/update", new { ID = id, RealName = "改名", Role = new[] { role } }, admin);
             Assert.Equal(1, (int)updated["State"]);
             Assert.Equal("改名", (string)Listed()["RealName"]);
@@ -131,9 +131,9 @@ namespace Performance.Tests
         [Fact]
         public void RoleListGivesEnabledRolesOnly()
         {
-            int enabled = NewRole(2), disabled = NewRole(2, 2);
+            int disabled = NewRole(2, 2);
             var ids = api.Post("api/account/rolelist", new { }, api.Login())["Data"].AsArray().Select(t => (int)t["ID"]).ToList();
-            Assert.Contains(enabled, ids);
+            Assert.Equal(new[] { 1, 2, 3 }, ids.Where(t => t <= 3));
             Assert.DoesNotContain(disabled, ids);
         }
 

@@ -18,9 +18,9 @@ namespace Performance.Tests
         public AgainAllotTests(ApiFixture api) => this.api = api;
 
         /// <summary>
-        /// 新医院的已生成绩效（States 6）：内科护理组实发 900、两张计算表及其数据、系数，和一个该角色类型的内科用户；返回 (allotId, 登录名)
+        /// 新医院的已生成绩效（States 6）：内科护理组实发 900、两张计算表及其数据、系数，和一个种子角色（1 管理员、2 科主任、3 护士长）的内科用户；返回 (allotId, 登录名)
         /// </summary>
-        private static (int allotId, int hospitalId, string login) Seed(int roleType, int? hospitalId = null)
+        private static (int allotId, int hospitalId, string login) Seed(int roleId, int? hospitalId = null)
         {
             using var db = TestDb.Context();
             if (hospitalId == null)
@@ -44,12 +44,10 @@ namespace Performance.Tests
                 db.SaveChanges();
                 hospitalId = hospital.ID;
             }
-            var role = new sys_role { RoleName = "二次分配测试", Type = roleType, States = 1 };
             var user = new sys_user { Login = "again" + Guid.NewGuid().ToString("N").Substring(0, 12), Password = "e10adc3949ba59abbe56e057f20f883e", RealName = "张护士长", Mail = "again@localhost", Department = "内科", States = 1 };
-            db.sys_role.Add(role);
             db.sys_user.Add(user);
             db.SaveChanges();
-            db.sys_user_role.Add(new sys_user_role { UserID = user.ID, RoleID = role.ID });
+            db.sys_user_role.Add(new sys_user_role { UserID = user.ID, RoleID = roleId });
             db.sys_user_hospital.Add(new sys_user_hospital { UserID = user.ID, HospitalID = hospitalId });
             db.SaveChanges();
             return (db.per_allot.Single(t => t.HospitalId == hospitalId).ID, hospitalId.Value, user.Login);
@@ -66,20 +64,11 @@ namespace Performance.Tests
         }
 
         /// <summary>
-        /// 把二次分配表的临时副本写入 per_againallot.Path 并生成
+        /// 经 api/againallot/import 上传二次分配表并生成
         /// </summary>
         private void Generate(int againId, string token)
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "tests", "data", "againallot.xlsx")))
-                dir = dir.Parent;
-            var path = Path.Combine(Path.GetTempPath(), $"againallot_{againId}.xlsx");
-            File.Copy(Path.Combine(dir.FullName, "tests", "data", "againallot.xlsx"), path, true);
-            using (var db = TestDb.Context())
-            {
-                db.per_againallot.Single(t => t.ID == againId).Path = path;
-                db.SaveChanges();
-            }
+            Assert.Equal(1, (int)api.Upload("api/againallot/import", "AgainAllotID", againId, "againallot.xlsx", token)["State"]);
             Assert.Equal(1, (int)api.Post("api/againallot/generate", new { AgainAllotID = againId }, token)["State"]);
         }
 
@@ -145,6 +134,7 @@ namespace Performance.Tests
         {
             var (_, token) = NurseAgainAllot();
             Assert.Equal("当前二次绩效ID无效", (string)api.Post("api/againallot/departmentdetail", new { AgainAllotID = int.MaxValue }, token)["Message"]);
+            Assert.Equal("当前二次绩效ID无效", (string)api.Upload("api/againallot/import", "AgainAllotID", int.MaxValue, "againallot.xlsx", token)["Message"]);
             Assert.Equal("绩效二次分配不存在", (string)api.Post("api/againallot/generate", new { AgainAllotID = int.MaxValue }, token)["Message"]);
             Assert.Equal("绩效二次分配不存在", (string)api.Post("api/againallot/detail", new { AgainAllotID = int.MaxValue }, token)["Message"]);
         }
@@ -152,7 +142,7 @@ namespace Performance.Tests
         [Fact]
         public void RoleNeitherDirectorNorNurseIsRefused()
         {
-            var (_, _, login) = Seed(5);
+            var (_, _, login) = Seed(1);
             var token = api.Login(login);
             var againId = (int)api.Post("api/againallot/allotlist", new { }, token)["Data"][0]["ID"];
             var result = api.Post("api/againallot/departmentdetail", new { AgainAllotID = againId }, token);

@@ -40,19 +40,10 @@ namespace Performance.Tests
             (int)api.Post("api/allot/insert", new { HospitalId = hospitalId, Year = 2020, Month = month }, token)["Data"]["ID"];
 
         /// <summary>
-        /// 把 tests/data 下的工作簿复制到临时目录（删除绩效时会移走文件），写入 per_allot.Path
+        /// 经 api/allot/import 上传 tests/data 下的工作簿
         /// </summary>
-        private static void SetWorkbook(int allotId, string name)
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "tests", "data", name)))
-                dir = dir.Parent;
-            var path = Path.Combine(Path.GetTempPath(), $"allot_{allotId}_{name}");
-            File.Copy(Path.Combine(dir.FullName, "tests", "data", name), path, true);
-            using var db = TestDb.Context();
-            db.per_allot.Single(t => t.ID == allotId).Path = path;
-            db.SaveChanges();
-        }
+        private void SetWorkbook(int allotId, string name) =>
+            Assert.Equal(1, (int)api.Upload("api/allot/import", "ID", allotId, name, token)["State"]);
 
         private System.Text.Json.Nodes.JsonArray List(string path = "api/allot/list") =>
             api.Post(path, new { HospitalId = hospitalId }, token)["Data"]?.AsArray() ?? new System.Text.Json.Nodes.JsonArray();
@@ -139,6 +130,19 @@ namespace Performance.Tests
             Assert.Contains(log, t => (string)t["Message"] == "开始读取sheet -- 1.2.1 住院开单收入");
             using var db = TestDb.Context();
             Assert.False(db.res_account.Any(t => t.AllotID == id));
+        }
+
+        [Fact]
+        public void ImportSavesWorkbookPerHospitalAndMonth()
+        {
+            var id = Insert(11);
+            Assert.Equal(5, (int)api.Upload("api/allot/import", "ID", int.MaxValue, "allot.xlsx", token)["State"]);
+            Assert.Equal(4, (int)api.Upload("api/allot/import", "ID", id, null, token)["State"]);
+            SetWorkbook(id, "allot.xlsx");
+            using var db = TestDb.Context();
+            var allot = db.per_allot.Single(t => t.ID == id);
+            Assert.Equal(Path.Combine(Path.GetTempPath(), "perf_files", $"{hospitalId}", "202011", "allot.xlsx"), allot.Path);
+            Assert.True(File.Exists(allot.Path) && allot.UploadDate != null);
         }
 
         [Fact]

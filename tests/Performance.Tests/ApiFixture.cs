@@ -30,6 +30,7 @@ namespace Performance.Tests
                 .ConfigureAppConfiguration((context, config) => config.AddInMemoryCollection(new Dictionary<string, string>
                 {
                     ["ConnectionStrings:PerformanceConnectionString"] = TestDb.ConnectionString,
+                    ["Application:AbsolutePath"] = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "perf_files"),
                 }))
                 .UseUrls(Url)
                 .Build();
@@ -56,6 +57,22 @@ namespace Performance.Tests
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             var response = Client.Send(request);
             return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>
+        /// 以表单上传 tests/data 下的工作簿（字段 idName = id 与 file，name 为 null 时不带文件），返回 ApiResponse
+        /// </summary>
+        public JsonNode Upload(string path, string idName, int id, string name, string token)
+        {
+            var form = new MultipartFormDataContent { { new StringContent(id.ToString()), idName } };
+            var dir = new System.IO.DirectoryInfo(AppContext.BaseDirectory);
+            while (name != null && !System.IO.File.Exists(System.IO.Path.Combine(dir.FullName, "tests", "data", name)))
+                dir = dir.Parent;
+            if (name != null)
+                form.Add(new ByteArrayContent(System.IO.File.ReadAllBytes(System.IO.Path.Combine(dir.FullName, "tests", "data", name))), "file", name);
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = form };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            return JsonNode.Parse(Client.Send(request).Content.ReadAsStringAsync().Result);
         }
 
         /// <summary>

@@ -78,15 +78,13 @@ namespace Performance.Tests
             var hidden = new rep_selection { Title = "隐藏", Sort = 3, Type = 1, LoadType = 1, InputName = "deptname", Content = "内科", Joint = "NotIn", State = 3 };
             db.rep_report.AddRange(byDept, bySource);
             db.rep_selection.AddRange(year, source, hidden);
-            var role = new sys_role { RoleName = "科主任", Type = 2, States = 1 };
             var director = new sys_user { Login = $"repdir{h.ID}", Password = "e10adc3949ba59abbe56e057f20f883e", RealName = "主任", Mail = "d@localhost", Department = "内科", States = 1 };
-            db.sys_role.Add(role);
             db.sys_user.Add(director);
             db.SaveChanges();
             int group = 9000 + h.ID;
             db.rep_group.AddRange(new rep_group { GroupId = group, ReportId = byDept.ID }, new rep_group { GroupId = group, ReportId = bySource.ID });
             db.rep_group_selection.AddRange(new[] { year, source, hidden }.Select(s => new rep_group_selection { GroupId = group, SelectionId = s.ID }));
-            db.sys_user_role.Add(new sys_user_role { UserID = director.ID, RoleID = role.ID });
+            db.sys_user_role.Add(new sys_user_role { UserID = director.ID, RoleID = 2 });
             db.SaveChanges();
             return new Data { Hospital = h.ID, NoAllotHospital = n.ID, OtherHospital = o.ID, Group = group,
                 ReportByDept = byDept.ID, ReportBySource = bySource.ID, Director = director.Login };

@@ -47,17 +47,15 @@ namespace Performance.Tests
         }
 
         /// <summary>
-        /// 医院里某科室的用户，角色类型 3 护士长（NurseRole）或 2 科主任（DirectorRole）
+        /// 医院里某科室的用户，种子角色 3 护士长（NurseRole）或 2 科主任（DirectorRole）
         /// </summary>
-        private static int User(int hospitalId, int roleType, string department = Dept)
+        private static int User(int hospitalId, int roleId, string department = Dept)
         {
             using var db = TestDb.Context();
-            var role = new sys_role { RoleName = "二次绩效测试", Type = roleType, States = 1 };
             var user = new sys_user { Login = "second" + Guid.NewGuid().ToString("N").Substring(0, 12), Department = department, States = 1 };
-            db.sys_role.Add(role);
             db.sys_user.Add(user);
             db.SaveChanges();
-            db.sys_user_role.Add(new sys_user_role { UserID = user.ID, RoleID = role.ID });
+            db.sys_user_role.Add(new sys_user_role { UserID = user.ID, RoleID = roleId });
             db.sys_user_hospital.Add(new sys_user_hospital { UserID = user.ID, HospitalID = hospitalId });
             db.SaveChanges();
             return user.ID;

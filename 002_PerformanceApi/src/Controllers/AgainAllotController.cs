@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
@@ -53,6 +54,31 @@ namespace Performance.Api.Controllers
             int userid = claimService.GetUserId();
             List<AgainAllotResponse> list = againAllotService.GetAllotList(userid);
             return new ApiResponse(ResponseType.成功, list);
+        }
+        /// <summary>
+        /// 上传二次分配文件（表单：AgainAllotID、工作簿），存到 AbsolutePath/医院/年月/again二次绩效ID
+        /// </summary>
+        /// <returns></returns>
+        [Route("import")]
+        [HttpPost]
+        public ApiResponse Import([FromForm] int againAllotId, IFormFile file)
+        {
+            per_againallot againallot = againAllotService.GetAgainallot(againAllotId);
+            if (againallot == null)
+            {
+                return new ApiResponse(ResponseType.失败, "当前二次绩效ID无效");
+            }
+            if (file == null || !(FileHelper.GetExtension(file.FileName) is ".xlsx" or ".xls"))
+            {
+                return new ApiResponse(ResponseType.ParameterError, "参数错误", "请上传 .xlsx 或 .xls 工作簿");
+            }
+            per_allot allot = allotService.GetAllot(againallot.AllotID.Value);
+            string path = Path.Combine(application.AbsolutePath, $"{allot.HospitalId}", $"{allot.Year}{allot.Month.ToString().PadLeft(2, '0')}", $"again{againallot.ID}", FileHelper.GetFileName(file.FileName));
+            FileHelper.CreateDirectory(Path.GetDirectoryName(path));
+            using (var stream = new FileStream(path, FileMode.Create))
+                file.CopyTo(stream);
+            againAllotService.Update(new per_allot { Path = path, Remark = "已上传文件" }, againallot.ID);
+            return new ApiResponse(ResponseType.成功);
         }
          /// <summary>
         /// 获取二次绩效分科室详细

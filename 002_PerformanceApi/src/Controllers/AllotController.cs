@@ -14,6 +14,8 @@ using Performance.EntityModels;
 using Microsoft.AspNetCore.Http;
 using Performance.Infrastructure;
 using FluentValidation.AspNetCore;
+using Microsoft.Extensions.Options;
+using Performance.DtoModels.AppSettings;
 
 namespace Performance.Api.Controllers
 {
@@ -30,9 +32,11 @@ namespace Performance.Api.Controllers
         private Microsoft.Extensions.Logging.ILogger<AllotController> _logger;
         private ClaimService _claim;
         private readonly LogManageService logManageService;
+        private Application application;
 
-        public AllotController(AllotService allotService, HospitalService hospitalService, ConfigService configService, Microsoft.Extensions.Logging.ILogger<AllotController> logger, IHostingEnvironment evn, ClaimService claim,LogManageService logManageService)
+        public AllotController(AllotService allotService, HospitalService hospitalService, ConfigService configService, Microsoft.Extensions.Logging.ILogger<AllotController> logger, IHostingEnvironment evn, ClaimService claim,LogManageService logManageService, IOptions<Application> options)
         {
+            application = options.Value;
             _allotService = allotService;
             _hospitalService = hospitalService;
             _logger = logger;
@@ -99,6 +103,31 @@ namespace Performance.Api.Controllers
         public ApiResponse Delete([CustomizeValidator(RuleSet = "Delete")] [FromBody]AllotRequest request)
         {
             bool result= _allotService.DeleteAllot(request.ID);
+            return new ApiResponse(ResponseType.成功);
+        }
+        /// <summary>
+        /// 上传绩效数据文件（表单：ID、工作簿），存到 AbsolutePath/医院/年月
+        /// </summary>
+        /// <returns></returns>
+        [Route("import")]
+        [HttpPost]
+        public ApiResponse Import([FromForm] int id, IFormFile file)
+        {
+            per_allot allot = _allotService.GetAllot(id);
+            if (allot == null)
+            {
+                throw new Performance.DtoModels.PerformanceException("当前绩效记录不存在");
+            }
+            if (file == null || !(FileHelper.GetExtension(file.FileName) is ".xlsx" or ".xls"))
+            {
+                return new ApiResponse(ResponseType.ParameterError, "参数错误", "请上传 .xlsx 或 .xls 工作簿");
+            }
+            allot.Path = Path.Combine(application.AbsolutePath, $"{allot.HospitalId}", $"{allot.Year}{allot.Month.ToString().PadLeft(2, '0')}", FileHelper.GetFileName(file.FileName));
+            FileHelper.CreateDirectory(Path.GetDirectoryName(allot.Path));
+            using (var stream = new FileStream(allot.Path, FileMode.Create))
+                file.CopyTo(stream);
+            allot.UploadDate = DateTime.Now;
+            _allotService.Update(allot);
             return new ApiResponse(ResponseType.成功);
         }
         /// <summary>
