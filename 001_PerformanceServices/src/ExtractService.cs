@@ -334,7 +334,7 @@ namespace Performance.Services
                 foreach (var sheet in sheetList)
                 {
                     ISheet ixssheet = workbook.GetSheet(sheet.SheetName);
-                    if (ixssheet != null && sheet.PerHeader != null)
+                    if (ixssheet != null && sheet.PerHeader?.Any() == true)
                     {
                         //创建行和列，写入新数据
                         logger.LogInformation("提取绩效数据列头信息写入，", "");

@@ -71,7 +71,8 @@ namespace Performance.DtoModels.AutoMapper
              .ForMember(dest => dest.UnitType, opt => { opt.MapFrom(src => EnumHelper.GetItems<UnitType>().FirstOrDefault(t => t.Value == src.UnitType).Name); });
 
             CreateMap<PerDataEmployee, im_employee>();
-            CreateMap<im_employee, PerDataEmployee>();
+            CreateMap<im_employee, PerDataEmployee>()
+                .ForMember(dest => dest.OthePerfor, opt => { opt.MapFrom(src => src.OtherPerfor); });
 
             // First throws InvalidOperationException when UnitType matches no UnitType item name,
             // so every imported row must carry one of the enum's names.

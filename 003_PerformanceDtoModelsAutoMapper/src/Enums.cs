@@ -217,14 +217,12 @@ namespace Performance.DtoModels
         AccountBasicSpecial = SpecialAccounting,
         [Description("特一科室")]
         特一科室 = 20,
-        [Description("公式计算")]
-        公式计算 = 21,
-        [Description("临床科室护理组")]
-        临床科室护理组 = 22,
         [Description("妇产科")]
         妇产科 = 23,
-        [Description("特殊科室")]
-        特殊科室 = 24,
+        // 提取（ExtractService）按固定表头写入的三类 Sheet：行政人员名单、4.1 科室医护绩效测算表、4.2 特殊核算单元
+        公式计算 = Employee,
+        临床科室护理组 = DeptAccounting,
+        特殊科室 = SpecialUnit,
     }
 
     /// <summary>

@@ -60,16 +60,24 @@ namespace Performance.Tests
         }
 
         /// <summary>
+        /// tests/data 下文件的路径
+        /// </summary>
+        public static string Data(string name)
+        {
+            var dir = new System.IO.DirectoryInfo(AppContext.BaseDirectory);
+            while (!System.IO.File.Exists(System.IO.Path.Combine(dir.FullName, "tests", "data", name)))
+                dir = dir.Parent;
+            return System.IO.Path.Combine(dir.FullName, "tests", "data", name);
+        }
+
+        /// <summary>
         /// 以表单上传 tests/data 下的工作簿（字段 idName = id 与 file，name 为 null 时不带文件），返回 ApiResponse
         /// </summary>
         public JsonNode Upload(string path, string idName, int id, string name, string token)
         {
             var form = new MultipartFormDataContent { { new StringContent(id.ToString()), idName } };
-            var dir = new System.IO.DirectoryInfo(AppContext.BaseDirectory);
-            while (name != null && !System.IO.File.Exists(System.IO.Path.Combine(dir.FullName, "tests", "data", name)))
-                dir = dir.Parent;
             if (name != null)
-                form.Add(new ByteArrayContent(System.IO.File.ReadAllBytes(System.IO.Path.Combine(dir.FullName, "tests", "data", name))), "file", name);
+                form.Add(new ByteArrayContent(System.IO.File.ReadAllBytes(Data(name))), "file", name);
             var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = form };
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             return JsonNode.Parse(Client.Send(request).Content.ReadAsStringAsync().Result);

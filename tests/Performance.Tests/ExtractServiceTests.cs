@@ -176,7 +176,7 @@ namespace Performance.Tests
         {
             var (hospital, _, allot) = NewHospital("1");
             var first = Path.Combine(Path.GetTempPath(), $"first{hospital.ID}.xlsx");
-            var workbook = new XSSFWorkbook(Template("医院绩效模板.xlsx"));
+            var workbook = new XSSFWorkbook(ApiFixture.Data("allot.xlsx"));
             workbook.GetSheet(Income).GetRow(4).CreateCell(4).SetCellValue("挂号费");
             using (var fs = File.Create(first))
                 workbook.Write(fs);
@@ -207,15 +207,15 @@ namespace Performance.Tests
         }
 
         [Fact]
-        public void ExtractService_LaterExtraction_UsesTheStoredSheetsOfTheLastAllot()
+        public void ExtractService_LaterExtraction_WritesTheGeneratedAllotsSheets_AndMails()
         {
             var (hospital, _, allot) = NewHospital("1");
+            var token = api.Login();
+            var last = (int)api.Post("api/allot/insert", new { HospitalId = hospital.ID, Year = 2024, Month = 2 }, token)["Data"]["ID"];
+            Assert.Equal(1, (int)api.Upload("api/allot/import", "ID", last, "allot.xlsx", token)["State"]);
+            Assert.Equal(1, (int)api.Post("api/allot/generate", new { ID = last }, token)["State"]);
             using (var db = TestDb.Context())
             {
-                var last = new per_allot { HospitalId = hospital.ID, Year = 2024, Month = 2, States = 6, Path = Template("医院绩效模板.xlsx") };
-                db.per_allot.Add(last);
-                db.SaveChanges();
-                db.per_sheet.Add(new per_sheet { AllotID = last.ID, SheetName = "4.2 特殊核算单元绩效测算表", SheetType = (int)SheetType.特殊科室 });
                 db.sys_extract.Add(new sys_extract
                 {
                     HospitalId = hospital.ID, SheetName = "特殊核算", IsEnable = 1,
@@ -228,9 +228,13 @@ namespace Performance.Tests
             var path = service.GetFilepath(hospital.ID, out int type);
             var saved = service.ExtractData(allot.ID, Mail(hospital), hospital, path);
 
-            Assert.Equal((1, Template("医院绩效模板.xlsx")), (type, path));
-            // 列位置来自 GetHeader(特殊科室)：医院奖罚在第 6 列（模板里是第 7 列）
-            Assert.Equal("外科|||1|||0.5|", Row(new XSSFWorkbook(saved).GetSheet("4.2 特殊核算单元绩效测算表"), 2, 8));
+            Assert.Equal((1, Allot(last).Path), (type, path));
+            var workbook = new XSSFWorkbook(saved);
+            // 列位置来自 GetHeader：行政人员名单按 公式计算 的固定列（核算单元在第 1 列、医生姓名在第 4 列、其他绩效在第 12 列），4.2 按 特殊科室（医院奖罚在第 6 列）
+            var employees = workbook.GetSheet("行政人员名单");
+            Assert.Equal(new[] { "内科|赵一|100", "检验科|吴二|0", "外科|郑三|0" }, Enumerable.Range(2, 3).Select(r => $"{employees.GetRow(r).GetCell(1)}|{employees.GetRow(r).GetCell(4)}|{employees.GetRow(r).GetCell(12)}"));
+            Assert.Equal("外科|||1|||0.5|", Row(workbook.GetSheet("4.2 特殊核算单元绩效测算表"), 2, 8));
+            AssertMail(hospital, "HIS数据提取成功", saved);
         }
 
         [Fact]
