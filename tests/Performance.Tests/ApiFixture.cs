@@ -60,14 +60,17 @@ namespace Performance.Tests
         }
 
         /// <summary>
-        /// tests/data 下文件的路径
+        /// 仓库根目录（含 Performance.sln）
         /// </summary>
-        public static string Data(string name)
+        public static string Root
         {
-            var dir = new System.IO.DirectoryInfo(AppContext.BaseDirectory);
-            while (!System.IO.File.Exists(System.IO.Path.Combine(dir.FullName, "tests", "data", name)))
-                dir = dir.Parent;
-            return System.IO.Path.Combine(dir.FullName, "tests", "data", name);
+            get
+            {
+                var dir = new System.IO.DirectoryInfo(AppContext.BaseDirectory);
+                while (!System.IO.File.Exists(System.IO.Path.Combine(dir.FullName, "Performance.sln")))
+                    dir = dir.Parent;
+                return dir.FullName;
+            }
         }
 
         /// <summary>
@@ -77,7 +80,7 @@ namespace Performance.Tests
         {
             var form = new MultipartFormDataContent { { new StringContent(id.ToString()), idName } };
             if (name != null)
-                form.Add(new ByteArrayContent(System.IO.File.ReadAllBytes(Data(name))), "file", name);
+                form.Add(new ByteArrayContent(System.IO.File.ReadAllBytes(System.IO.Path.Combine(Root, "tests", "data", name))), "file", name);
             var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = form };
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             return JsonNode.Parse(Client.Send(request).Content.ReadAsStringAsync().Result);

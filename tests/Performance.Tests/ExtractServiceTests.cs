@@ -26,19 +26,16 @@ namespace Performance.Tests
 
         public ExtractFixture()
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "scripts", "his.sql")))
-                dir = dir.Parent;
             var server = new MySqlConnectionStringBuilder(TestDb.ConnectionString) { Database = "", Pooling = false };
             using (var connection = new MySqlConnection(server.ConnectionString))
             {
                 connection.Open();
                 new MySqlCommand($"DROP DATABASE IF EXISTS {HisDb}; CREATE DATABASE {HisDb} CHARACTER SET utf8mb4; USE {HisDb}; "
-                    + File.ReadAllText(Path.Combine(dir.FullName, "scripts", "his.sql")), connection).ExecuteNonQuery();
+                    + File.ReadAllText(Path.Combine(ApiFixture.Root, "scripts", "his.sql")), connection).ExecuteNonQuery();
             }
             sink = Process.Start(new ProcessStartInfo("python3", $"stubs/smtp_sink.py {mailDir} 2525")
             {
-                WorkingDirectory = dir.FullName,
+                WorkingDirectory = ApiFixture.Root,
                 RedirectStandardOutput = true
             });
             Assert.Equal("smtp sink listening", sink.StandardOutput.ReadLine());
@@ -176,7 +173,7 @@ namespace Performance.Tests
         {
             var (hospital, _, allot) = NewHospital("1");
             var first = Path.Combine(Path.GetTempPath(), $"first{hospital.ID}.xlsx");
-            var workbook = new XSSFWorkbook(ApiFixture.Data("allot.xlsx"));
+            var workbook = new XSSFWorkbook(Path.Combine(ApiFixture.Root, "tests", "data", "allot.xlsx"));
             workbook.GetSheet(Income).GetRow(4).CreateCell(4).SetCellValue("挂号费");
             using (var fs = File.Create(first))
                 workbook.Write(fs);

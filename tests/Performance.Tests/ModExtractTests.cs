@@ -19,15 +19,12 @@ namespace Performance.Tests
 
         public HisApiFixture()
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "scripts", "his_fee.sql")))
-                dir = dir.Parent;
             var server = new MySqlConnectionStringBuilder(TestDb.ConnectionString) { Database = "", Pooling = false };
             using (var connection = new MySqlConnection(server.ConnectionString))
             {
                 connection.Open();
                 new MySqlCommand($"DROP DATABASE IF EXISTS {HisDb}; CREATE DATABASE {HisDb} CHARACTER SET utf8mb4; USE {HisDb}; "
-                    + File.ReadAllText(Path.Combine(dir.FullName, "scripts", "his_fee.sql"))
+                    + File.ReadAllText(Path.Combine(ApiFixture.Root, "scripts", "his_fee.sql"))
                     + "INSERT INTO dic_fee (code, charge_name, fee_type) WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 600) "
                     + "SELECT CONCAT('G', LPAD(i, 4, '0')), CONCAT('材料', LPAD(i, 4, '0')), '材料费' FROM n;", connection).ExecuteNonQuery();
             }
