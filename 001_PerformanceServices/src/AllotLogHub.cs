@@ -40,7 +40,7 @@ namespace Performance.Services
             {
                 cache.Remove(key);
             }          
-            var groupName = "";
+            var groupName = last ?? "";
             logger.LogDebug("日志推送 断开连接" + cId + "-" + groupName);  
             Groups.RemoveFromGroupAsync(cId, groupName);
             return base.OnDisconnectedAsync(exception);
@@ -48,6 +48,11 @@ namespace Performance.Services
         //添加到组
         public async Task AddGroup(string token,string groupName)
         {
+            // Only a signed, unexpired login token may join a group and receive its log.
+            if (JwtTokenHelper.GetPrincipal(token) == null)
+            {
+                throw new HubException("Token无效");
+            }
             var conId = Context.ConnectionId;
             var key = "AllotLogGroup_" + conId;
             string last;

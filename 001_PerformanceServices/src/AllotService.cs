@@ -402,15 +402,15 @@ namespace Performance.Services
             // unset.
             if (type == 1)
             {
-                email.Body = "<p>尊敬的用户！</p>" + $"<p>&nbsp;&nbsp;&nbsp;&nbsp;示例科技提醒您，您在{time.ToString("yyyy-MM-dd hh:mm:ss")}发布" + $"{hos.HosName}{allot.Year}年{allot.Month}月的绩效生成任务" + "<strong><span style=\"color:#E53333;\">“执行成功”</span></strong>，" + "您可以登录<a href=\"http://portal.example\" target=\"_blank\">http://portal.example</a>查看绩效结果。</p>";
+                email.Body = "<p>尊敬的用户！</p>" + $"<p>&nbsp;&nbsp;&nbsp;&nbsp;示例科技提醒您，您在{time.ToString("yyyy-MM-dd HH:mm:ss")}发布" + $"{hos.HosName}{allot.Year}年{allot.Month}月的绩效生成任务" + "<strong><span style=\"color:#E53333;\">“执行成功”</span></strong>，" + "您可以登录<a href=\"http://portal.example\" target=\"_blank\">http://portal.example</a>查看绩效结果。</p>";
             }
             else if (type == 2)
             {
-                email.Body = "<p>尊敬的用户！</p>" + $"<p>&nbsp;&nbsp;&nbsp;&nbsp;示例科技提醒您，您在{time.ToString("yyyy-MM-dd hh:mm:ss")}发布" + $"{hos.HosName}{allot.Year}年{allot.Month}月的绩效生成任务" + "<strong><span style=\"color:#E53333;\">“执行失败”</span></strong>，" + "执行过程中出现异常情况，我们将尽快解决问题。给您带来的不便我们深感歉意！</p>";
+                email.Body = "<p>尊敬的用户！</p>" + $"<p>&nbsp;&nbsp;&nbsp;&nbsp;示例科技提醒您，您在{time.ToString("yyyy-MM-dd HH:mm:ss")}发布" + $"{hos.HosName}{allot.Year}年{allot.Month}月的绩效生成任务" + "<strong><span style=\"color:#E53333;\">“执行失败”</span></strong>，" + "执行过程中出现异常情况，我们将尽快解决问题。给您带来的不便我们深感歉意！</p>";
             }
             else if (type == 3)
             {
-                email.Body = "<p>尊敬的用户！</p>" + $"<p>&nbsp;&nbsp;&nbsp;&nbsp;示例科技提醒您，您在{time.ToString("yyyy-MM-dd hh:mm:ss")}发布" + $"{hos.HosName}{allot.Year}年{allot.Month}月的绩效生成任务" + "<strong><span style=\"color:#E53333;\">“校验失败”</span></strong>，" + "您可以登录<a href=\"http://portal.example\" target=\"_blank\">http://portal.example</a>查看详细清空。</p>";
+                email.Body = "<p>尊敬的用户！</p>" + $"<p>&nbsp;&nbsp;&nbsp;&nbsp;示例科技提醒您，您在{time.ToString("yyyy-MM-dd HH:mm:ss")}发布" + $"{hos.HosName}{allot.Year}年{allot.Month}月的绩效生成任务" + "<strong><span style=\"color:#E53333;\">“校验失败”</span></strong>，" + "您可以登录<a href=\"http://portal.example\" target=\"_blank\">http://portal.example</a>查看详细清空。</p>";
             }
             emailService.SendAsync(email);
         }

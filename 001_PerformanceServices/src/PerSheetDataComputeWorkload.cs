@@ -59,8 +59,8 @@ namespace Performance.Services
                     // A row belongs to the category when its TypeName equals a child header's
                     // CellValue.
                     var perdatassheet = perdatas.Where(t => header.Children.Select(s => s.CellValue).Contains(t.TypeName));//子部门数据集合
-                    //预计算该  合计分类的随单元格value值
-                    var pointcell = 0;
+                    //预计算该  合计分类的随单元格value值（合计列在最后一个子列之后）
+                    var pointcell = 1;
                     foreach (var group in perdatassheet.GroupBy(t => t.UnitType))//不同工作单位（以及类别）
                     {
                         // Rows without a value are left out, giving one subtotal per accounting
@@ -123,16 +123,18 @@ namespace Performance.Services
 
         public (PerSheet, List<PerData>) TwiceCompute(PerSheet sheet, List<CofDrugProp> confs = null, List<cof_workitem> workitems = null)
         {
-            //最后一项 把前面 倒数第一个 + 1 绩效的头部对象 + 工作量绩效数据
-            var thiscell = sheet.PerHeader.OrderByDescending(t => t.PointCell).FirstOrDefault().PointCell + 1;
+            //最后一项 把前面 倒数第一个 + 1 绩效的头部对象 + 工作量绩效数据（在它所有的列之后）
+            var lastHeader = sheet.PerHeader.OrderByDescending(t => t.PointCell).FirstOrDefault();
+            var thiscell = lastHeader.IsHasChildren ? lastHeader.Children.Max(t => t.PointCell) + 1 : lastHeader.PointCell + 1;
             var perHead = new PerHeader(0, thiscell, "工作量绩效合计", 0, 1, 1, new List<PerHeader>(), 1);
 
             var perdatas = sheet.PerData.Select(t => (PerData)t);//数据
             var perdataresult = new List<PerData>();//计算结果
-            // One total per unit type and accounting unit; rows without a value are skipped.
-            foreach (var group in perdatas.Where(t => t.CellValue != null).GroupBy(t => new { t.UnitType, t.AccountingUnit }))
+            // One total per unit type and accounting unit; rows without a value are skipped, and so
+            // are the subtotal rows of OnceCompute, whose source rows are counted already.
+            foreach (var group in perdatas.Where(t => t.CellValue != null && t.IsTotal != 1).GroupBy(t => new { t.UnitType, t.AccountingUnit }))
             {
-                var cell = group.Select(t => new PerData()
+                var cell = new PerData()
                 {
                     UnitType = group.Key.UnitType,//工作单位+科室
                     AccountingUnit = group.Key.AccountingUnit,//绩核单元
@@ -143,8 +145,8 @@ namespace Performance.Services
                     PointCell = thiscell,
                     ComputRule = group.Select(s => s.ComputRule).Distinct().First(),
                     SignID = perHead.SignID
-                });
-                perdataresult.AddRange(cell);//增加计算的数据项
+                };
+                perdataresult.Add(cell);//增加计算的数据项
             }
             // The header is added after the loop because thiscell was taken from the existing
             // headers.

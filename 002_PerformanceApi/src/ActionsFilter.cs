@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Caching.Memory;
+using Newtonsoft.Json.Linq;
 using Performance.DtoModels;
 using Performance.Infrastructure;
 
@@ -36,16 +37,19 @@ namespace Performance.Api
             var token = context.HttpContext.Request.Headers["Authorization"];
 
             // The header value is replaced by "***", so only whether a token was sent reaches the
-            // log, never the token itself.
+            // log, never the token itself. Passwords in the arguments are masked the same way.
+            var arguments = JObject.FromObject(context.ActionArguments);
+            foreach (var secret in arguments.Descendants().OfType<JProperty>().Where(t => t.Name is "Password" or "OldPwd" or "NewPwd").ToList())
+                secret.Value = "***";
             var parameters = new
             {
                 Path = request.Path,
                 Method = request.Method,
-                ActionArguments = context.ActionArguments,
+                ActionArguments = arguments,
                 Token = token.Count > 0 ? "***" : ""
             };
 
-            // Every bound action argument is serialized in full into this log line.
+            // Every bound action argument but a password is serialized in full into this log line.
             _logger.LogInformation("请求内容 " + Performance.Infrastructure.JsonHelper.Serialize(parameters));
 
             //使HttpContext.Request.Body可用

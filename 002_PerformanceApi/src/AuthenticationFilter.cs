@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Mvc.Authorization;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Performance.DtoModels;
 using Performance.Infrastructure;
+using Performance.Services;
 
 namespace Performance.Api
 {

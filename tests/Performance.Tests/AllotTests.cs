@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
 using Performance.Api;
@@ -88,6 +89,7 @@ namespace Performance.Tests
             await other.StartAsync();
             await joined.InvokeAsync("AddGroup", token, id.ToString());
             await other.InvokeAsync("AddGroup", token, "0");
+            await Assert.ThrowsAsync<HubException>(() => other.InvokeAsync("AddGroup", "made-up", id.ToString()));
 
             Assert.Equal(1, (int)api.Post("api/allot/generate", new { ID = id }, token)["State"]);
 
@@ -103,6 +105,8 @@ namespace Performance.Tests
                 Assert.Equal(5652.5m, db.res_compute.Single(t => t.AllotID == id && t.EmployeeName == "钱主任").RealGiveFee);
                 Assert.Equal(1422.5m, db.res_compute.Single(t => t.AllotID == id && t.EmployeeName == "赵一").RealGiveFee);
                 Assert.All(db.res_specialunit.Where(t => t.AllotID == id).ToList(), t => Assert.Equal((7200m, 1440m), (t.RealGiveFee.Value, t.Avg.Value)));
+                var workload = db.per_sheet.Single(t => t.AllotID == id && t.SheetName == "医生组工作量绩效测算表");
+                Assert.Equal(15000m, db.im_data.Single(t => t.SheetID == workload.ID && t.IsTotal == 1 && t.AccountingUnit == "内科").CellValue);
             }
 
             for (int i = 0; i < 100 && !messages.Any(t => t.tag == "等待绩效生成"); i++)

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace Performance.Tests
@@ -20,6 +21,14 @@ namespace Performance.Tests
             var self = api.Post("api/account/selfinfo", new { }, token);
             Assert.Equal(1, (int)self["State"]);
             Assert.Equal("admin", (string)self["Data"]["Login"]);
+
+            // 请求参数写进日志，密码除外
+            var marker = System.Guid.NewGuid().ToString("N");
+            api.Post("api/account/login", new { account = "nobody" + marker, password = "secret" + marker, appname = "test", device = "test" });
+            var log = string.Concat(System.IO.Directory.GetFiles(System.IO.Path.Combine(System.AppContext.BaseDirectory, "logs")).Select(f =>
+                new System.IO.StreamReader(new System.IO.FileStream(f, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)).ReadToEnd()));
+            Assert.Contains("nobody" + marker, log);
+            Assert.DoesNotContain("secret" + marker, log);
         }
 
         [Fact]

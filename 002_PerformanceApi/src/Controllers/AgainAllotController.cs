@@ -122,7 +122,7 @@ namespace Performance.Api.Controllers
             string department = claimService.GetUserClaim("department");
             
             bool result=againAllotService.Generate(request,userid,department);
-            return new ApiResponse(ResponseType.成功);
+            return new ApiResponse(result ? ResponseType.成功 : ResponseType.失败);
         }
         /// <summary>
         /// 查看二次绩效明细

@@ -103,7 +103,7 @@ namespace Performance.Api.Controllers
         public ApiResponse Delete([CustomizeValidator(RuleSet = "Delete")] [FromBody]AllotRequest request)
         {
             bool result= _allotService.DeleteAllot(request.ID);
-            return new ApiResponse(ResponseType.成功);
+            return new ApiResponse(result ? ResponseType.成功 : ResponseType.失败);
         }
         /// <summary>
         /// 上传绩效数据文件（表单：ID、工作簿），存到 AbsolutePath/医院/年月

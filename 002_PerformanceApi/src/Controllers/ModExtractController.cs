@@ -153,7 +153,7 @@ namespace Performance.Api.Controllers
         {
             logger.LogInformation("绩效收入模板配置项列表 : 请求地址 " + url.HttpPost + "/modextract/items");
             var r=HttpHelper.HttpPost(url.HttpPost + "/modextract/items", JsonHelper.Serialize(request), true);
-            logger.LogInformation("绩效收入模板配置项列表在"+DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss")+"完成请求");
+            logger.LogInformation("绩效收入模板配置项列表在"+DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")+"完成请求");
             var list = modExtractService.Items((int) request.ModuleId);
             return new ApiResponse(ResponseType.Success, list);
         }

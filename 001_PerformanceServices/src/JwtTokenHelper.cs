@@ -5,7 +5,7 @@ using System.Text;
 using Microsoft.IdentityModel.Tokens;
 using Performance.DtoModels;
 
-namespace Performance.Api
+namespace Performance.Services
 {
     /// <summary>
     /// JWT 生成与验证（HMAC-SHA256）
