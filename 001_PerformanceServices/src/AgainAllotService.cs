@@ -100,7 +100,7 @@ namespace Performance.Services
 
 
                 // 出勤护士长
-                decimal? nurseBoss = perAgainExcel.AgainEmployee.FirstOrDefault(t => t.JobTitle == "护士长")?.Attendance;
+                decimal? nurseBoss = perAgainExcel.AgainEmployee.FirstOrDefault(t => t.JobTitle == "护士长")?.Attendance ?? 0;
                 //  各录入计算项
                 //  个人 职务系数
                 //  个人 出勤
@@ -149,7 +149,7 @@ namespace Performance.Services
                     decimal? totalCellValueAcount = decimal.Zero;
                     foreach (PerAgainData workloadData in workloadPerAgainData)
                     {
-                        totalCellValueAcount += workloadData.IsFactor == 1 ? workloadData.IsFactor * workloadData.CellValue : workloadData.CellValue;
+                        totalCellValueAcount += workloadData.IsFactor == 1 ? workloadData.FactorValue * workloadData.CellValue : workloadData.CellValue;
                     }
                     totalCellValueAcount = totalCellValueAcount * employee?.YearFactor;
 
@@ -244,6 +244,7 @@ namespace Performance.Services
                     p.States = (int)AgainAllotStatusEnum.DealFail;
                     p.Remark = ex.ToString();
                 }  );
+                return false;
             }
             #endregion
 
@@ -327,7 +328,11 @@ namespace Performance.Services
             List<ag_employee> employees = this.perforAgemployeeRepository.GetEntities(t => t.AgainAllotID == againAllot.ID);
             List<ag_header> headerData = this.perforAgheaderRepository.GetEntities(t => t.AgainAllotID == againAllot.ID);
             List<ag_data> ag_datas = this.perforAgdataRepository.GetEntities(t => t.AgainAllotID == againAllot.ID);
-            PerHeader headerRoot = Mapper.Map<PerHeader>(headerData.FirstOrDefault(t => t.CellValue == "工作量绩效工资"));
+            PerHeader headerRoot = Mapper.Map<PerHeader>(headerData?.FirstOrDefault(t => t.CellValue == "工作量绩效工资"));
+            if (headerRoot == null)
+            {
+                throw new PerformanceException("绩效二次分配尚未生成");
+            }
             List<PerHeader> headerCells = Mapper.Map<List<PerHeader>>(headerData.Where(t => t.CellValue != "工作量绩效工资"));
             headerRoot.Children = headerCells;
             PerAgainExcel perAgainExcel = new PerAgainExcel()

@@ -100,9 +100,9 @@ namespace Performance.Services
                 if (cellValue.HasValue && cellValue.Value != 0)
                 {
                     // Each pay column's factor is read from the factor row in the same column.
-                    // Text that does not parse as a decimal gives a null factor, and the item is
-                    // then flagged with IsFactor 2 instead of 1.
-                    string factorValue = sheet.GetRow(FactorRow).GetCell(child.PointCell)?.ToString();
+                    // A missing factor row, or text that does not parse as a decimal, gives a null
+                    // factor, and the item is then flagged with IsFactor 2 instead of 1.
+                    string factorValue = sheet.GetRow(FactorRow)?.GetCell(child.PointCell)?.ToString();
 
                     var factVal = factorValue.To<decimal?>();
                     PerAgainData data = new PerAgainData()

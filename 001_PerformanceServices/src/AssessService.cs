@@ -85,6 +85,11 @@ namespace Performance.Services
             {
                 return new ApiResponse(ResponseType.Error, "考核类别ID无效");
             }
+            // Category names must stay unique within an allot, as AddAssess requires.
+            if (perforAsassessRepository.GetEntity(t => t.AllotID == assess.AllotID && t.AssessName == assessName && t.ID != assessID) != null)
+            {
+                return new ApiResponse(ResponseType.Error, "考核类别重复");
+            }
 
             assess.AssessName = assessName;
 
@@ -247,6 +252,7 @@ namespace Performance.Services
             }
 
             column.ColumnName = columnName;
+            column.Sort = sort;
 
             if (!perforAscolumnsRepository.Update(column))
             {
@@ -267,7 +273,14 @@ namespace Performance.Services
                 return new ApiResponse(ResponseType.Error, "考核项目父级ID无效");
             }
 
-            if (!perforAscolumnsRepository.Remove(column))
+            // Child items go with their parent, down to the last level.
+            var removes = new List<as_columns> { column };
+            for (int i = 0; i < removes.Count; i++)
+            {
+                var parentId = removes[i].ID;
+                removes.AddRange(perforAscolumnsRepository.GetEntities(t => t.ParentID == parentId) ?? new List<as_columns>());
+            }
+            if (!perforAscolumnsRepository.RemoveRange(removes.ToArray()))
             {
                 return new ApiResponse(ResponseType.Error);
             }

@@ -346,8 +346,8 @@ namespace Performance.Services
             {
                 return false;
             }
-            adjust = result.Adjust.Value;
-            grant = result.Grant.Value;
+            adjust = result.Adjust / 100 ?? 1;
+            grant = result.Grant / 100 ?? 1;
             return true;
         }
 
@@ -366,8 +366,8 @@ namespace Performance.Services
             }
             logger.LogInformation($"使用预算管理中生成的发放系数、调节系数");
 
-            adjust = result.Adjust.Value / 100;
-            grant = result.Grant.Value / 100;
+            adjust = result.Adjust / 100 ?? 1;
+            grant = result.Grant / 100 ?? 1;
             return true;
         }
     }

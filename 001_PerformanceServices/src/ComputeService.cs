@@ -263,6 +263,10 @@ namespace Performance.Services
             if (type == 1)
             {
                 res_account doctor = perforResaccountRepository.GetEntity(t => t.UnitType != (int)UnitType.护理 && t.AllotID == allotId && t.ID == accountId);
+                if (doctor == null)
+                {
+                    return null;
+                }
                 DeptDetailResponse response = new DeptDetailResponse()
                 {
                     Pandect = Mapper.Map<PerDataAccountBaisc>(doctor),
@@ -306,6 +310,10 @@ namespace Performance.Services
             {
                 res_account nurse = perforResaccountRepository.GetEntity(t =>
                     t.UnitType == (int)UnitType.护理 && t.AllotID == allotId && t.ID == accountId);
+                if (nurse == null)
+                {
+                    return null;
+                }
                 DeptDetailResponse response = new DeptDetailResponse()
                 {
                     Pandect = Mapper.Map<PerDataAccountBaisc>(nurse),

@@ -681,7 +681,8 @@ namespace Performance.Services
                                     logManageService.WriteMsg("提取绩效数据", "执行SQL脚本获取数据 -- 特殊核算单元绩效测算表", (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
                                     Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 执行SQL脚本获取数据 -- 特殊核算单元绩效测算表 ");
                                     var config = configs.FirstOrDefault(t => t.Id == speaialList[r].ConfigId);
-                                    if (config == null) { continue; }
+                                    // Without a config the cell stays empty but is still written.
+                                    if (config == null) { break; }
                                     var extract = extracts.FirstOrDefault(w => w.Id == speaialList[r]?.ExtractId);
                                     var extracted = QueryDatabase(config, extract, Allot);
                                     value = extracted?.FirstOrDefault()?.Value;
@@ -1103,7 +1104,7 @@ namespace Performance.Services
                         foreach (var range in timerange)
                         {
                             // "1" is the allot month, "2" the same month a year earlier, "3" the
-                            // month before. Any other code keeps whatever the previous range, or
+                            // month before (December of the year before for January). Any other code keeps whatever the previous range, or
                             // the initial current month, left in prams.
                             if (range == "1")
                             {
@@ -1117,8 +1118,8 @@ namespace Performance.Services
                             }
                             else if (range == "3")
                             {
-                                prams["@year"] = allot.Year;
-                                prams["@month"] = allot.Month - 1;
+                                prams["@year"] = allot.Month == 1 ? allot.Year - 1 : allot.Year;
+                                prams["@month"] = allot.Month == 1 ? 12 : allot.Month - 1;
                             }
                             // Each range runs in its own try. A failure is only logged and the
                             // next range continues, so import errors never reach the caller or

@@ -250,9 +250,9 @@ namespace Performance.Services
                 if (config != null)
                 {
                     // "1" uses the allot's own year and month, "2" the same month a year earlier,
-                    // and "3" the month before in the same year. param is shared across the loop,
-                    // so any other value keeps @year and @month from an earlier script. If no
-                    // earlier script set them, neither is sent.
+                    // and "3" the month before (December of the year before for January). param
+                    // is shared across the loop, so any other value keeps @year and @month from an
+                    // earlier script. If no earlier script set them, neither is sent.
                     switch (import.TimeRange)
                     {
                         case "1":
@@ -264,8 +264,8 @@ namespace Performance.Services
                             param["@month"] = allot.Month;
                             break;
                         case "3":
-                            param["@year"] = allot.Year;
-                            param["@month"] = allot.Month-1;
+                            param["@year"] = allot.Month == 1 ? allot.Year-1 : allot.Year;
+                            param["@month"] = allot.Month == 1 ? 12 : allot.Month-1;
                             break;
                         default:
                             break;
@@ -471,7 +471,7 @@ namespace Performance.Services
                                         // A value is left as an empty cell when its whole trimmed
                                         // text equals the first match of this pattern. "0" and
                                         // "0.00" are examples.
-                                        if(Regex.Match(cellvalue.Trim(), @"(0*.0*)|0").ToString() != cellvalue.Trim())
+                                        if(Regex.Match(cellvalue.Trim(), @"(0*\.0*)|0").ToString() != cellvalue.Trim())
                                         {
                                             hssfRow.CreateCell(column.PointCell).SetCellValue((dynamic)Verify(cellvalue));
                                         }

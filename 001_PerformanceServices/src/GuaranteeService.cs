@@ -161,10 +161,10 @@ namespace Performance.Services
             {
                 if (exist.Contains(t.Id))
                 {
-                    // A listed row is kept, with its Source replaced by the requested value, only
-                    // when its current Source appears among the rows matching the requested unit
-                    // type and target; otherwise it is deleted.
-                    if (filterList.Select(s => s.Source).Contains(t.Source))
+                    // A listed row is kept, with its Source replaced by the requested value, when
+                    // the requested unit type and target have no rows yet or its current Source
+                    // appears among those rows; otherwise it is deleted.
+                    if (filterList == null || filterList.Select(s => s.Source).Contains(t.Source))
                     {
                         t.Source = request.Source.FirstOrDefault(s => s.GId == t.Id).GValue;
                     }

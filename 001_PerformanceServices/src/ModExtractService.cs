@@ -123,9 +123,9 @@ namespace Performance.Services
             {
                 // Version numbers continue within the same family. For example, with "1.1.2
                 // 门诊执行收入" on file and a request for "门诊开单收入", the family is "门诊", the parts are
-                // [1,1,2] and the new name is "1.1.3 门诊开单收入". Names are ordered as strings, not as
-                // numbers.
-                var nums = System.Array.ConvertAll(typeModules.OrderByDescending(t => t.ModuleName).First().ModuleName.Split(' ')[0].Split(new string[] { "." }, System.StringSplitOptions.RemoveEmptyEntries), t => ConvertHelper.TryInt(t, 0));
+                // [1,1,2] and the new name is "1.1.3 门诊开单收入". Names are ordered by their version
+                // numbers, so 1.1.10 comes after 1.1.9.
+                var nums = System.Array.ConvertAll(typeModules.OrderByDescending(t => System.Version.TryParse(t.ModuleName.Split(' ')[0], out var version) ? version : null).First().ModuleName.Split(' ')[0].Split(new string[] { "." }, System.StringSplitOptions.RemoveEmptyEntries), t => ConvertHelper.TryInt(t, 0));
                 nums[2]++;
                 moduleName = string.Join(".", nums) + " " + request.ModuleName;
             }
@@ -135,7 +135,7 @@ namespace Performance.Services
                 // highest is "1.2.2 住院执行收入", a request for "急诊开单收入" becomes "1.3.1 急诊开单收入". This
                 // branch needs at least one module of the hospital containing "1.", which the
                 // defaults seeded by Module supply.
-                var nums = System.Array.ConvertAll(entities.OrderByDescending(t => t.ModuleName).First().ModuleName.Split(' ')[0].Split(new string[] { "." }, System.StringSplitOptions.RemoveEmptyEntries), t => ConvertHelper.TryInt(t, 0));
+                var nums = System.Array.ConvertAll(entities.OrderByDescending(t => System.Version.TryParse(t.ModuleName.Split(' ')[0], out var version) ? version : null).First().ModuleName.Split(' ')[0].Split(new string[] { "." }, System.StringSplitOptions.RemoveEmptyEntries), t => ConvertHelper.TryInt(t, 0));
                 nums[1]++;
                 moduleName = $"{nums[0]}.{nums[1]}.1 " + request.ModuleName;
             }

@@ -195,7 +195,8 @@ namespace Performance.Services
                 allot.IsExtracting = null;
                 perforPerallotRepository.Update(allot);
 
-                workbook.Close();
+                workbook?.Close();
+                workbook = null;
                 GC.Collect();
             }
         }
@@ -241,6 +242,7 @@ namespace Performance.Services
             // Found by sheet type rather than by sheet name, so every 其他绩效 sheet gets this
             // hospital's single module of that type.
             var module = perforModmoduleRepository.GetEntity(t => t.SheetType == (int)SheetType.其他绩效 && t.HospitalId == hospitalId);
+            if (module == null) return;
             var moditemList = perforModitemRepository.GetEntities(t => t.ModuleId == module.Id);
             if (moditemList is null || !moditemList.Any()) return;
 
@@ -658,6 +660,7 @@ namespace Performance.Services
         private void WriteExpend(ISheet sheet, int hospitalId, IPerSheetDataRead sheetRead)
         {
             var module = perforModmoduleRepository.GetEntity(t => t.SheetType == (int)SheetType.成本支出表 && t.HospitalId == hospitalId);
+            if (module == null) return;
             var moditemList = perforModitemRepository.GetEntities(t => t.ModuleId == module.Id);
             if (moditemList is null || !moditemList.Any()) return;
             var rowHeadCategory =

@@ -29,9 +29,9 @@ namespace Performance.Services
                     {
                         case CellType.Numeric: return cell.NumericCellValue.ToString();
                         case CellType.String: return cell.StringCellValue.ToString();
-                        // Formula cells are read through their cached numeric result, so a formula
-                        // whose result is text throws here and the catch below turns it into null.
-                        case CellType.Formula: return cell.NumericCellValue.ToString();
+                        // Formula cells are read through their cached result, as text when the
+                        // formula gives text and as a number otherwise.
+                        case CellType.Formula: return cell.CachedFormulaResultType == CellType.String ? cell.StringCellValue : cell.NumericCellValue.ToString();
                         default:
                             break;
                     }

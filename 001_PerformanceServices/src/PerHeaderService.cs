@@ -32,6 +32,12 @@ namespace Performance.Services
             {
                 var matrixCell = new List<int>();//固定宽度的数组
                 var row = sheet.GetRow(i);
+                // A row the sheet never wrote counts as an empty row.
+                if (row == null)
+                {
+                    matrixRows.Add(matrixCell);
+                    continue;
+                }
                 // The start column is taken from the first header row only, then reused for every
                 // later row.
                 point.HeaderFirstCellNum = point.HeaderFirstCellNum ?? row.FirstCellNum;
@@ -88,12 +94,12 @@ namespace Performance.Services
                 item.Level = level;
                 item.Parent = parentCell;
                 //添加子级
-                if (cellsByRow.Any(t => t.Key > pointRow))
+                if (cellsByRow.Any(t => t.Key >= pointRow + item.MergeRow))
                 {
-                    // Children come from the next row that holds any header, not from the row
-                    // below the parent's own MergeRow span. A parent with no cells in that row
-                    // gets an empty list, not null.
-                    var minRow = cellsByRow.Where(t => t.Key > pointRow).Min(t => t.Key);
+                    // Children come from the next row that holds any header below the parent's
+                    // own MergeRow span. A parent with no cells in that row gets an empty list,
+                    // not null.
+                    var minRow = cellsByRow.Where(t => t.Key >= pointRow + item.MergeRow).Min(t => t.Key);
                     item.Children = RecursionFill(cells, item, minRow, level + 1);
                 }
                 result.Add(item);
@@ -199,11 +205,13 @@ namespace Performance.Services
                         for (int k = i + 1; k < matrix.Count; k++)
                         {
                             //遇到新节点，跳出
-                            if (matrix[k][j] == 1 || matrix[k][j] == -1)
+                            if (j < matrix[k].Count && (matrix[k][j] == 1 || matrix[k][j] == -1))
                             {
                                 break;
                             }
-                            matrix[k][j] = -1;
+                            // A shorter lower row has no cell here, which counts as empty.
+                            if (j < matrix[k].Count)
+                                matrix[k][j] = -1;
                             mergeRow++;
                         }
                         //横向

@@ -161,7 +161,7 @@ namespace Performance.Services {
             var head = sheet.PerHeader.OrderByDescending(t => t.PointCell).FirstOrDefault();
             // The final column starts right after the rightmost header, or after its last child if
             // it has any.
-            int thiscell = head.Children != null && head.Children.Count > 0 ? head.Children.Max(t => t.PointCell) + 1 : head.PointCell;
+            int thiscell = head.Children != null && head.Children.Count > 0 ? head.Children.Max(t => t.PointCell) + 1 : head.PointCell + 1;
             PerHeader headdefine = new PerHeader(0, thiscell, "科室可核算业绩收入", 0, 1, 3, new List<PerHeader>(), 1);
             var datas = sheet.PerData.Select(t => (PerData)t);
 

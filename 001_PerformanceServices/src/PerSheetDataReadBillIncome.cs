@@ -116,7 +116,7 @@ namespace Performance.Services
                             CellValue = cellValue,
                             Annotation = Row.GetCell(Header.PointCell)?.CellComment?.String?.String,
                             UnitType = item.UnitType,
-                            FactorValue = sheet.GetRow(item.FactorRow.Value).GetCell(Header.PointCell)?.NumericCellValue.To<decimal?>(),
+                            FactorValue = sheet.GetRow(item.FactorRow.Value)?.GetCell(Header.PointCell)?.NumericCellValue.To<decimal?>(),
                             IsFactor = true,
                         };
                         Result.Add(data);
@@ -162,7 +162,7 @@ namespace Performance.Services
                         CellValue = Result.Select(t => (PerData)t).Where(t => t.TypeName == cell.CellValue).Sum(t => t.CellValue) / 2M,
                         Annotation = Value.GetCell(cell.PointCell)?.CellComment?.String?.String,
                         UnitType = act.UnitType,
-                        FactorValue = sheet.GetRow(act.FactorRow.Value).GetCell(cell.PointCell)?.ToString().To<decimal?>(),
+                        FactorValue = sheet.GetRow(act.FactorRow.Value)?.GetCell(cell.PointCell)?.ToString().To<decimal?>(),
                         IsFactor = true,
                     };
                     Result.Add(data);

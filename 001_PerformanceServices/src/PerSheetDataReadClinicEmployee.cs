@@ -86,7 +86,7 @@ namespace Performance.Services
                     UnitType=Row.GetCell(HeaderUnitType.PointCell)?.StringCellValue,
                     AccountingUnit=Row.GetCell(HeaderDepartment.PointCell)?.StringCellValue,
                     Department=Row.GetCell(HeaderDepartment.PointCell)?.StringCellValue,
-                    PersonnelNumber = Row.GetCell(HeaderPersonnelNumber.PointCell)?.StringCellValue,
+                    PersonnelNumber = Row.GetCell(HeaderPersonnelNumber.PointCell)?.ToString(),
                     DoctorName=Row.GetCell(HeaderDoctorName.PointCell)?.StringCellValue,
                     JobTitle=Row.GetCell(HeaderJobTitle.PointCell)?.StringCellValue,
                     Basics = Row.GetCell(HeaderBasics.PointCell)?.NumericCellValue.To<decimal?>(),

@@ -54,7 +54,7 @@ namespace Performance.Services
                         TypeName = thead?.CellValue,
                         CellValue = value,
                         Annotation = row.GetCell(thead.PointCell)?.CellComment?.String?.String,
-                        UnitType = row.GetCell(0).ToString(),
+                        UnitType = row.GetCell(0)?.ToString(),
                         FactorValue = default(decimal),
                         IsFactor = false
                     };

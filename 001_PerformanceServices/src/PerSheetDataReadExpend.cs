@@ -70,7 +70,7 @@ namespace Performance.Services
                             CellValue = value,
                             Annotation = row.GetCell(thead.PointCell)?.CellComment?.String?.String,
                             UnitType = u.UnitType,
-                            FactorValue = (sheet.GetRow(u.FactorRow.Value).GetCell(thead.PointCell)?.NumericCellValue).To<decimal?>(),
+                            FactorValue = (sheet.GetRow(u.FactorRow.Value)?.GetCell(thead.PointCell)?.NumericCellValue).To<decimal?>(),
                             IsFactor = true
                         };
                         // Only the rightmost column counts as a remark, and only if its header

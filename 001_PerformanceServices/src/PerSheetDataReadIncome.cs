@@ -91,7 +91,7 @@ namespace Performance.Services
                             CellValue = cellValue,
                             Annotation = row.GetCell(itemData.PointCell)?.CellComment?.String?.String,
                             UnitType = unit.UnitType,
-                            FactorValue = sheet.GetRow(unit.FactorRow.Value).GetCell(itemData.PointCell)
+                            FactorValue = sheet.GetRow(unit.FactorRow.Value)?.GetCell(itemData.PointCell)
                                                                            ?.NumericCellValue
                                                                            .To<decimal?>(),
                             IsFactor = true,

@@ -131,8 +131,9 @@ namespace Performance.Services
                 string selectionWhereCase = "";
                 if (selections != null && selections.Any())
                 {
-                    selections = GetNoRepeatSelections(content, formats, selections);
-                    selectionWhereCase = GetFilterSelection(selections, values);//逻辑处理后的selections
+                    // Selections whose placeholder is in the SQL are filled in below instead.
+                    var noRepeatSelections = GetNoRepeatSelections(content, formats, selections);
+                    selectionWhereCase = GetFilterSelection(noRepeatSelections, values);//逻辑处理后的selections
                 }
                 // The hospital filter is always appended. This is why "wh" starts with " and", and
                 // why "w" needs "where 1=1" in front. With hospital 5 and no filters, w is "where
@@ -319,7 +320,7 @@ namespace Performance.Services
             if (data.Keys.Contains("month"))
             {
                 int month = data.GetValue<int>("month", 0);
-                data.Add("lastmonth", month - 1);
+                data.Add("lastmonth", month == 1 ? 12 : month - 1);
             }
             return data;
         }

@@ -380,10 +380,12 @@ namespace Performance.Services
             keyValue.Add("绩效合计(考核后)", second.RealGiveFee.ToString());
 
             // 考核配置信息
-            var configList = perforCofagainRepository.GetEntities(t => t.AllotID == second.AllotId);
+            // Only this department's configs and those for every department (no Department) apply.
+            var configList = perforCofagainRepository.GetEntities(t => t.AllotID == second.AllotId && (t.Department == null || t.Department == second.Department));
             if (configList != null && configList.Any())
             {
-                configList.ForEach(t => keyValue.Add(t.TypeName, t.Value.ToString()));
+                // The fixed items win, then a department's own config over the general one.
+                configList.OrderBy(t => t.Department == null).ToList().ForEach(t => keyValue.TryAdd(t.TypeName, t.Value.ToString()));
             }
 
             foreach (var item in keyValue)
@@ -607,16 +609,16 @@ namespace Performance.Services
                     }
 
                     // 删除不存在的绩效数据
-                    if (delRows != null && delRows.Count > 0)
+                    if (updateRows != null && updateRows.Count > 0)
                     {
                         IEnumerable<ag_fixatitem> repeatList = updateRows.Except(delRows);
                         perforAgfixatitemRepository.RemoveRange(repeatList.ToArray());
+                    }
 
-                        // 增加需要新增的绩效数据
-                        if (addRows != null && addRows.Count > 0)
-                        {
-                            perforAgfixatitemRepository.AddRange(addRows.ToArray());
-                        }
+                    // 增加需要新增的绩效数据
+                    if (addRows != null && addRows.Count > 0)
+                    {
+                        perforAgfixatitemRepository.AddRange(addRows.ToArray());
                     }
                 }
             }
@@ -659,7 +661,7 @@ namespace Performance.Services
                 fixatList.ForEach(t =>
                 {
                     t.Sort = workItem?.FirstOrDefault(w => w.ItemName == t.ItemName)?.Sort ?? t.Sort;
-                    t.FactorValue = workItem?.FirstOrDefault(w => w.ItemName == t.ItemName)?.FactorValue;
+                    t.FactorValue = workItem?.FirstOrDefault(w => w.ItemName == t.ItemName)?.FactorValue ?? t.FactorValue;
                 });
 
                 // 先更新原固化数据的排序字段

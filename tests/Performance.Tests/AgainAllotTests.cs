@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
+using Microsoft.EntityFrameworkCore;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 using Performance.DtoModels;
 using Performance.EntityModels;
 using Xunit;
@@ -127,6 +132,58 @@ namespace Performance.Tests
             var rows = result["SheetExport"]["Row"].AsArray();
             Assert.Equal(3, rows.Count);
             Assert.Equal(245m, (decimal)rows[1]["Data"].AsArray().Last()["CellValue"]);
+        }
+
+        /// <summary>
+        /// tests/data/againallot.xlsx 改动后存到临时目录，返回路径
+        /// </summary>
+        private static string Variant(Action<ISheet> change)
+        {
+            var workbook = new XSSFWorkbook(File.OpenRead(Path.Combine(ApiFixture.Root, "tests", "data", "againallot.xlsx")));
+            change(workbook.GetSheetAt(0));
+            var path = Path.Combine(Path.GetTempPath(), $"again_{Guid.NewGuid():N}.xlsx");
+            using (var fs = File.Create(path))
+                workbook.Write(fs);
+            return path;
+        }
+
+        [Fact]
+        public void GenerateUsesTheFactorRowTheHeadNurseRowAndReportsFailure()
+        {
+            var (againId, token) = NurseAgainAllot();
+            JsonNode Generate(Action<ISheet> change)
+            {
+                Assert.Equal(1, (int)api.Upload("api/againallot/import", "AgainAllotID", againId, Variant(change), token)["State"]);
+                return api.Post("api/againallot/generate", new { AgainAllotID = againId }, token);
+            }
+            using var db = TestDb.Context();
+            Dictionary<string, decimal> Fees() => db.ag_employee.AsNoTracking().Where(t => t.AgainAllotID == againId).ToDictionary(t => t.Name, t => t.RealGiveFee.Value);
+
+            // 护理工作量系数 2：李护士 (100×2+20)×1，王护士 (30×2+20)×1.6
+            Assert.Equal(1, (int)Generate(s => s.GetRow(3).GetCell(9).SetCellValue(2))["State"]);
+            Assert.Equal(new decimal?[] { 220, 128 }, db.ag_data.Where(t => t.AgainAllotID == againId && t.TypeName == "工作量得分").OrderBy(t => t.RowNumber).Select(t => t.CellValue));
+
+            // 没有系数行：各项不乘系数
+            Assert.Equal(1, (int)Generate(s => s.RemoveRow(s.GetRow(3)))["State"]);
+            Assert.Equal((245m, 280m), (Fees()["李护士"], Fees()["王护士"]));
+
+            // 没有护士长行：护士长绩效为 0，可分配 900 - 20 - 130
+            Assert.Equal(1, (int)Generate(s => s.RemoveRow(s.GetRow(4)))["State"]);
+            Assert.Equal((500m, 450m), (Fees()["李护士"], Fees()["王护士"]));
+            var situation = api.Post("api/againallot/detail", new { AgainAllotID = againId }, token)["Data"]["AgainSituation"];
+            Assert.Equal((0m, 750m), ((decimal)situation["BossPerfor"], (decimal)situation["AllotPerfor"]));
+
+            // 读不出二次分配表：生成失败
+            Assert.Equal(2, (int)Generate(s => s.Workbook.SetSheetName(0, "其他"))["State"]);
+            Assert.Equal((int)AgainAllotStatusEnum.DealFail, db.per_againallot.AsNoTracking().Single(t => t.ID == againId).States);
+        }
+
+        [Fact]
+        public void DetailBeforeGenerateIsRefused()
+        {
+            var (againId, token) = NurseAgainAllot();
+            var result = api.Post("api/againallot/detail", new { AgainAllotID = againId }, token);
+            Assert.Equal((5, "绩效二次分配尚未生成"), ((int)result["State"], (string)result["Message"]));
         }
 
         [Fact]

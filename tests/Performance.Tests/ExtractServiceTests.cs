@@ -281,6 +281,47 @@ namespace Performance.Tests
         }
 
         [Fact]
+        public void NewExtractService_WithoutOtherIncomeOrCostModules_FillsTheOtherSheets()
+        {
+            var (hospital, config, allot) = NewHospital("1");
+            Modules(hospital, config);
+            using (var db = TestDb.Context())
+            {
+                db.mod_module.RemoveRange(db.mod_module.Where(t => t.HospitalId == hospital.ID && (t.SheetType == 4 || t.SheetType == 5)));
+                db.SaveChanges();
+            }
+
+            var saved = api.Scope().GetRequiredService<NewExtractService>().ExtractData(allot.ID, Mail(hospital), hospital.ID);
+
+            var workbook = new XSSFWorkbook(saved);
+            Assert.Equal("|||内科|150.5|800", Row(workbook.GetSheet(Income), 5, 6));
+            Assert.Equal("", Row(workbook.GetSheet("1.0.1 额外收入"), 5, 5).Trim('|'));
+        }
+
+        [Fact]
+        public void ImportData_MonthBeforeJanuaryIsDecemberOfTheYearBefore()
+        {
+            using (var connection = new MySqlConnection(new MySqlConnectionStringBuilder(TestDb.ConnectionString) { Database = ExtractFixture.HisDb }.ConnectionString))
+            {
+                connection.Open();
+                new MySqlCommand("insert into his_fee (dept, category, value, fee_date) values ('内科', '挂号费', 45, '2023-12-20')", connection).ExecuteNonQuery();
+            }
+            var (hospital, config, allot) = NewHospital("3");
+            var january = new per_allot { ID = allot.ID, HospitalId = hospital.ID, Year = 2024, Month = 1 };
+
+            api.Scope().GetRequiredService<ExtractService>().ImportData(january, new List<sys_hospitalconfig> { config });
+            Assert.Equal(new[] { "2023-12 内科 挂号费 1 45" }, Fees(hospital.ID));
+
+            using (var db = TestDb.Context())
+            {
+                db.hos_personfee.RemoveRange(db.hos_personfee.Where(t => t.HospitalId == hospital.ID));
+                db.SaveChanges();
+            }
+            api.Scope().GetRequiredService<DFExtractService>().ImportData(january, new List<sys_hospitalconfig> { config });
+            Assert.Equal(new[] { "2023-12 内科 挂号费 1 45" }, Fees(hospital.ID));
+        }
+
+        [Fact]
         public void NewExtractService_Judge_NamesWhatIsMissing()
         {
             var (noConfig, _, allot) = NewHospital("1", withConfig: false);

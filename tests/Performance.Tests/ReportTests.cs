@@ -135,6 +135,34 @@ namespace Performance.Tests
         }
 
         [Fact]
+        public void SearchFillsPlaceholdersAndKeepsFiltersForEveryReport()
+        {
+            int group = 9500 + D.Hospital;
+            using (var db = TestDb.Context())
+            {
+                var reports = new[]
+                {
+                    new rep_report { Sort = 1, ChartType = 1, Title = "来源占位", Content = "SELECT Source AS X, SUM(Fee) AS Value FROM hos_personfee WHERE Source IN ({source}) @wh AND Year = @year AND Month = 3 GROUP BY Source" },
+                    new rep_report { Sort = 2, ChartType = 1, Title = "来源", Content = "SELECT Source AS X, SUM(Fee) AS Value FROM hos_personfee @w AND Year = @year AND Month = 3 GROUP BY Source ORDER BY X" },
+                    new rep_report { Sort = 3, ChartType = 1, Title = "上月", Content = "SELECT '@lastmonth' AS X, 1 AS Value" },
+                };
+                var source = new rep_selection { Title = "来源", Sort = 1, Type = 1, LoadType = 1, InputName = "source", Content = "门诊|门诊,住院|住院", Joint = "In", State = 1, AddTitle = 1 };
+                db.rep_report.AddRange(reports);
+                db.rep_selection.Add(source);
+                db.SaveChanges();
+                db.rep_group.AddRange(reports.Select(r => new rep_group { GroupId = group, ReportId = r.ID }));
+                db.rep_group_selection.Add(new rep_group_selection { GroupId = group, SelectionId = source.ID });
+                db.SaveChanges();
+            }
+            var values = new[] { new { Title = "year", Values = new[] { "2019" } }, new { Title = "month", Values = new[] { "1" } }, new { Title = "source", Values = new[] { "门诊" } } };
+            var result = Ok("search", new { GroupId = group, HospitalId = D.Hospital, ReportId = 0, Values = values }).AsArray();
+            Assert.Equal("门诊 11000", Rows(result[0]["ChartData"]));
+            Assert.Equal(("门诊来源", "门诊 11000"), ((string)result[1]["Title"], Rows(result[1]["ChartData"])));
+            // 1 月的上月是 12 月
+            Assert.Equal("12 1", Rows(result[2]["ChartData"]));
+        }
+
+        [Fact]
         public void DirectorLosesWholeHospitalOptionAndSeesOwnUnitOnly()
         {
             var director = api.Login(D.Director);

@@ -134,6 +134,12 @@ namespace Performance.Tests
         {
             var hospitalId = NewHospital();
             var secondId = Second(hospitalId);
+            using (var db = TestDb.Context())
+            {
+                // 别的科室同名的配置不用，也不和本院的冲突
+                db.cof_again.Add(new cof_again { AllotID = db.per_allot.Single(t => t.HospitalId == hospitalId && t.Month == 2).ID, Department = "骨科", Type = 3, TypeName = "满勤天数", Value = 31 });
+                db.SaveChanges();
+            }
             Assert.Equal("当前科室暂未配置绩效模板", Assert.Throws<PerformanceException>(() => Service.GetSecondDetail(Temp(hospitalId, secondId))).Message);
             Assert.True(Service.UseTemp(Temp(hospitalId, secondId)));
             var detail = Service.GetSecondDetail(Temp(hospitalId, secondId));
@@ -206,6 +212,13 @@ namespace Performance.Tests
             Assert.False(names.ContainsKey((1, "旧项目")));
             Assert.Equal(2000m, decimal.Parse(names[(-1, "绩效合计(考核后)")]));
             Assert.Contains(Saved(other), t => t.ItemName == "旧项目");
+            // 存的项目一个也不在模板里：全部换掉，表头行补上
+            var fresh = NewHospital();
+            var third = Second(fresh);
+            Service.UseTemp(Temp(fresh, third));
+            Service.SaveValue(new List<ag_fixatitem> { Item(third, 1, "旧项目", "1") });
+            Assert.True(Service.UseTemp(Temp(fresh, third)));
+            Assert.Equal(new HashSet<string> { "发放月份", "绩效合计(考核后)", "满勤天数" }, Saved(third).Select(t => t.ItemName).ToHashSet());
             var temps = Service.GetTemp(hospitalId, Dept).Where(t => t.Id == 1 || t.Id == 6);
             Assert.Equal(new[] { (1, "科室二次分配模板", true), (6, "其他来源", false) }, temps.Select(t => (t.Id, t.TempName, t.IsSelected)));
         }
@@ -218,12 +231,14 @@ namespace Performance.Tests
             Assert.Equal("参数usetempId 无效", Assert.Throws<PerformanceException>(() => Service.RefreshTemp(Temp(hospitalId, secondId))).Message);
             Service.UseTemp(Temp(hospitalId, secondId));
             Assert.Equal("未录入数据", Assert.Throws<PerformanceException>(() => Service.RefreshTemp(Temp(hospitalId, secondId))).Message);
-            Service.SaveValue(Rows(secondId));
+            var rows = Rows(secondId);
+            rows.Where(t => t.ItemName == "实发绩效工资金额").ToList().ForEach(t => t.FactorValue = 1.5m);
+            Service.SaveValue(rows);
             Service.WorkloadAdd(new WorkloadRequest { HospitalId = hospitalId, Department = Dept, UnitType = "护士", ItemName = "夜班", Sort = 5 });
             Service.RefreshTemp(Temp(hospitalId, secondId));
             var saved = Saved(secondId);
             Assert.Equal(new[] { -1, 1, 2 }, saved.Where(t => t.ItemName == "夜班").Select(t => t.RowNumber.Value).OrderBy(t => t));
-            Assert.Equal(9m, saved.First(t => t.ItemName == "实发绩效工资金额").Sort);
+            Assert.Equal((9m, 1.5m), (saved.First(t => t.ItemName == "实发绩效工资金额").Sort.Value, saved.First(t => t.ItemName == "实发绩效工资金额").FactorValue.Value));
             Submit(secondId);
             var heads = Service.GetSecondDetail(Temp(hospitalId, secondId)).HeadItems;
             Assert.Equal(new[] { "发放月份", "绩效合计(考核后)", "满勤天数", "姓名", "岗位", "夜班", "实发绩效工资金额" }, heads.Select(t => t.FiledName));

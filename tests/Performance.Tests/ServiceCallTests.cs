@@ -402,6 +402,11 @@ namespace Performance.Tests
             var result = svc.GuarantUpdate(Guarantee(allot.ID, 2, "内科", (inner[0].GId, inner[0].GValue)));
             Assert.Equal(new[] { "外科" }, result.Select(t => t.Source));
             Assert.Single(svc.Guarantee(allot.ID), t => t.Target == "内科");
+
+            // 改到还没有行的目标：列出的来源跟着过去
+            var moved = svc.GuarantUpdate(Guarantee(allot.ID, 2, "眼科", (inner[0].GId, inner[0].GValue)));
+            Assert.Equal(new[] { ("眼科", "外科") }, moved.Select(t => (t.Target, t.Source)));
+            Assert.DoesNotContain(svc.Guarantee(allot.ID), t => t.Target == "内科");
         }
 
         [Fact]
@@ -482,7 +487,7 @@ namespace Performance.Tests
 
             Assert.True(svc.UseResult(march.Id));
             Assert.True(svc.GetAdjustAndGrant(allot.ID, out var adjust, out var grant));
-            Assert.Equal((85m, 95m), (adjust, grant));
+            Assert.Equal((0.85m, 0.95m), (adjust, grant));
             Assert.True(svc.GetAdjustAndGrant(allot, out adjust, out grant));
             Assert.Equal((0.85m, 0.95m), (adjust, grant));
 
@@ -491,6 +496,12 @@ namespace Performance.Tests
             Assert.False(svc.GetAdjustAndGrant(allot.ID, out adjust, out _));
             Assert.Equal(1, adjust);
             Assert.Throws<PerformanceException>(() => svc.UseResult(results[1].Id));
+
+            // 启用的结果没有填调节、发放系数：按 1
+            Assert.True(svc.SaveBudgetRatio(new List<per_budget_result> { new per_budget_result { Id = march.Id, MedicalIncome = 1, MedicineProportion = 1, TheNewPerformance = 1 } }, 1));
+            Assert.True(svc.UseResult(march.Id));
+            Assert.True(svc.GetAdjustAndGrant(allot, out adjust, out grant));
+            Assert.Equal((1m, 1m), (adjust, grant));
             Assert.Throws<PerformanceException>(() => svc.UseResult(-1));
             Assert.Throws<PerformanceException>(() => svc.SaveBudgetRatio(new List<per_budget_result> { new per_budget_result { Id = -1 } }, 1));
         }
@@ -526,9 +537,9 @@ namespace Performance.Tests
             var child = (as_columns)svc.AddColumn(assess.ID, a.ID, "门诊满意度", 1).Data;
             Assert.Equal(ResponseType.Error, svc.AddColumn(assess.ID, int.MaxValue, "无效", 1).State);
             Assert.Equal(new[] { "投诉", "满意度", "门诊满意度" }, ((IEnumerable<as_columns>)svc.ColumnList(assess.ID).Data).Select(t => t.ColumnName));
-            Assert.Equal(ResponseType.OK, svc.EditColumn(b.ID, "投诉率", 1).State);
+            Assert.Equal(ResponseType.OK, svc.EditColumn(b.ID, "投诉率", 3).State);
             Assert.Equal(ResponseType.OK, svc.DelColumn(child.ID).State);
-            Assert.Equal(new[] { "投诉率", "满意度" }, ((IEnumerable<as_columns>)svc.ColumnList(assess.ID).Data).Select(t => t.ColumnName));
+            Assert.Equal(new[] { "满意度", "投诉率" }, ((IEnumerable<as_columns>)svc.ColumnList(assess.ID).Data).Select(t => t.ColumnName));
             Assert.Equal(ResponseType.Error, svc.DelColumn(child.ID).State);
         }
 

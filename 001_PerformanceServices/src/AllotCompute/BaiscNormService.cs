@@ -26,7 +26,7 @@ namespace Performance.Services.AllotCompute
                     PositionName = EnumHelper.GetDescription(item.Reference),
                     TotelNumber = totel,
                     TotelValue = compute?.Sum(t => t.BaiscNormPerforTotal),
-                    AvgValue = compute?.Sum(t => t.BaiscNormPerforTotal) / totel
+                    AvgValue = totel == 0 ? 0 : compute?.Sum(t => t.BaiscNormPerforTotal) / totel
                 };
 
                 // Rows are appended to the caller's list, and the same list is returned.
@@ -122,7 +122,7 @@ namespace Performance.Services.AllotCompute
                     PositionName = EnumHelper.GetDescription(info.PerforType),
                     TotelNumber = datalist.Sum(t => t.Number),
                     TotelValue = datalist.Sum(t => t.PerforTotal),
-                    AvgValue = datalist.Sum(t => t.PerforTotal) / datalist.Sum(t => t.Number)
+                    AvgValue = datalist.Sum(t => t.Number) == 0 ? 0 : datalist.Sum(t => t.PerforTotal) / datalist.Sum(t => t.Number)
                 };
                 baiscnormList.Add(baiscnorm);
             }

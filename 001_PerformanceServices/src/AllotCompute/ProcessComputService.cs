@@ -255,7 +255,7 @@ namespace Performance.Services.AllotCompute
         {
             // Default work slope used when a department leaves WorkSlopeFactor at zero.
             int basicprop = 1;//科室折算标准
-            IEnumerable<PerDataAccountBaisc> sheetCohic = excel.PerSheet.FirstOrDefault(t => t.SheetType == SheetType.科室基础数据)?.PerData.Select(t => (PerDataAccountBaisc)t);
+            IEnumerable<PerDataAccountBaisc> sheetCohic = excel.PerSheet.FirstOrDefault(t => t.SheetType == SheetType.科室基础数据)?.PerData.Select(t => (PerDataAccountBaisc)t) ?? Enumerable.Empty<PerDataAccountBaisc>();
             IEnumerable<PerData> allSheetData = perSheet.FirstOrDefault(t => t.SheetType == SheetType.医院核算等级医院)?.PerData.Select(t => (PerData)t);
             IEnumerable<PerData> doctorWorkloadData = perSheet.FirstOrDefault(t => t.SheetType == SheetType.医院核算医生组)?.PerData.Select(t => (PerData)t);
             IEnumerable<PerData> nurseWorkloadData = perSheet.FirstOrDefault(t => t.SheetType == SheetType.医院核算护理组)?.PerData.Select(t => (PerData)t);
@@ -530,7 +530,7 @@ namespace Performance.Services.AllotCompute
             List<CofDrugProp> properties = new List<CofDrugProp>();
             // Only a sheet of the drug-share type whose name contains both "门诊" and "开单" is read.
             // Other sheets of that type are ignored.
-            IEnumerable<PerData> cureData = excel.PerSheet.FirstOrDefault(t => t.SheetType == SheetType.门诊_住院药占比 && t.SheetName.Contains("门诊") && t.SheetName.Contains("开单"))?.PerData.Select(t => (PerData)t);
+            IEnumerable<PerData> cureData = excel.PerSheet.FirstOrDefault(t => t.SheetType == SheetType.门诊_住院药占比 && t.SheetName.Contains("门诊") && t.SheetName.Contains("开单"))?.PerData.Select(t => (PerData)t) ?? Enumerable.Empty<PerData>();
             var drugtypes = perforCofdrugtypeRepository.GetEntities(t => t.AllotID == allotid && t.ChargeType == "药费")?.Select(t => t.Charge).ToList();
             var cuerAccountData = cureData.Where(t => drugtypes.Contains(t.TypeName))?.GroupBy(t => t.AccountingUnit)?.Select(t => new { AccountingUnit = t.Key, SumValue = t.Sum(s => s.CellValue) });
             // The query above is deferred, so clearing it before it is enumerated keeps
