@@ -96,7 +96,7 @@ namespace Performance.DtoModels.AutoMapper
             // This mirrors the renames made above, so a column added to one list must also be
             // added to the other.
             CreateMap<im_accountbasic, PerDataAccountBaisc>()
-                .ForMember(dest => dest.UnitType, opt => { opt.MapFrom(src => src.UnitType); })
+                .ForMember(dest => dest.UnitType, opt => { opt.MapFrom(src => EnumHelper.GetItems<UnitType>().FirstOrDefault(t => t.Value == src.UnitType).Name); })
                 .ForMember(dest => dest.AccountingUnit, opt => { opt.MapFrom(src => src.DoctorAccountingUnit); })
                 .ForMember(dest => dest.Department, opt => { opt.MapFrom(src => src.Department); })
                 .ForMember(dest => dest.ManagerNumber, opt => { opt.MapFrom(src => src.DoctorDirectorNumber); })

@@ -23,7 +23,7 @@ namespace Performance.Repository
 
             using (connection)
             {
-                var reader = connection.ExecuteReader(sql, param, null, 24 * 60 * 60);
+                using var reader = connection.ExecuteReader(sql, param, null, 24 * 60 * 60);
                 int rowNumber = 0;
 
                 while (reader.Read())
@@ -33,7 +33,8 @@ namespace Performance.Repository
                     {
                         var name = reader.GetName(i);
 
-                        var val = reader[name];
+                        // Read by position, so a repeated column name keeps each column's own value.
+                        var val = reader[i];
 
                         data.Add(new CustomExecute()
                         {
