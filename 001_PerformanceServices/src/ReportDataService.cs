@@ -129,10 +129,11 @@ namespace Performance.Services
                 // check below relies on this.
                 string content = report.Content.ToLower();
                 string selectionWhereCase = "";
+                var noRepeatSelections = selections;
                 if (selections != null && selections.Any())
                 {
                     // Selections whose placeholder is in the SQL are filled in below instead.
-                    var noRepeatSelections = GetNoRepeatSelections(content, formats, selections);
+                    noRepeatSelections = GetNoRepeatSelections(content, formats, selections);
                     selectionWhereCase = GetFilterSelection(noRepeatSelections, values);//逻辑处理后的selections
                 }
                 // The hospital filter is always appended. This is why "wh" starts with " and", and
@@ -163,7 +164,7 @@ namespace Performance.Services
                 // No parameters are passed, because every value is already in the SQL text.
                 var chartdata = reportRepository.DapperQuery<ChartData>(content, null);
                 var reportData = new ReportData(report);
-                reportData.Title = AddSelectionToReportTitle(selections, values, report.Title);
+                reportData.Title = AddSelectionToReportTitle(noRepeatSelections, values, report.Title);
                 reportData.ChartData = chartdata != null && chartdata.Any() ? chartdata.ToList() : new List<ChartData>();
                 data.Add(reportData);
             }

@@ -156,7 +156,7 @@ namespace Performance.Tests
             }
             var values = new[] { new { Title = "year", Values = new[] { "2019" } }, new { Title = "month", Values = new[] { "1" } }, new { Title = "source", Values = new[] { "门诊" } } };
             var result = Ok("search", new { GroupId = group, HospitalId = D.Hospital, ReportId = 0, Values = values }).AsArray();
-            Assert.Equal("门诊 11000", Rows(result[0]["ChartData"]));
+            Assert.Equal(("来源占位", "门诊 11000"), ((string)result[0]["Title"], Rows(result[0]["ChartData"])));
             Assert.Equal(("门诊来源", "门诊 11000"), ((string)result[1]["Title"], Rows(result[1]["ChartData"])));
             // 1 月的上月是 12 月
             Assert.Equal("12 1", Rows(result[2]["ChartData"]));
