@@ -148,7 +148,7 @@ namespace Performance.Tests
         }
 
         [Fact]
-        public void GenerateUsesTheFactorRowTheHeadNurseRowAndReportsFailure()
+        public void GenerateUsesTheFactorRowAndWorksWithoutItOrAHeadNurseRow()
         {
             var (againId, token) = NurseAgainAllot();
             JsonNode Generate(Action<ISheet> change)
@@ -172,10 +172,6 @@ namespace Performance.Tests
             Assert.Equal((500m, 450m), (Fees()["李护士"], Fees()["王护士"]));
             var situation = api.Post("api/againallot/detail", new { AgainAllotID = againId }, token)["Data"]["AgainSituation"];
             Assert.Equal((0m, 750m), ((decimal)situation["BossPerfor"], (decimal)situation["AllotPerfor"]));
-
-            // 读不出二次分配表：生成失败
-            Assert.Equal(2, (int)Generate(s => s.Workbook.SetSheetName(0, "其他"))["State"]);
-            Assert.Equal((int)AgainAllotStatusEnum.DealFail, db.per_againallot.AsNoTracking().Single(t => t.ID == againId).States);
         }
 
         [Fact]

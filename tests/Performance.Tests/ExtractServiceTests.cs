@@ -372,6 +372,7 @@ namespace Performance.Tests
             var workbook = new XSSFWorkbook(saved);
             Assert.Equal("|||内科||", Row(workbook.GetSheet(Income), 5, 6));
             Assert.Equal("|||外科|700", Row(workbook.GetSheet("1.0.1 额外收入"), 5, 5));
+            Assert.Equal("|外科|1", Row(workbook.GetSheet("3.1 医生组工作量绩效测算表"), 3, 3));
             Assert.Equal("外科|3|手术台次|1|10||||1", Row(workbook.GetSheet("4.2 特殊核算单元绩效测算表"), 2, 9));
             Assert.Contains("2024-4 外科 手术费 1 700", Fees(hospital.ID));
             Assert.Equal(hospital.HosName + "HIS数据提取成功", his.Mail(Mail(hospital)).Subject);
