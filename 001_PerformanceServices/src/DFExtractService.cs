@@ -1104,8 +1104,9 @@ namespace Performance.Services
                         foreach (var range in timerange)
                         {
                             // "1" is the allot month, "2" the same month a year earlier, "3" the
-                            // month before (December of the year before for January). Any other code keeps whatever the previous range, or
-                            // the initial current month, left in prams.
+                            // month before (December of the year before for January). Any other
+                            // code keeps whatever the previous range, or the initial current month,
+                            // left in prams.
                             if (range == "1")
                             {
                                 prams["@year"] = allot.Year;

@@ -211,7 +211,9 @@ namespace Performance.Services
                             }
                             // A shorter lower row has no cell here, which counts as empty.
                             if (j < matrix[k].Count)
+                            {
                                 matrix[k][j] = -1;
+                            }
                             mergeRow++;
                         }
                         //横向

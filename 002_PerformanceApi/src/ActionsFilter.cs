@@ -40,7 +40,9 @@ namespace Performance.Api
             // log, never the token itself. Passwords in the arguments are masked the same way.
             var arguments = JObject.FromObject(context.ActionArguments);
             foreach (var secret in arguments.Descendants().OfType<JProperty>().Where(t => t.Name is "Password" or "OldPwd" or "NewPwd").ToList())
+            {
                 secret.Value = "***";
+            }
             var parameters = new
             {
                 Path = request.Path,
