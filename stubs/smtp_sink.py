@@ -1,4 +1,4 @@
-# SMTP stand-in for the mail server that IEmailService (001_PerformanceServices/src/EmailService.cs, settings
+# SMTP stand-in for the mail server that IEmailService (Performance.Services/EmailService.cs, settings
 # section Email) sends to. Accepts every message and saves it as <folder>/<n>.eml; nothing is relayed.
 # Python 3.11 standard library (smtpd/asyncore, removed in 3.12).
 # Usage: python3 stubs/smtp_sink.py <folder> [port, default 2525]   (listens on 127.0.0.1)
