@@ -8,10 +8,10 @@ bash scripts/db.sh
 mariadb performance -e 'select 1' >/dev/null 2>&1 || bash scripts/db.sh reset performance
 bash scripts/db.sh his his
 dotnet build stubs/HisApi/HisApi.csproj
-dotnet build 002_PerformanceApi/Performance.Api.csproj
+dotnet build Performance.Api/Performance.Api.csproj
 export ASPNETCORE_ENVIRONMENT=${ASPNETCORE_ENVIRONMENT:-Production}
 (cd stubs/HisApi && exec dotnet bin/Debug/net10.0/HisApi.dll --urls http://127.0.0.1:5101) &
 stub=$!
 trap 'kill $stub 2>/dev/null' EXIT
-cd 002_PerformanceApi
+cd Performance.Api
 dotnet run --no-build --urls http://127.0.0.1:5000
