@@ -28,8 +28,8 @@ done
 if [ "${1:-}" = reset ]; then
   db=${2:-performance}
   mariadb -e "DROP DATABASE IF EXISTS \`$db\`; CREATE DATABASE \`$db\` CHARACTER SET utf8mb4;"
-  mariadb "$db" < 005_PerformanceEntityModels/schema.sql
-  mariadb "$db" < 005_PerformanceEntityModels/seed.sql
+  mariadb "$db" < Performance.EntityModels/schema.sql
+  mariadb "$db" < Performance.EntityModels/seed.sql
 fi
 
 if [ "${1:-}" = his ]; then
