@@ -4,7 +4,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace Performance.EntityModels
 {
     /// <summary>
-    /// 结果 - 医？绩效结果
+    /// 结果 - 医生绩效结果
     /// </summary>
     [Table("res_accountdoctor")]
     public class res_accountdoctor
