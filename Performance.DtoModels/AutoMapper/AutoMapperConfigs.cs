@@ -114,8 +114,8 @@ namespace Performance.DtoModels.AutoMapper
 
             CreateMap<PerDataSpecialUnit, im_specialunit>();
             // The code is cast to UnitType and printed with ToString, so a code with no enum
-            // member, such as 99, yields the text "99", and the map at 109 then finds no item by
-            // that name.
+            // member, such as 99, yields the text "99", and a map that looks the UnitType item up
+            // by name then finds none.
             CreateMap<res_account, PerDataAccountBaisc>()
                 .ForMember(dest => dest.UnitType, opt => { opt.MapFrom(src => ((UnitType)src.UnitType).ToString()); });
             CreateMap<PerDataAccountBaisc, res_account>()
