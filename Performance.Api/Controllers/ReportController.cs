@@ -34,8 +34,8 @@ namespace Performance.Api.Controllers{
         public ApiResponse Rank([FromBody] HospitalIdRequest request)
         {
             var list = allotService.GetAllotList(request.HospitalId) ?? new List<AllotResponse>();
-            int[] states = { 6, 8 };
-            var query = list.Where(w => states.Contains((int)w.States))
+            int[] states = { (int)AllotStates.GenerateSucceed, (int)AllotStates.Archive };
+            var query = list.Where(w => states.Contains(w.States))
             .Select(w => new { Year = w.Year, Month = w.Month }).OrderByDescending(w => w.Year).ThenByDescending(w => w.Month);
 
             return new ApiResponse(ResponseType.Success, query);
