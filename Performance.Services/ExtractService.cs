@@ -164,8 +164,8 @@ namespace Performance.Services
                     logger.LogInformation("提取绩效数据 当前绩效为非首次提取,从数据库中获取信息", "");
                     if (perallot.Any(t => t.Path != null && t.Path != ""))
                     {
-                        var perallot1 = perallot.Where(t => t.Path != null &&  t.Path != "").OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).First();
-                        perSheetList = GetRepositoryData(perallot1.ID);
+                        var latestAllot = perallot.Where(t => t.Path != null &&  t.Path != "").OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).First();
+                        perSheetList = GetRepositoryData(latestAllot.ID);
                         // The template is firstPath in both branches; only the source of the sheet
                         // data differs.
                         templatePath = firstPath;
@@ -738,33 +738,33 @@ namespace Performance.Services
         /// <summary>
         /// 写入Excel类型验证
         /// </summary>
-        public object Verify(string obj)
+        public object Verify(string value)
         {
             // Only unsigned values become numbers: "12.50" becomes 12.5, while "-3" stays text
             // because the match does not cover the whole string.
             try
             {
                 //整数 正小数 .6
-                if (!string.IsNullOrEmpty(obj) && Regex.Match(obj.Trim(), @"([1-9]\d*\.?\d*)|(0\.\d*[1-9]?\d*)|0").ToString() == obj.Trim())
+                if (!string.IsNullOrEmpty(value) && Regex.Match(value.Trim(), @"([1-9]\d*\.?\d*)|(0\.\d*[1-9]?\d*)|0").ToString() == value.Trim())
                 {
-                    return ((string)obj).To<double>();
+                    return value.To<double>();
                 }
-                else if (!string.IsNullOrEmpty(obj) && Regex.Match(obj.Trim(), @"(19|20)\d{2}(-|/)[01]?\d(-|/)[0123]?\d( [012]?\d\:\d{2}\:\d{2})?").ToString() == obj.Trim())
+                else if (!string.IsNullOrEmpty(value) && Regex.Match(value.Trim(), @"(19|20)\d{2}(-|/)[01]?\d(-|/)[0123]?\d( [012]?\d\:\d{2}\:\d{2})?").ToString() == value.Trim())
                 {
                     // Date-like text comes back as a "yyyy/M/d" string, so any time part is
                     // dropped and the cell is written as text rather than as an Excel date.
-                    var date = ((string)obj).To<DateTime>();
+                    var date = value.To<DateTime>();
                     return date.ToString("yyyy/M/d");
                 }
                 else
                 {
-                    return obj;
+                    return value;
                 }
             }
             catch
             {
                 // Any conversion failure returns the input unchanged.
-                return obj;
+                return value;
             }
         }
 
