@@ -325,7 +325,7 @@ namespace Performance.Services
                 logger.LogError($"提取绩效数据" + originalPath + "文件路径无效", "");
                 throw new PerformanceException(originalPath + "文件路径无效");
             }
-            List<sys_extract> scripts = perforExtractRepository.GetEntities(t => t.HospitalId == hospitalId && t.IsEnable==1);
+            List<sys_extract> scripts = perforExtractRepository.GetEntities(t => t.HospitalId == hospitalId && t.IsEnable==(int)Is.Yes);
             IWorkbook workbook = null;
             FileStream fs = null;
             try
@@ -535,12 +535,12 @@ namespace Performance.Services
                                                 // there.
                                                 if (sheet.SheetType == SheetType.妇产科)
                                                 {
-                                                    var acctt1 = accttentitys.FirstOrDefault(t => t.UnitType == 1 && t.Department == data.Value.ToString());
+                                                    var acctt1 = accttentitys.FirstOrDefault(t => t.UnitType == (int)UnitType.医生组 && t.Department == data.Value.ToString());
                                                     if (acctt1 != null)
                                                     {
                                                         hssfRow.CreateCell(0).SetCellValue(acctt1.AccountingUnit);
                                                     }
-                                                    var acctt2 = accttentitys.FirstOrDefault(t => t.UnitType == 2 && t.Department == data.Value.ToString());
+                                                    var acctt2 = accttentitys.FirstOrDefault(t => t.UnitType == (int)UnitType.护理组 && t.Department == data.Value.ToString());
                                                     if (acctt2 != null)
                                                     {
                                                         hssfRow.CreateCell(1).SetCellValue(acctt2.AccountingUnit);
@@ -553,7 +553,7 @@ namespace Performance.Services
                                                     // otherwise.
                                                     if (sheet.SheetName.Contains("医生"))
                                                     {
-                                                        var acctt1 = accttentitys.FirstOrDefault(t => t.UnitType == 1 && t.Department == data.Value.ToString());
+                                                        var acctt1 = accttentitys.FirstOrDefault(t => t.UnitType == (int)UnitType.医生组 && t.Department == data.Value.ToString());
                                                         if (acctt1 != null)
                                                         {
                                                             hssfRow.CreateCell(0).SetCellValue(acctt1.AccountingUnit);
@@ -561,7 +561,7 @@ namespace Performance.Services
                                                     }
                                                     else
                                                     {
-                                                        var acctt2 = accttentitys.FirstOrDefault(t => t.UnitType == 2 && t.Department == data.Value.ToString());
+                                                        var acctt2 = accttentitys.FirstOrDefault(t => t.UnitType == (int)UnitType.护理组 && t.Department == data.Value.ToString());
                                                         if (acctt2 != null)
                                                         {
                                                             hssfRow.CreateCell(0).SetCellValue(acctt2.AccountingUnit);
