@@ -77,7 +77,7 @@ namespace Performance.Services
                 (int)SheetType.全成本支出至酬金测算表,
                 (int)SheetType.成本支出统计表,
                 (int)SheetType.医护工作量绩效衡算表,
-                8,
+                (int)SheetType.特殊核算单元,
             }.Contains(t.Value));
             if (sheetList != null && sheetList.Any())
             {
@@ -246,7 +246,7 @@ namespace Performance.Services
             }
             // For sheet type 8, every special unit of the hospital is removed instead of the
             // module's items.
-            if (entity.SheetType != 8)
+            if (entity.SheetType != (int)SheetType.特殊核算单元)
             {
                 var items = this.perforModitemRepository.GetEntities(t => t.ModuleId == moduleId);
                 if (items != null && items.Any())
@@ -387,7 +387,7 @@ namespace Performance.Services
             if (configs != null && configs.Any())
             {
                 var config = configs.First();
-                var connection = ConnectionBuilder.Create((DatabaseType)1, config.DbSource, config.DbName, config.DbUser, config.DbPassword);
+                var connection = ConnectionBuilder.Create(DatabaseType.SqlServer, config.DbSource, config.DbName, config.DbUser, config.DbPassword);
                 // The page size stays 500 unless the request asks for a value from 500 to 10000.
                 int pageSaze = 500;
                 int pageIndex = 0;
@@ -421,7 +421,7 @@ namespace Performance.Services
                     // Total counts the same grouped set as the page query, so it matches the
                     // paging.
                     sql = "select count(*) num from (select min(code) code,charge_name from dic_fee where charge_name is not null and charge_name != '' group by charge_name)t ;";
-                    connection = ConnectionBuilder.Create((DatabaseType)1, config.DbSource, config.DbName, config.DbUser, config.DbPassword);
+                    connection = ConnectionBuilder.Create(DatabaseType.SqlServer, config.DbSource, config.DbName, config.DbUser, config.DbPassword);
                     res = perforExtractRepository.ExecuteScript(connection, sql, null);
                     return new ModFeeResponse()
                     {
@@ -445,7 +445,7 @@ namespace Performance.Services
             }
             // Defaults are seeded only once per income module. IsGenerated is set only when the
             // query returned rows, so an empty result lets a later call try again.
-            if ((int)SheetType.门诊收入 == module.SheetType && 0 == module.IsGenerated)
+            if ((int)SheetType.门诊收入 == module.SheetType && (int)Is.No == module.IsGenerated)
             {
                 // The query comes from the hospital's dictionary row whose type is "itemsql",
                 // matched after trimming and ignoring case.
@@ -464,7 +464,7 @@ namespace Performance.Services
                     throw new PerformanceException("医院配置信息未设置");
                 }
                 logger.LogInformation("创建数据库连接");
-                var connection = ConnectionBuilder.Create((DatabaseType)2, hospitalConfig.DbSource, hospitalConfig.DbName, hospitalConfig.DbUser, hospitalConfig.DbPassword);
+                var connection = ConnectionBuilder.Create(DatabaseType.MySql, hospitalConfig.DbSource, hospitalConfig.DbName, hospitalConfig.DbUser, hospitalConfig.DbPassword);
                 string sql = sqlconfig.Content;
                 logger.LogInformation("执行sql：" + sql);
                 var extrv = this.perforExtractRepository.ExecuteScript(connection, sql, null);
