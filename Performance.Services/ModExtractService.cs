@@ -330,8 +330,7 @@ namespace Performance.Services
 
         public List<mod_special> Special(int hospitalId)
         {
-            var items = this.perforModspecialRepository.GetEntities(t => t.HospitalId == hospitalId);
-            return items;
+            return this.perforModspecialRepository.GetEntities(t => t.HospitalId == hospitalId);
         }
 
         public List<mod_special> AddSpecial(SpecialListRequest request)
