@@ -601,11 +601,11 @@ namespace Performance.Services
             Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "开始提取.");
             Dictionary<string, Func<mod_special, List<im_specialunit>, object>> dic = new Dictionary<string, Func<mod_special, List<im_specialunit>, object>>
             {
-                { "科室",(special,lastallot)=>special.Department },
-                { "人数",(special,lastallot)=>lastallot.Where(t=>special.Department==t.Department).Max(t=>t.Number) },
-                { "量化指标",(special,lastallot)=>special.Target },
-                { "量化指标绩效分值",(special,lastallot)=>special.TargetFactor },
-                { "调节系数",(special,lastallot)=>special.AdjustFactor }
+                { "科室",(special,lastSpecialUnits)=>special.Department },
+                { "人数",(special,lastSpecialUnits)=>lastSpecialUnits.Where(t=>special.Department==t.Department).Max(t=>t.Number) },
+                { "量化指标",(special,lastSpecialUnits)=>special.Target },
+                { "量化指标绩效分值",(special,lastSpecialUnits)=>special.TargetFactor },
+                { "调节系数",(special,lastSpecialUnits)=>special.AdjustFactor }
             };
             // Sorting by department keeps each department's rows next to each other, which the
             // group merging below relies on.
@@ -616,10 +616,10 @@ namespace Performance.Services
                 return;
             }
             //1.判断是否有历史绩效
-            List<im_specialunit> lastallot = new List<im_specialunit>();
+            List<im_specialunit> lastSpecialUnits = new List<im_specialunit>();
             if (lastAllot != null)
             {
-                lastallot = perforImspecialunitRepository.GetEntities(t => t.AllotID == lastAllot.ID) ?? new List<im_specialunit>();
+                lastSpecialUnits = perforImspecialunitRepository.GetEntities(t => t.AllotID == lastAllot.ID) ?? new List<im_specialunit>();
             }
             //2.清除sheet原来所有的合并单元格
             for (int r = sheet.NumMergedRegions - 1; r >= 0; r--)
@@ -634,8 +634,8 @@ namespace Performance.Services
             //3.获取部门分组
             var groups = speaialList.GroupBy(t => new { t.Department }).Select(group => new { group.Key.Department, Count = group.Count() });
             var departGroup = groups?.OrderBy(t => t.Department);
-            var headerRow = sheetRead.Point.DataFirstRowNum.Value;
-            var falg = sheetRead.Point.DataFirstRowNum.Value;
+            var groupFirstRow = sheetRead.Point.DataFirstRowNum.Value;
+            var groupLastRow = sheetRead.Point.DataFirstRowNum.Value;
             //5.写入数据
             logManageService.WriteMsg("提取绩效数据", "填充数据 -- 特殊核算单元绩效测算表", (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
             Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 填充数据 -- 特殊核算单元绩效测算表");
@@ -658,16 +658,16 @@ namespace Performance.Services
                             {
                                 // Values come from dic, keyed by the header text. A null result is
                                 // written as empty text.
-                                value = dic.First(t => t.Key == cell.StringCellValue).Value(speaialList[r], lastallot) ?? "";
-                                // Only the first row of a department group sets falg, to that
+                                value = dic.First(t => t.Key == cell.StringCellValue).Value(speaialList[r], lastSpecialUnits) ?? "";
+                                // Only the first row of a department group sets groupLastRow, to that
                                 // group's last row. Three specials for one department starting at
-                                // data row 3 give falg = 3 + 3 - 1 = 5. The 科室 column has to come
+                                // data row 3 give groupLastRow = 3 + 3 - 1 = 5. The 科室 column has to come
                                 // before the other merged columns in the header, otherwise they
-                                // merge using the previous group's falg.
-                                if (dic.First(t => t.Key == cell.StringCellValue).Key == "科室" && rowIndex == headerRow)
+                                // merge using the previous group's groupLastRow.
+                                if (dic.First(t => t.Key == cell.StringCellValue).Key == "科室" && rowIndex == groupFirstRow)
                                 {
                                     var count = departGroup.First(t => t.Department.ToString() == value.ToString()).Count;
-                                    falg = headerRow + count - 1;
+                                    groupLastRow = groupFirstRow + count - 1;
                                 }
                                 break;
                             }
@@ -691,11 +691,11 @@ namespace Performance.Services
                             }
                     }
                     if (!new List<string> { "量化指标", "数量", "量化指标绩效分值" }.Contains(cell.StringCellValue) //量化指标 数量 量化指标绩效分值
-                    && rowIndex == headerRow && falg > headerRow)
+                    && rowIndex == groupFirstRow && groupLastRow > groupFirstRow)
                     {
                         // Merges this column over the department's rows. 量化指标, 数量 and 量化指标绩效分值
                         // stay one cell per special.
-                        CellRangeAddress arr = new CellRangeAddress(headerRow, falg, col, col);
+                        CellRangeAddress arr = new CellRangeAddress(groupFirstRow, groupLastRow, col, col);
                         sheet.AddMergedRegion(arr);
                     }
                     ICell newCell = newRow.CreateCell(col);
@@ -708,7 +708,7 @@ namespace Performance.Services
                     col++;
                 }
                 //更新下次需要的行，并且同步值
-                headerRow = falg + 1;
+                groupFirstRow = groupLastRow + 1;
             }
             Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "提取结束.");
         }
@@ -716,9 +716,9 @@ namespace Performance.Services
         private void WriteHeaderAndFactor(ISheet sheet, IPerSheetDataRead sheetRead, List<mod_item> items, bool isNewTemp)
         {
             //1.写入列头和系数
-            IRow headRow = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == "护理组").FactorRow.Value); //护理组系数行
-            IRow factorRow1 = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == "医生组").FactorRow.Value); //医生组系数行
-            IRow factorRow2 = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == "医技组").FactorRow.Value); //医技行系数行
+            IRow nurseFactorRow = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == "护理组").FactorRow.Value); //护理组系数行
+            IRow doctorFactorRow = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == "医生组").FactorRow.Value); //医生组系数行
+            IRow techFactorRow = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == "医技组").FactorRow.Value); //医技行系数行
             IRow headTotalRow = GetOrCreate(sheet, sheetRead.Point.HeaderFirstRowNum.Value); //列头总览行
             logManageService.WriteMsg("提取绩效数据", "写入列头信息 -- " + sheet.SheetName, (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
             Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 提取绩效数据 写入列头信息 -- " + sheet.SheetName);
@@ -748,15 +748,15 @@ namespace Performance.Services
                 ICell headCell = GetOrCreate(headTotalRow, startCell);
                 headCell.SetCellValue(moditem.ItemName);
                 headCell.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.列头, CellFormat.默认);
-                // FactorValue1 goes to the 医生组 row, FactorValue2 to the 护理组 row (headRow) and
+                // FactorValue1 goes to the 医生组 row, FactorValue2 to the 护理组 row (nurseFactorRow) and
                 // FactorValue3 to the 医技组 row. A missing factor is written as 0.
-                ICell factorCell = GetOrCreate(factorRow1, startCell);
+                ICell factorCell = GetOrCreate(doctorFactorRow, startCell);
                 factorCell.SetCellValue((double)(moditem.FactorValue1 ?? 0)); //设置默认系数
                 factorCell.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);//设置单元格样式
-                ICell factorCell2 = GetOrCreate(headRow, startCell);
+                ICell factorCell2 = GetOrCreate(nurseFactorRow, startCell);
                 factorCell2.SetCellValue((double)(moditem.FactorValue2 ?? 0));
                 factorCell2.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
-                ICell factorCell3 = GetOrCreate(factorRow2, startCell);
+                ICell factorCell3 = GetOrCreate(techFactorRow, startCell);
                 factorCell3.SetCellValue((double)(moditem.FactorValue3 ?? 0));
                 factorCell3.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
                 startCell++;
