@@ -87,7 +87,7 @@ namespace Performance.Services
                 // Takes the newest allot in state 6 or 8, by year then month. Whether one exists
                 // decides between a blank template and inheriting last period's workbook.
                 var lastAllot = perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId
-                && new int[] { 6, 8 }.Contains(t.States))?.OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).First();
+                && new int[] { (int)PerAllotStates.已审核, (int)PerAllotStates.文件生成 }.Contains(t.States))?.OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).First();
 
                 List<int> extractIds = new List<int>();
                 var modules = perforModmoduleRepository.GetEntities(t => t.HospitalId == hospitalId);
@@ -313,7 +313,7 @@ namespace Performance.Services
             }
             int createIndex = 0;
             // 提取模块中的Sheet
-            foreach (var module in modulesList.Where(t => t.SheetType == 3).OrderBy(t => t.ModuleName))
+            foreach (var module in modulesList.Where(t => t.SheetType == (int)SheetType.标准收入).OrderBy(t => t.ModuleName))
             {
                 // 如果需要添加 没有该Sheet且需要添加(sheet包含开单，执行字段)
                 if (workbook.GetSheet(module.ModuleName) == null && new string[] { "开单", "执行" }.Any(key => module.ModuleName.Contains(key)))
@@ -404,7 +404,7 @@ namespace Performance.Services
             Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "开始提取.");
             // Chosen by SheetType 4 rather than by sheet name, so every 其他收入 sheet uses the first
             // such module.
-            var module = modules.FirstOrDefault(t => t.SheetType == 4);
+            var module = modules.FirstOrDefault(t => t.SheetType == (int)SheetType.其他收入);
             if (module == null) { return; }
             var itemList = items.Where(t => t.ModuleId == module.Id).ToList();
             Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, $"item有{itemList?.Count ?? 0}个.");
@@ -495,7 +495,7 @@ namespace Performance.Services
             Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "开始提取.");
             // Chosen by SheetType 5 rather than by sheet name, so every 支出项目 sheet uses the first
             // such module.
-            var module = modules.FirstOrDefault(t => t.SheetType == 5);
+            var module = modules.FirstOrDefault(t => t.SheetType == (int)SheetType.支出项目);
             if (module == null) { return; }
             var itemList = items.Where(t => t.ModuleId == module.Id).ToList();
             Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, $"item有{itemList?.Count ?? 0}个.");
@@ -849,19 +849,19 @@ namespace Performance.Services
                     // wrap. Unit type 1 is the doctor group, 2 nursing, 3 medical technology.
                     if (headName.Replace("\n", "") == "核算单元（医生组）")
                     {
-                        var accountingUnit = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName && t.Department == department && t.UnitType == 1)?.AccountingUnit;
+                        var accountingUnit = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName && t.Department == department && t.UnitType == (int)UnitType.医生组)?.AccountingUnit;
                         newCell.SetCellValue(accountingUnit ?? "");
                         newCell.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.默认, CellFormat.默认);
                     }
                     else if (headName.Replace("\n", "") == "核算单元（护理组）")
                     {
-                        var accountingUnit = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName && t.Department == department && t.UnitType == 2)?.AccountingUnit;
+                        var accountingUnit = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName && t.Department == department && t.UnitType == (int)UnitType.护理组)?.AccountingUnit;
                         newCell.SetCellValue(accountingUnit ?? "");
                         newCell.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.默认, CellFormat.默认);
                     }
                     else if (headName.Replace("\n", "") == "核算单元（医技组）")
                     {
-                        var accountingUnit = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName && t.Department == department && t.UnitType == 3)?.AccountingUnit;
+                        var accountingUnit = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName && t.Department == department && t.UnitType == (int)UnitType.医技组)?.AccountingUnit;
                         newCell.SetCellValue(accountingUnit ?? "");
                         newCell.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.默认, CellFormat.默认);
                     }
