@@ -100,7 +100,7 @@ namespace Performance.Services
             // or file-generated state. Its ID is the source of the staff, accounting-basic and
             // accounting-unit data copied forward. When no allot qualifies, it is null and the
             // sheets that depend on it are skipped.
-            var perallotLastId = perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && statesArray.Contains(t.States))?.OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).FirstOrDefault();
+            var lastAllot = perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && statesArray.Contains(t.States))?.OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).FirstOrDefault();
             //分配模板
             var moduleList = perforModmoduleRepository.GetEntities(t => t.HospitalId == hospitalId);
             var moduleIdList = moduleList.Select(t => t.Id).ToList();
@@ -127,8 +127,8 @@ namespace Performance.Services
                 var accountUnitEntities = new List<AccountUnitEntity>();
                 // Stays empty when there is no previous allot, so every accounting-unit cell is
                 // written as an empty string.
-                if (perallotLastId!=null)
-                    accountUnitEntities = perforImdataRepository.GetAccountUnit(perallotLastId.ID).ToList();
+                if (lastAllot!=null)
+                    accountUnitEntities = perforImdataRepository.GetAccountUnit(lastAllot.ID).ToList();
 
                 //遍历模版，写入数据
                 for (var i = 0; i < workbook.NumberOfSheets; i++)
@@ -145,10 +145,10 @@ namespace Performance.Services
                     {
                         // Staff and accounting-basic sheets are copied from the previous allot and
                         // are left untouched without one.
-                        case SheetType.人员工资表: if (perallotLastId is null) break;
-                            WriteEmployee(sheet, perallotLastId.ID, perSheetDataRead); break;
-                        case SheetType.临床科室医护绩效测算表: if (perallotLastId is null) break;
-                            WriteAccountBasic(sheet, perallotLastId.ID, perSheetDataRead); break;
+                        case SheetType.人员工资表: if (lastAllot is null) break;
+                            WriteEmployee(sheet, lastAllot.ID, perSheetDataRead); break;
+                        case SheetType.临床科室医护绩效测算表: if (lastAllot is null) break;
+                            WriteAccountBasic(sheet, lastAllot.ID, perSheetDataRead); break;
                         case SheetType.特殊核算单元绩效测算表:
                             // Special units, income and workload query the current allot's month.
                             WriteSpecialUnit(sheet, hospital.ID, allot, perSheetDataRead, hospitalConfigList); break;
@@ -216,23 +216,23 @@ namespace Performance.Services
             {
                 sheetNamesDictionary.Add(workbook.GetSheetAt(i).SheetName,i);
             }
-            int NursingIndex = 0;
+            int createIndex = 0;
             foreach (var module in modulesList.Where(t=>t.SheetType==(int)SheetType.医生绩效).OrderBy(t=>t.ModuleName))
             { 
                 if (workbook.GetSheet(module.ModuleName) == null
                     &&new string[]{ "开单", "执行" }.Any(key=>module.ModuleName.Contains(key)))
                 {
-                    var sameNameSheet = sheetNamesDictionary.Where(t => t.Key.StartsWith("1.")).OrderByDescending(t=>t.Key).First();
+                    var sourceSheet = sheetNamesDictionary.Where(t => t.Key.StartsWith("1.")).OrderByDescending(t=>t.Key).First();
                     // Only the first copy takes its position from the source sheet. Later copies
                     // follow the previous one. Example: source at index 4 gives copies at 5, 6 and
                     // 7.
-                    if (NursingIndex==0)
-                        NursingIndex = sameNameSheet.Value + 1;
-                    var newSheet = workbook.GetSheet(sameNameSheet.Key).CopySheet(sameNameSheet.Key,true); 
-                    // The copy is moved first so that SetSheetName can address it by NursingIndex.
-                    workbook.SetSheetOrder(newSheet.SheetName, NursingIndex);
-                    workbook.SetSheetName(NursingIndex, module.ModuleName);
-                    NursingIndex++;
+                    if (createIndex==0)
+                        createIndex = sourceSheet.Value + 1;
+                    var newSheet = workbook.GetSheet(sourceSheet.Key).CopySheet(sourceSheet.Key,true); 
+                    // The copy is moved first so that SetSheetName can address it by createIndex.
+                    workbook.SetSheetOrder(newSheet.SheetName, createIndex);
+                    workbook.SetSheetName(createIndex, module.ModuleName);
+                    createIndex++;
 
                 }
             }
@@ -249,7 +249,7 @@ namespace Performance.Services
             // The three factor rows hold the item coefficients per group: FactorValue1 goes in the
             // doctor row, FactorValue2 in the nursing row and FactorValue3 in the technician row.
             // First() throws if the sheet layout lacks one of the groups.
-            var rowHeadCategory = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == SheetUnitType.护理组.ToString()).FactorRow.Value);
+            var rowHeadNurse = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == SheetUnitType.护理组.ToString()).FactorRow.Value);
             var rowHeadDoctor = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == SheetUnitType.医生组.ToString()).FactorRow.Value);
             var rowHeadTechn = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == SheetUnitType.医技组.ToString()).FactorRow.Value);
 
@@ -265,17 +265,17 @@ namespace Performance.Services
                 cellHead.SetCellValue(item.ItemName);
                 cellHead.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.列头, CellFormat.默认);
 
-                var cellCategory = rowHeadDoctor.GetCell(cindex) ?? rowHeadDoctor.CreateCell(cindex);
-                cellCategory.SetCellValue((double)(item.FactorValue1 ?? 0));
-                cellCategory.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
+                var cellDoctor = rowHeadDoctor.GetCell(cindex) ?? rowHeadDoctor.CreateCell(cindex);
+                cellDoctor.SetCellValue((double)(item.FactorValue1 ?? 0));
+                cellDoctor.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
 
-                var cellJob = rowHeadCategory.GetCell(cindex) ?? rowHeadCategory.CreateCell(cindex);
-                cellJob.SetCellValue((double)(item.FactorValue2 ?? 0));
-                cellJob.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
+                var cellNurse = rowHeadNurse.GetCell(cindex) ?? rowHeadNurse.CreateCell(cindex);
+                cellNurse.SetCellValue((double)(item.FactorValue2 ?? 0));
+                cellNurse.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
 
-                var cellTitle = rowHeadTechn.GetCell(cindex) ?? rowHeadTechn.CreateCell(cindex);
-                cellTitle.SetCellValue((double)(item.FactorValue3 ?? 0));
-                cellTitle.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
+                var cellTechn = rowHeadTechn.GetCell(cindex) ?? rowHeadTechn.CreateCell(cindex);
+                cellTechn.SetCellValue((double)(item.FactorValue3 ?? 0));
+                cellTechn.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
 
                 cindex++;
             }
@@ -369,7 +369,7 @@ namespace Performance.Services
             var moditemList = perforModitemRepository.GetEntities(t => t.ModuleId == module.Id);
             if (moditemList is null || !moditemList.Any()) return;
 
-            var rowHeadCategory = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == SheetUnitType.护理组.ToString()).FactorRow.Value);
+            var rowHeadNurse = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == SheetUnitType.护理组.ToString()).FactorRow.Value);
             var rowHeadDoctor = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == SheetUnitType.医生组.ToString()).FactorRow.Value);
             var rowHeadTechn = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == SheetUnitType.医技组.ToString()).FactorRow.Value);
 
@@ -383,17 +383,17 @@ namespace Performance.Services
                 cellHead.SetCellValue(item.ItemName);
                 cellHead.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.列头, CellFormat.默认);
 
-                var cellCategory = GetOrCreate(rowHeadDoctor, cindex);
-                cellCategory.SetCellValue((double)(item.FactorValue1 ?? 0));
-                cellCategory.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
+                var cellDoctor = GetOrCreate(rowHeadDoctor, cindex);
+                cellDoctor.SetCellValue((double)(item.FactorValue1 ?? 0));
+                cellDoctor.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
 
-                var cellJob = GetOrCreate(rowHeadCategory, cindex);
-                cellJob.SetCellValue((double)(item.FactorValue2 ?? 0));
-                cellJob.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
+                var cellNurse = GetOrCreate(rowHeadNurse, cindex);
+                cellNurse.SetCellValue((double)(item.FactorValue2 ?? 0));
+                cellNurse.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
 
-                var cellTitle = GetOrCreate(rowHeadTechn, cindex);
-                cellTitle.SetCellValue((double)(item.FactorValue3 ?? 0));
-                cellTitle.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
+                var cellTechn = GetOrCreate(rowHeadTechn, cindex);
+                cellTechn.SetCellValue((double)(item.FactorValue3 ?? 0));
+                cellTechn.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
 
                 cindex++;
             }
@@ -401,7 +401,7 @@ namespace Performance.Services
             // their own Category to reach a column.
             var extractList = perforModextractRepository.GetEntities(t => module.ExtractId == t.Id);
             if (extractList == null || extractList.Count == 0) return;
-            var extractDtoDictionary = new List<ExtractDto>(); 
+            var extractDtoList = new List<ExtractDto>(); 
             foreach (var item in extractList)
             {
                 logManageService.WriteMsg("提取绩效数据", "执行SQL脚本获取数据 -- " + module.ModuleName, (int)LogType.进度信息, AllotId, "ReceiveMessage",false);
@@ -412,7 +412,7 @@ namespace Performance.Services
                 if (hospitalConfig == null) continue;
                 var result = QueryDatabase(hospitalConfig, item, allot);
                 if (result != null)
-                    extractDtoDictionary.AddRange(result);
+                    extractDtoList.AddRange(result);
             }
 
 
@@ -422,7 +422,7 @@ namespace Performance.Services
             var rindex = sheetRead.Point.HeaderFirstRowNum.Value + 1;//缓存Excel单元格索引
 
 
-            var departmentList = extractDtoDictionary.Select(t => t.Department).Distinct();
+            var departmentList = extractDtoList.Select(t => t.Department).Distinct();
             foreach (var department in departmentList)
             {
                 var row = sheet.CreateRow(rindex);
@@ -460,7 +460,7 @@ namespace Performance.Services
                     else
                     {
                         //匹配： 科室+卡头名称 找出对应的收入解释
-                        var revenueValue = extractDtoDictionary.FirstOrDefault(t => t.Department == department && t.Category == headName)?.Value;
+                        var revenueValue = extractDtoList.FirstOrDefault(t => t.Department == department && t.Category == headName)?.Value;
                         if (revenueValue == 0)
                             revenueValue = null;
                         OutToExcelCell(cell, revenueValue);
@@ -526,9 +526,9 @@ namespace Performance.Services
                 cellHead.SetCellValue(item.ItemName);
                 cellHead.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.列头, CellFormat.默认);
 
-                var cellCategory = GetOrCreate(rowHeadValue, cindex);
-                cellCategory.SetCellValue((double)(item.FactorValue1 ?? 0));
-                cellCategory.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.列头, CellFormat.数字2);
+                var cellFactor = GetOrCreate(rowHeadValue, cindex);
+                cellFactor.SetCellValue((double)(item.FactorValue1 ?? 0));
+                cellFactor.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.列头, CellFormat.数字2);
 
                 cindex++;
             }
@@ -663,7 +663,7 @@ namespace Performance.Services
             if (module == null) return;
             var moditemList = perforModitemRepository.GetEntities(t => t.ModuleId == module.Id);
             if (moditemList is null || !moditemList.Any()) return;
-            var rowHeadCategory =
+            var rowHeadNurse =
                 sheet.GetRow(
                     sheetRead.Point.AccountingUnit.First(t => t.UnitType == SheetUnitType.护理组.ToString()).FactorRow
                         .Value);
@@ -685,17 +685,17 @@ namespace Performance.Services
                 cellHead.SetCellValue(item.ItemName);
                 cellHead.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.列头, CellFormat.默认);
 
-                var cellCategory = GetOrCreate(rowHeadDoctor, cindex);
-                cellCategory.SetCellValue((double)(item.FactorValue1 ?? 0));
-                cellCategory.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
+                var cellDoctor = GetOrCreate(rowHeadDoctor, cindex);
+                cellDoctor.SetCellValue((double)(item.FactorValue1 ?? 0));
+                cellDoctor.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
 
-                var cellJob = GetOrCreate(rowHeadCategory, cindex);
-                cellJob.SetCellValue((double)(item.FactorValue2 ?? 0));
-                cellJob.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
+                var cellNurse = GetOrCreate(rowHeadNurse, cindex);
+                cellNurse.SetCellValue((double)(item.FactorValue2 ?? 0));
+                cellNurse.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
 
-                var cellTitle = GetOrCreate(rowHeadTechn, cindex);
-                cellTitle.SetCellValue((double)(item.FactorValue3 ?? 0));
-                cellTitle.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
+                var cellTechn = GetOrCreate(rowHeadTechn, cindex);
+                cellTechn.SetCellValue((double)(item.FactorValue3 ?? 0));
+                cellTechn.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.系数, CellFormat.百分比);
 
                 cindex++;
             }
@@ -755,10 +755,10 @@ namespace Performance.Services
                     //通过列头查找字段索引 
                     var map = dicHeadToCol.FirstOrDefault(t => t.Key == cell.StringCellValue);
                     //获取单元格的值
-                    var obj = map.Value.Invoke(list[i]) ?? "";
+                    var value = map.Value.Invoke(list[i]) ?? "";
                     ICell cellNew = rowNew.CreateCell(cell.ColumnIndex);
                     //往excel单元格填充值
-                    OutToExcelCell(cellNew, obj);
+                    OutToExcelCell(cellNew, value);
                     cellNew.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.默认, CellFormat.默认);
                 }
             }
@@ -769,11 +769,11 @@ namespace Performance.Services
             //列头字段和属性字段映射
             var dicHeadToCol = new Dictionary<string, Func<mod_special, List<ExtractDto>, object>>()
             {
-                ["科室"] = (special, lastAllot) => special.Department,
-                ["人数"] = (special, lastAllot) => lastAllot.Where(t => special.Department == t.Department).Sum(t => t.Value),
-                ["量化指标"] = (special, lastAllot) => special.Target,
-                ["量化指标绩效分值"] = (special, lastAllot) => special.TargetFactor,
-                ["调节系数"] = (special, lastAllot) => special.AdjustFactor
+                ["科室"] = (special, extractDtos) => special.Department,
+                ["人数"] = (special, extractDtos) => extractDtos.Where(t => special.Department == t.Department).Sum(t => t.Value),
+                ["量化指标"] = (special, extractDtos) => special.Target,
+                ["量化指标绩效分值"] = (special, extractDtos) => special.TargetFactor,
+                ["调节系数"] = (special, extractDtos) => special.AdjustFactor
             };
             var list = perforModspecialRepository.GetEntities(t => t.HospitalId == hospitalId)
                         ?.OrderBy(t => t.Department).ToList();
@@ -824,7 +824,7 @@ namespace Performance.Services
             }).OrderBy(t => t.Department);
 
             var index = sheetRead.Point.DataFirstRowNum.Value;
-            var firstRowIndex = sheetRead.Point.DataFirstRowNum.Value;
+            var groupLastRow = sheetRead.Point.DataFirstRowNum.Value;
             //将列头遍历，生成数据行单元格
             logManageService.WriteMsg("提取绩效数据", "填充数据 -- 特殊核算单元绩效测算表", (int)LogType.进度信息, AllotId, "ReceiveMessage",false);
             logger.LogInformation("提取绩效数据 填充数据 -- 特殊核算单元绩效测算表");
@@ -848,14 +848,14 @@ namespace Performance.Services
                         if (map.Key == "科室" && rowIndex == index)
                         {
                             var count = list4Range.First(t => t.Department.ToString() == value.ToString()).Count;
-                            firstRowIndex = index + count - 1;
+                            groupLastRow = index + count - 1;
                         }
                     }
                     // Every column except these three is merged vertically over the whole
                     // department group. Only the group's first row does the merging.
-                    if (!new List<string>() { "量化指标", "数量", "量化指标绩效分值" }.Contains(cell.StringCellValue) && rowIndex == index && firstRowIndex > index)
+                    if (!new List<string>() { "量化指标", "数量", "量化指标绩效分值" }.Contains(cell.StringCellValue) && rowIndex == index && groupLastRow > index)
                     {
-                        var cellRangeAddress = new CellRangeAddress(index, firstRowIndex, j, j);
+                        var cellRangeAddress = new CellRangeAddress(index, groupLastRow, j, j);
                         sheet.AddMergedRegion(cellRangeAddress);
                     }
                     var cellNew = rowNew.CreateCell(j);
@@ -867,7 +867,7 @@ namespace Performance.Services
                 }
 
                 // Jumps to the first row of the next department group.
-                index = firstRowIndex + 1;
+                index = groupLastRow + 1;
             }
         }
 
@@ -913,16 +913,16 @@ namespace Performance.Services
                     //通过列头查找字段索引 
                     var map = dicHeadToCol.FirstOrDefault(t => t.Key == cell.StringCellValue);
                     //获取单元格的值
-                    var obj = map.Value.Invoke(list[i]) ?? "";
+                    var value = map.Value.Invoke(list[i]) ?? "";
                     if (cell.StringCellValue == "核算单元类型")
                     {
                         // 1 maps to the doctor group and 2 to the nursing group. Every other
                         // value, including an empty one, becomes the technician group.
-                        obj = obj.ToString() == "1" ? "医生组" : obj.ToString() == "2" ? "护理组" : "医技组";
+                        value = value.ToString() == "1" ? "医生组" : value.ToString() == "2" ? "护理组" : "医技组";
                     }
                     ICell cellNew = rowNew.CreateCell(cell.ColumnIndex);
                     //往excel单元格填充值
-                    OutToExcelCell(cellNew, obj);
+                    OutToExcelCell(cellNew, value);
                     cellNew.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.默认, CellFormat.默认);
                 }
             }
