@@ -498,12 +498,11 @@ namespace Performance.Services
             // the next month. Example: month 12 gives the first of December and the first of
             // January of the following year.
             var date = new DateTime(allot.Year, allot.Month, 1);
-            var parameters = new Dictionary<string, string>()
+            return new Dictionary<string, string>()
             {
                 { "@beginTime", "'" + date.ToString("yyyy-MM-dd") + "'" },
                 { "@endTime", "'" + date.AddMonths(1).ToString("yyyy-MM-dd") + "'" }
             };
-            return parameters;
         }
         private void WriteWorkload(ISheet sheet, int hospitalId, List<AccountUnitEntity> unitList, IPerSheetDataRead sheetRead, per_allot allot, List<mod_module> moduleList, List<sys_hospitalconfig> hospitalConfigList)
         {
@@ -837,7 +836,7 @@ namespace Performance.Services
                 var j = 0;
                 foreach (var cell in cells)
                 {
-                    var value = (object)null;
+                    object value = null;
                     if (dicHeadToCol.ContainsKey(cell.StringCellValue))
                     {
                         var map = dicHeadToCol.First(t => t.Key == cell.StringCellValue);
