@@ -323,21 +323,21 @@ namespace Performance.Services
                         // UnitType 1, 2 and 3 are the doctor, nursing and technician groups, as in
                         // the accounting-basic mapping.
                         var value = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName
-                                    && t.Department == department && t.UnitType == 1)?.AccountingUnit;
+                                    && t.Department == department && t.UnitType == (int)UnitType.医生组)?.AccountingUnit;
                         cell.SetCellValue(value ?? "");
                         cell.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.默认, CellFormat.默认);
                     }
                     else if (headName.Replace("\n", "") == "核算单元（护理组）")
                     {
                         var value = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName
-                                    && t.Department == department && t.UnitType == 2)?.AccountingUnit;
+                                    && t.Department == department && t.UnitType == (int)UnitType.护理组)?.AccountingUnit;
                         cell.SetCellValue(value ?? "");
                         cell.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.默认, CellFormat.默认);
                     }
                     else if (headName.Replace("\n", "") == "核算单元（医技组）")
                     {
                         var value = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName
-                                    && t.Department == department && t.UnitType == 3)?.AccountingUnit;
+                                    && t.Department == department && t.UnitType == (int)UnitType.医技组)?.AccountingUnit;
                         cell.SetCellValue(value ?? "");
                         cell.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.默认, CellFormat.默认);
                     }
@@ -434,21 +434,21 @@ namespace Performance.Services
                     if (headName.Replace("\n", "") == "核算单元（医生组）")
                     {
                         var value = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName
-                                    && t.Department == department && t.UnitType == 1)?.AccountingUnit;
+                                    && t.Department == department && t.UnitType == (int)UnitType.医生组)?.AccountingUnit;
                         cell.SetCellValue(value ?? "");
                         cell.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.默认, CellFormat.默认);
                     }
                     else if (headName.Replace("\n", "") == "核算单元（护理组）")
                     {
                         var value = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName
-                                    && t.Department == department && t.UnitType == 2)?.AccountingUnit;
+                                    && t.Department == department && t.UnitType == (int)UnitType.护理组)?.AccountingUnit;
                         cell.SetCellValue(value ?? "");
                         cell.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.默认, CellFormat.默认);
                     }
                     else if (headName.Replace("\n", "") == "核算单元（医技组）")
                     {
                         var value = unitList.FirstOrDefault(t => t.SheetName == sheet.SheetName
-                                    && t.Department == department && t.UnitType == 3)?.AccountingUnit;
+                                    && t.Department == department && t.UnitType == (int)UnitType.医技组)?.AccountingUnit;
                         cell.SetCellValue(value ?? "");
                         cell.CellStyle = CellStyle.CreateCellStyle(workbook, StyleType.默认, CellFormat.默认);
                     }
