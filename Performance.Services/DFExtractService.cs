@@ -121,7 +121,7 @@ namespace Performance.Services
             catch (Exception ex)
             {
                 logManageService.WriteMsg("提取数据异常", "数据写入出现异常", (int)LogType.出错日志, allotId, "ReceiveMessage", false);
-                Microsoft.Extensions.Logging.LoggerExtensions.LogError(logger, "提取绩效数据异常 数据写入出现异常" + ex.ToString());
+                logger.LogError("提取绩效数据异常 数据写入出现异常" + ex.ToString());
                 throw ex;
             }
             finally
@@ -198,7 +198,7 @@ namespace Performance.Services
                 workbook.Write(fs);
             }
             logManageService.WriteMsg("提取绩效数据", hospital.HosName + "HIS数据提取成功,文件路径：" + filePath + "。", (int)LogType.操作日志, Allot.ID, "ReceiveMessage", false);
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 " + hospital.HosName + "HIS数据提取成功,文件路径：" + filePath + "。");
+            logger.LogInformation("提取绩效数据 " + hospital.HosName + "HIS数据提取成功,文件路径：" + filePath + "。");
             // Import runs after the workbook is saved and before the email. Since import swallows
             // its own errors, the email still goes out.
             ImportData(Allot, configs);
@@ -279,7 +279,7 @@ namespace Performance.Services
                 workbook.Write(fs);
             }
             logManageService.WriteMsg("提取绩效数据", hospital.HosName + "HIS数据提取成功,文件路径：" + filePath + "。", (int)LogType.操作日志, Allot.ID, "ReceiveMessage", false);
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 " + hospital.HosName + "HIS数据提取成功,文件路径：" + filePath + "。");
+            logger.LogInformation("提取绩效数据 " + hospital.HosName + "HIS数据提取成功,文件路径：" + filePath + "。");
             ImportData(Allot, configs);
             SendEmail(email, filePath, hospital.HosName + "HIS数据提取成功", hospital.HosName + "在" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "成功提取。");
             return filePath;
@@ -401,13 +401,13 @@ namespace Performance.Services
         private void WriteOtherIncome(ISheet sheet, IPerSheetDataRead sheetRead, List<AccountUnitEntity> unitList, List<sys_hospitalconfig> configs,
             List<mod_module> modules, List<mod_item> items, List<mod_extract> extracts, bool isNewTemp = true)
         {
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "开始提取.");
+            logger.LogInformation(sheet.SheetName + "开始提取.");
             // Chosen by SheetType 4 rather than by sheet name, so every 其他收入 sheet uses the first
             // such module.
             var module = modules.FirstOrDefault(t => t.SheetType == (int)SheetType.其他收入);
             if (module == null) { return; }
             var itemList = items.Where(t => t.ModuleId == module.Id).ToList();
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, $"item有{itemList?.Count ?? 0}个.");
+            logger.LogInformation($"item有{itemList?.Count ?? 0}个.");
             if (itemList == null || !itemList.Any())
             {
                 return;
@@ -429,7 +429,7 @@ namespace Performance.Services
                     foreach (var moditem in moditems)
                     {
                         logManageService.WriteMsg("提取绩效数据", "执行SQL脚本获取数据 -- " + module.ModuleName, (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
-                        Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 执行SQL脚本获取数据 -- " + module.ModuleName + "，");
+                        logger.LogInformation("提取绩效数据 执行SQL脚本获取数据 -- " + module.ModuleName + "，");
                         var config = configs.FirstOrDefault(t => t.Id == moditem.ConfigId);
                         if (config != null)
                         {
@@ -444,7 +444,7 @@ namespace Performance.Services
             }
             //3.生成Sheet后，填充数据
             WriteSheetData(sheet, sheetRead, unitList, allExtract, itemList.Select(t => t.ItemName), isNewTemp);
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "提取结束.");
+            logger.LogInformation(sheet.SheetName + "提取结束.");
         }
         /// <summary>
         /// 标准表数据填充
@@ -452,12 +452,12 @@ namespace Performance.Services
         private void WriteIncome(ISheet sheet, IPerSheetDataRead sheetRead, List<AccountUnitEntity> unitList, List<sys_hospitalconfig> configs,
             List<mod_module> modules, List<mod_item> items, List<mod_extract> extracts, bool isNewTemp = true)
         {
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "开始提取.");
+            logger.LogInformation(sheet.SheetName + "开始提取.");
             // Module name and sheet name are compared with spaces removed.
             var module = modules.FirstOrDefault(t => t.ModuleName.Replace(" ", "") == sheet.SheetName.Replace(" ", ""));
             if (module == null) { return; }
             var itemList = items.Where(t => t.ModuleId == module.Id).ToList();
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, $"item有{itemList?.Count ?? 0}个.");
+            logger.LogInformation($"item有{itemList?.Count ?? 0}个.");
             if (itemList == null || !itemList.Any())
             {
                 return;
@@ -471,7 +471,7 @@ namespace Performance.Services
             foreach (var item in extractList)
             {
                 logManageService.WriteMsg("提取绩效数据", "执行SQL脚本获取数据 -- " + module.ModuleName, (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
-                Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 执行SQL脚本获取数据 -- " + module.ModuleName);
+                logger.LogInformation("提取绩效数据 执行SQL脚本获取数据 -- " + module.ModuleName);
                 var config = configs.FirstOrDefault(t => t.Id == module.ConfigId);
                 if (config != null)
                 {
@@ -484,7 +484,7 @@ namespace Performance.Services
             }
             //3.生成Sheet后，填充数据
             WriteSheetData(sheet, sheetRead, unitList, allExtract, itemList.Select(t => t.ItemName), isNewTemp, true);
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "提取结束.");
+            logger.LogInformation(sheet.SheetName + "提取结束.");
         }
         /// <summary>
         /// 支出表数据填充
@@ -492,13 +492,13 @@ namespace Performance.Services
         private void WriteExpend(ISheet sheet, IPerSheetDataRead sheetRead, List<AccountUnitEntity> unitList, List<sys_hospitalconfig> configs,
             List<mod_module> modules, List<mod_item> items, List<mod_extract> extracts, bool isNewTemp = true)
         {
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "开始提取.");
+            logger.LogInformation(sheet.SheetName + "开始提取.");
             // Chosen by SheetType 5 rather than by sheet name, so every 支出项目 sheet uses the first
             // such module.
             var module = modules.FirstOrDefault(t => t.SheetType == (int)SheetType.支出项目);
             if (module == null) { return; }
             var itemList = items.Where(t => t.ModuleId == module.Id).ToList();
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, $"item有{itemList?.Count ?? 0}个.");
+            logger.LogInformation($"item有{itemList?.Count ?? 0}个.");
             if (itemList == null || !itemList.Any())
             {
                 return;
@@ -518,7 +518,7 @@ namespace Performance.Services
                     foreach (var moditem in moditems)
                     {
                         logManageService.WriteMsg("提取绩效数据", "执行SQL脚本获取数据 -- " + module.ModuleName, (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
-                        Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 执行SQL脚本获取数据 -- " + module.ModuleName + "，");
+                        logger.LogInformation("提取绩效数据 执行SQL脚本获取数据 -- " + module.ModuleName + "，");
                         var config = configs.FirstOrDefault(t => t.Id == moditem.ConfigId);
                         if (config != null)
                         {
@@ -533,7 +533,7 @@ namespace Performance.Services
             }
             //3.生成Sheet后，填充数据
             WriteSheetData(sheet, sheetRead, unitList, allExtract, itemList.Select(t => t.ItemName), isNewTemp);
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "提取结束.");
+            logger.LogInformation(sheet.SheetName + "提取结束.");
         }
         /// <summary>
         /// 工作量表数据填充
@@ -541,11 +541,11 @@ namespace Performance.Services
         private void WriteWorkload(ISheet sheet, IPerSheetDataRead sheetRead, List<AccountUnitEntity> unitList, List<sys_hospitalconfig> configs,
             List<mod_module> modules, List<mod_item> items, List<mod_extract> extracts, bool isNewTemp = true)
         {
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "开始提取.");
+            logger.LogInformation(sheet.SheetName + "开始提取.");
             var module = modules.FirstOrDefault(t => t.ModuleName.Replace(" ", "") == sheet.SheetName.Replace(" ", ""));
             if (module == null) { return; }
             var itemList = items.Where(t => t.ModuleId == module.Id).ToList();
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, $"item有{itemList?.Count ?? 0}个.");
+            logger.LogInformation($"item有{itemList?.Count ?? 0}个.");
             if (itemList == null || !itemList.Any())
             {
                 return;
@@ -565,7 +565,7 @@ namespace Performance.Services
                     foreach (var moditem in moditems)
                     {
                         logManageService.WriteMsg("提取绩效数据", "执行SQL脚本获取数据 -- " + module.ModuleName, (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
-                        Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据  执行SQL脚本获取数据 -- " + module.ModuleName);
+                        logger.LogInformation("提取绩效数据  执行SQL脚本获取数据 -- " + module.ModuleName);
                         var config = configs.FirstOrDefault(t => t.Id == moditem.ConfigId);
                         if (config != null)
                         {
@@ -588,9 +588,9 @@ namespace Performance.Services
                 itemNames = itemList.Select(t => t.ItemName).Intersect(headNames.Distinct())?.ToList();
             }
             logManageService.WriteMsg("提取绩效数据", "填充数据 -- " + module.ModuleName, (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 填充数据 -- " + module.ModuleName);
+            logger.LogInformation("提取绩效数据 填充数据 -- " + module.ModuleName);
             WriteWorkData(sheet, sheetRead, unitList, allExtract, itemNames, isNewTemp);
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "提取结束.");
+            logger.LogInformation(sheet.SheetName + "提取结束.");
         }
         /// <summary>
         ///特殊核算单元的数据填充
@@ -598,7 +598,7 @@ namespace Performance.Services
         private void WriteSpecialUnit(ISheet sheet, IPerSheetDataRead sheetRead, List<sys_hospitalconfig> configs, List<mod_special> specials, List<mod_extract> extracts,
             bool IsWriteHead = true, per_allot lastAllot = null)
         {
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "开始提取.");
+            logger.LogInformation(sheet.SheetName + "开始提取.");
             Dictionary<string, Func<mod_special, List<im_specialunit>, object>> dic = new Dictionary<string, Func<mod_special, List<im_specialunit>, object>>
             {
                 { "科室",(special,lastSpecialUnits)=>special.Department },
@@ -610,7 +610,7 @@ namespace Performance.Services
             // Sorting by department keeps each department's rows next to each other, which the
             // group merging below relies on.
             List<mod_special> speaialList = specials?.OrderBy(t => t.Department)?.ToList();
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, $"item有{speaialList?.Count ?? 0}个.");
+            logger.LogInformation($"item有{speaialList?.Count ?? 0}个.");
             if (speaialList == null || !speaialList.Any())
             {
                 return;
@@ -638,7 +638,7 @@ namespace Performance.Services
             var groupLastRow = sheetRead.Point.DataFirstRowNum.Value;
             //5.写入数据
             logManageService.WriteMsg("提取绩效数据", "填充数据 -- 特殊核算单元绩效测算表", (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 填充数据 -- 特殊核算单元绩效测算表");
+            logger.LogInformation("提取绩效数据 填充数据 -- 特殊核算单元绩效测算表");
             for (int r = 0; r < speaialList.Count; r++)
             {
                 var oldHeader = sheet.GetRow(sheetRead.Point.HeaderFirstRowNum.Value).Cells;
@@ -679,7 +679,7 @@ namespace Performance.Services
                                 if (speaialList[r]?.ExtractId > 0)
                                 {
                                     logManageService.WriteMsg("提取绩效数据", "执行SQL脚本获取数据 -- 特殊核算单元绩效测算表", (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
-                                    Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 执行SQL脚本获取数据 -- 特殊核算单元绩效测算表 ");
+                                    logger.LogInformation("提取绩效数据 执行SQL脚本获取数据 -- 特殊核算单元绩效测算表 ");
                                     var config = configs.FirstOrDefault(t => t.Id == speaialList[r].ConfigId);
                                     // Without a config the cell stays empty but is still written.
                                     if (config == null) { break; }
@@ -710,7 +710,7 @@ namespace Performance.Services
                 //更新下次需要的行，并且同步值
                 groupFirstRow = groupLastRow + 1;
             }
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, sheet.SheetName + "提取结束.");
+            logger.LogInformation(sheet.SheetName + "提取结束.");
         }
         #region 写入列头与系数
         private void WriteHeaderAndFactor(ISheet sheet, IPerSheetDataRead sheetRead, List<mod_item> items, bool isNewTemp)
@@ -721,7 +721,7 @@ namespace Performance.Services
             IRow techFactorRow = sheet.GetRow(sheetRead.Point.AccountingUnit.First(t => t.UnitType == "医技组").FactorRow.Value); //医技行系数行
             IRow headTotalRow = GetOrCreate(sheet, sheetRead.Point.HeaderFirstRowNum.Value); //列头总览行
             logManageService.WriteMsg("提取绩效数据", "写入列头信息 -- " + sheet.SheetName, (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 提取绩效数据 写入列头信息 -- " + sheet.SheetName);
+            logger.LogInformation("提取绩效数据 提取绩效数据 写入列头信息 -- " + sheet.SheetName);
             var modItemList = items.ToList();
             //增加模式
             if (!isNewTemp)
@@ -769,7 +769,7 @@ namespace Performance.Services
             bool isNewTemp, bool isIncom = false)
         {
             logManageService.WriteMsg("提取绩效数据", $"填充数据 -- {sheet.SheetName}", (int)LogType.详细日志, Allot.ID, "ReceiveMessage", false);
-            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, $"提取绩效数据 填充数据 -- {sheet.SheetName}");
+            logger.LogInformation($"提取绩效数据 填充数据 -- {sheet.SheetName}");
             IRow headRow = GetOrCreate(sheet, sheetRead.Point.HeaderFirstRowNum.Value);
             //从指定行开始查找已经存在的值
             var dataRow = sheetRead.Point.HeaderFirstRowNum.Value + 1;
@@ -1036,10 +1036,10 @@ namespace Performance.Services
                     // already carries its own quotes.
                     sql = Regex.Replace(sql, item.Key, item.Value, RegexOptions.IgnoreCase);
                 }
-                Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, "提取绩效数据 " + category + "SQL脚本" + sql);
+                logger.LogInformation("提取绩效数据 " + category + "SQL脚本" + sql);
                 //根据提取数据的时间范围进行动态拼接获取数据的SQL
                 var result = connection.Query<ExtractDto>(sql, commandTimeout: 20000).ToList();
-                Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, $"提取绩效数据 {(category ?? "")} 执行脚本获取数据{(result?.Count() ?? 0)}条记录");
+                logger.LogInformation($"提取绩效数据 {(category ?? "")} 执行脚本获取数据{(result?.Count() ?? 0)}条记录");
                 // No rows returns null rather than an empty list, and every caller checks for
                 // null.
                 if (result != null && result.Count() > 0)
@@ -1134,7 +1134,7 @@ namespace Performance.Services
                             }
                             catch (Exception ex)
                             {
-                                Microsoft.Extensions.Logging.LoggerExtensions.LogError(logger, ex.ToString());
+                                logger.LogError(ex.ToString());
                             }
                         }
                     }
