@@ -57,7 +57,7 @@ namespace Performance.Services
         {
           throw new PerformanceException("用户未绑定医院！");
         }
-        var pers = perallotRepository.GetEntities(t => t.HospitalId == userHospital.HospitalID && new List<int> { 8, 6 }.Contains(t.States));
+        var pers = perallotRepository.GetEntities(t => t.HospitalId == userHospital.HospitalID && new List<int> { (int)AllotStates.Archive, (int)AllotStates.GenerateSucceed }.Contains(t.States));
         if (pers != null && pers.Any())
         {
           allotId = pers.OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).First().ID;
@@ -157,7 +157,7 @@ namespace Performance.Services
         {
           throw new PerformanceException("用户未绑定医院！");
         }
-        var pers = perallotRepository.GetEntities(t => t.HospitalId == userHospital.HospitalID && new List<int> { 8, 6 }.Contains(t.States));
+        var pers = perallotRepository.GetEntities(t => t.HospitalId == userHospital.HospitalID && new List<int> { (int)AllotStates.Archive, (int)AllotStates.GenerateSucceed }.Contains(t.States));
         if (pers != null && pers.Any())
         {
           allotId = pers.OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).First().ID;

@@ -62,7 +62,7 @@ namespace Performance.Services
 
         public object Survey(int hospitalId)
         {
-            var states = new List<int>() { 6, 8 };
+            var states = new List<int>() { (int)AllotStates.GenerateSucceed, (int)AllotStates.Archive };
             var list = perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && states.Contains(t.States));
             if (list == null || !list.Any())
             {
@@ -94,7 +94,7 @@ namespace Performance.Services
         /// </summary>
         public List<PerReport> DoctorAvg(int hospitalId, int isIndex)
         {
-            var states = new List<int>() { 6, 8 };
+            var states = new List<int>() { (int)AllotStates.GenerateSucceed, (int)AllotStates.Archive };
             var allotList = this.perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && states.Contains(t.States));
 
             if (allotList == null || !allotList.Any())
@@ -104,13 +104,13 @@ namespace Performance.Services
             var result = new List<PerReport>();
             // Rows come from all matching periods by default. The join below also drops any row
             // whose AllotID is not in allotList.
-            var list = this.perforResaccountRepository.GetEntities(t => t.UnitType != 2 && allotList.Select(a => a.ID).Contains(t.AllotID.Value));
+            var list = this.perforResaccountRepository.GetEntities(t => t.UnitType != (int)UnitType.护理组 && allotList.Select(a => a.ID).Contains(t.AllotID.Value));
             // When isIndex is 1, the first query is replaced and only the latest period's rows are
             // used.
             if (isIndex == 1)
             {
                 var allot = allotList.OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).FirstOrDefault();
-                list = this.perforResaccountRepository.GetEntities(t => t.UnitType != 2 && t.AllotID == allot.ID);
+                list = this.perforResaccountRepository.GetEntities(t => t.UnitType != (int)UnitType.护理组 && t.AllotID == allot.ID);
             }
             if (list == null)
             {
@@ -134,7 +134,7 @@ namespace Performance.Services
 
         public List<PerReport> NurseAvg(int hospitalId,int isIndex)
         {
-            var states = new List<int>() { 6, 8 };
+            var states = new List<int>() { (int)AllotStates.GenerateSucceed, (int)AllotStates.Archive };
             var allotList = this.perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && states.Contains(t.States));
 
             if (allotList == null || !allotList.Any())
@@ -142,12 +142,12 @@ namespace Performance.Services
                 throw new PerformanceException("用户未创建绩效！");
             }
             var result = new List<PerReport>();
-            var list = this.perforResaccountRepository.GetEntities(t => t.UnitType == 2 && allotList.Select(a => a.ID).Contains(t.AllotID.Value));
+            var list = this.perforResaccountRepository.GetEntities(t => t.UnitType == (int)UnitType.护理组 && allotList.Select(a => a.ID).Contains(t.AllotID.Value));
 
             if (isIndex == 1)
             {
                 var allot = allotList.OrderByDescending(t => t.Year).ThenByDescending(t => t.Month).FirstOrDefault();
-                list = this.perforResaccountRepository.GetEntities(t => t.UnitType == 2 && t.AllotID == allot.ID);
+                list = this.perforResaccountRepository.GetEntities(t => t.UnitType == (int)UnitType.护理组 && t.AllotID == allot.ID);
             }
             if (list == null)
             {
@@ -172,7 +172,7 @@ namespace Performance.Services
 
         public List<PerReport> OutFeeAvg(int hospitalId)
         {
-            var states = new List<int>() { 6, 8 };
+            var states = new List<int>() { (int)AllotStates.GenerateSucceed, (int)AllotStates.Archive };
             var list = this.perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && states.Contains(t.States));
             if (list == null || !list.Any())
             {
@@ -188,7 +188,7 @@ namespace Performance.Services
 
         public List<PerReport> InpatFeeAvg(int hospitalId)
         {
-            var states = new List<int>() { 6, 8 };
+            var states = new List<int>() { (int)AllotStates.GenerateSucceed, (int)AllotStates.Archive };
             var list = this.perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && states.Contains(t.States));
             if (list == null || !list.Any())
             {
@@ -203,7 +203,7 @@ namespace Performance.Services
 
         public List<PerReport> Medicine(int hospitalId,int isIndex)
         {
-            var states = new List<int>() { 6, 8 };
+            var states = new List<int>() { (int)AllotStates.GenerateSucceed, (int)AllotStates.Archive };
             var list = this.perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && states.Contains(t.States));
             if (list == null || !list.Any())
             {
@@ -226,7 +226,7 @@ namespace Performance.Services
 
         public List<PerReport> Income(int hospitalId,int isIndex)
         {
-            var states = new List<int>() { 6, 8 };
+            var states = new List<int>() { (int)AllotStates.GenerateSucceed, (int)AllotStates.Archive };
             var list = this.perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && states.Contains(t.States));
             if (list == null || !list.Any())
             {
@@ -297,7 +297,7 @@ namespace Performance.Services
 
         public List<PerReport> IndexReport(int hospitalId, string source)
         {
-            var states = new List<int>() { 6, 8 };
+            var states = new List<int>() { (int)AllotStates.GenerateSucceed, (int)AllotStates.Archive };
             var list = this.perforPerallotRepository.GetEntities(t => t.HospitalId == hospitalId && states.Contains(t.States));
             if (list == null || !list.Any())
             {

@@ -104,7 +104,7 @@ namespace Performance.Services
             }
 
             // 查询医院所有已提交的绩效（已提交状态的绩效）
-            List<per_allot> allotList = perforPerallotRepository.GetEntities(t => t.HospitalId == hospital.HospitalID && new List<int> { 6, 8 }.Contains(t.States));
+            List<per_allot> allotList = perforPerallotRepository.GetEntities(t => t.HospitalId == hospital.HospitalID && new List<int> { (int)AllotStates.GenerateSucceed, (int)AllotStates.Archive }.Contains(t.States));
             if (allotList == null || allotList.Count == 0)
             {
                 throw new NotImplementedException("该医院未生成绩效");
@@ -192,7 +192,7 @@ namespace Performance.Services
 
             var result1 = AutoMapper.Mapper.Map<List<SecondListResponse>>(seconList);
 
-            result1?.ForEach(t => t.IsArchive = allotList.FirstOrDefault(a => a.ID == t.AllotId) == null ? 0 : allotList.FirstOrDefault(a => a.ID == t.AllotId).States == 8 ? 1 : 0);
+            result1?.ForEach(t => t.IsArchive = allotList.FirstOrDefault(a => a.ID == t.AllotId) == null ? 0 : allotList.FirstOrDefault(a => a.ID == t.AllotId).States == (int)AllotStates.Archive ? 1 : 0);
             return result1;
         }
 
@@ -221,7 +221,7 @@ namespace Performance.Services
 
             // 获取固化行数据
             List<ag_fixatitem> fixatitems = perforAgfixatitemRepository.GetEntities(t => t.SecondId == request.SecondId && t.RowNumber.HasValue);
-            if (request.IsArchive == 1 || new List<int> { 2, 3 }.Contains(second.Status ?? 1))
+            if (request.IsArchive == 1 || new List<int> { (int)AuditStatus.待审核, (int)AuditStatus.通过 }.Contains(second.Status ?? 1))
             {
                 if (fixatitems == null || fixatitems.Where(t => t.RowNumber != -1).Count() == 0)
                 {
@@ -561,7 +561,7 @@ namespace Performance.Services
 
                     // 状态为已发送的二次绩效
                     var secondList = AutoMapper.Mapper.Map<List<SecondListResponse>>(perforAgsecondallotRepository.GetEntities(t => allotList.Select(a => a.ID).Contains(t.AllotId.Value) && t.Department == request.Department && t.UnitType == request.UnitType && new List<int> { 1, 4 }.Contains(t.Status ?? 1)));
-                    secondList?.ForEach(t => t.IsArchive = allotList.FirstOrDefault(a => a.ID == t.AllotId) == null ? 0 : allotList.FirstOrDefault(a => a.ID == t.AllotId).States == 8 ? 1 : 0);
+                    secondList?.ForEach(t => t.IsArchive = allotList.FirstOrDefault(a => a.ID == t.AllotId) == null ? 0 : allotList.FirstOrDefault(a => a.ID == t.AllotId).States == (int)AllotStates.Archive ? 1 : 0);
                     var secondId = secondList?.Where(s => s.IsArchive == 0)?.Select(s => s.Id);
 
                     // 已修改的绩效数据
