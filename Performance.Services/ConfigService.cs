@@ -65,8 +65,7 @@ namespace Performance.Services
         public List<DirectorResponse> GetDireList(int allotId)
         {
             var list = _directorRepository.GetEntities(t => t.AllotID == allotId);
-            var response = AutoMapper.Mapper.Map<List<DirectorResponse>>(list);
-            return response;
+            return AutoMapper.Mapper.Map<List<DirectorResponse>>(list);
         }
         /// <summary>
         /// 添加主任技师
@@ -80,8 +79,7 @@ namespace Performance.Services
             { throw new PerformanceException("保存失败"); }
             // The response is mapped after Add, so any values Add writes back onto the entity are
             // included in it.
-            var response = AutoMapper.Mapper.Map<DirectorResponse>(director);
-            return response;
+            return AutoMapper.Mapper.Map<DirectorResponse>(director);
         }
         /// <summary>
         /// 更新主任技师
@@ -100,8 +98,7 @@ namespace Performance.Services
             director.Value = request.Value;
             if (!_directorRepository.Update(director))
             { throw new PerformanceException("保存失败"); }
-            var response = AutoMapper.Mapper.Map<DirectorResponse>(director);
-            return response;
+            return AutoMapper.Mapper.Map<DirectorResponse>(director);
         }
         /// <summary>
         /// 删除主任技师
@@ -126,8 +123,7 @@ namespace Performance.Services
         public List<DrugpropResponse> GetDrugList(int allotId)
         {
             var list = _drugpropRepository.GetEntities(t => t.AllotID == allotId);
-            var response = AutoMapper.Mapper.Map<List<DrugpropResponse>>(list);
-            return response;
+            return AutoMapper.Mapper.Map<List<DrugpropResponse>>(list);
         }
         /// <summary>
         /// 药品耗材比例添加
@@ -139,8 +135,7 @@ namespace Performance.Services
             var drugProp = AutoMapper.Mapper.Map<cof_drugprop>(request);
             if (!_drugpropRepository.Add(drugProp))
             { throw new PerformanceException("保存失败"); }
-            var response = AutoMapper.Mapper.Map<DrugpropResponse>(drugProp);
-            return response;
+            return AutoMapper.Mapper.Map<DrugpropResponse>(drugProp);
 
         }
         /// <summary>
@@ -162,8 +157,7 @@ namespace Performance.Services
             if (!_drugpropRepository.Update(drugProp))
             { throw new PerformanceException("保存失败"); }
 
-            var response = AutoMapper.Mapper.Map<DrugpropResponse>(drugProp);
-            return response;
+            return AutoMapper.Mapper.Map<DrugpropResponse>(drugProp);
         }
         /// <summary>
         /// 药品耗材比例删除
@@ -218,16 +212,14 @@ namespace Performance.Services
         public List<IncomeResponse> GetIncomeList(int allotId)
         {
             var list = _incomeRepository.GetEntities(T => T.AllotID == allotId);
-            var response = AutoMapper.Mapper.Map<List<IncomeResponse>>(list);
-            return response;
+            return AutoMapper.Mapper.Map<List<IncomeResponse>>(list);
         }
         public IncomeResponse IncomeInsert(IncomeRequest request)
         {
             var income = AutoMapper.Mapper.Map<cof_income>(request);
             if (!_incomeRepository.Add(income))
             { throw new PerformanceException("保存失败"); }
-            var response = AutoMapper.Mapper.Map<IncomeResponse>(income);
-            return response;
+            return AutoMapper.Mapper.Map<IncomeResponse>(income);
         }
         public IncomeResponse IncomeUpdate(IncomeRequest request)
         {
@@ -241,8 +233,7 @@ namespace Performance.Services
             income.Value = request.Value;
             if (!_incomeRepository.Update(income))
             { throw new PerformanceException("保存失败"); }
-            var response = AutoMapper.Mapper.Map<IncomeResponse>(income);
-            return response;
+            return AutoMapper.Mapper.Map<IncomeResponse>(income);
         }
         public bool IncomeDelete(IncomeRequest request)
         {
@@ -256,16 +247,14 @@ namespace Performance.Services
         public List<WorkyearResponse> GetWorkList(int allotId)
         {
             var list = _workyearRepository.GetEntities(t => t.AllotID == allotId);
-            var response = AutoMapper.Mapper.Map<List<WorkyearResponse>>(list);
-            return response;
+            return AutoMapper.Mapper.Map<List<WorkyearResponse>>(list);
         }
         public WorkyearResponse WorkInsert(WorkyearRequest request)
         {
             var work = AutoMapper.Mapper.Map<cof_workyear>(request);
             if (!_workyearRepository.Add(work))
             { throw new PerformanceException("保存失败"); }
-            var response = AutoMapper.Mapper.Map<WorkyearResponse>(work);
-            return response;
+            return AutoMapper.Mapper.Map<WorkyearResponse>(work);
         }
         public WorkyearResponse WorkUpdate(WorkyearRequest request)
         {
@@ -279,8 +268,7 @@ namespace Performance.Services
             work.Value = request.Value;
             if (!_workyearRepository.Update(work))
             { throw new PerformanceException("保存失败"); }
-            var response = AutoMapper.Mapper.Map<WorkyearResponse>(work);
-            return response;
+            return AutoMapper.Mapper.Map<WorkyearResponse>(work);
         }
         public bool WorkDelete(WorkyearRequest request)
         {
@@ -294,16 +282,14 @@ namespace Performance.Services
         public List<cof_workitem> GetWorkItems(int allotId)
         {
             var list = _workitemRepository.GetEntities(t => t.AllotID == allotId);
-            var response = AutoMapper.Mapper.Map<List<cof_workitem>>(list);
-            return response;
+            return AutoMapper.Mapper.Map<List<cof_workitem>>(list);
         }
         public cof_workitem WorkItemInsert(WorkItemRequest request)
         {
             var work = AutoMapper.Mapper.Map<cof_workitem>(request);
             if (!_workitemRepository.Add(work))
             { throw new PerformanceException("保存失败"); }
-            var response = AutoMapper.Mapper.Map<cof_workitem>(work);
-            return response;
+            return AutoMapper.Mapper.Map<cof_workitem>(work);
         }
         public cof_workitem WorkItemUpdate(WorkItemRequest request)
         {
@@ -314,8 +300,7 @@ namespace Performance.Services
             work.Item = request.Item;
             if (!_workitemRepository.Update(work))
             { throw new PerformanceException("保存失败"); }
-            var response = AutoMapper.Mapper.Map<cof_workitem>(work);
-            return response;
+            return AutoMapper.Mapper.Map<cof_workitem>(work);
         }
         public bool WorkItemkDelete(WorkItemRequest request)
         {

@@ -225,7 +225,7 @@ namespace Performance.Services
             // Units are gathered from every allot of the same hospital, not only the given allot.
             var allotIds = perforPerAllotRepository.GetEntities(t => t.HospitalId == allot.HospitalId).Select(t => t.ID);
             var imds = perforImdataRepository.GetEntities(t => allotIds.Contains(t.AllotID.Value));
-            var accounting = imds?.Select(t => t.AccountingUnit) as IEnumerable<string>; 
+            var accounting = imds?.Select(t => t.AccountingUnit);
             if (accounting != null && accounting.Any())
             {
                 // Blank names are dropped, and duplicates collapse to one entry sorted by name,

@@ -75,8 +75,7 @@ namespace Performance.Services
             {
                 throw new PerformanceException(string.Format("hosid：{0} 错误", hosid));
             }
-            sys_hospital hospital = _hospitalRepository.GetEntity(t => t.ID == hosid);
-            return hospital;
+            return _hospitalRepository.GetEntity(t => t.ID == hosid);
         }
 
         public bool InsertUserHospital(int userid, int hospitalid)

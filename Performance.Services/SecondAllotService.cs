@@ -772,8 +772,7 @@ namespace Performance.Services
             work.ItemName = request.ItemName;
             work.Sort = request.Sort;
             work.ItemId = $"Feild{work.Id}";
-            var result = perforAgworkloadRepository.Update(work);
-            return result;
+            return perforAgworkloadRepository.Update(work);
         }
 
         /// <summary>
