@@ -321,9 +321,8 @@ namespace Performance.Services
             //默认值
             int drugMaxRange = 1000;
             // The two defaults feed the single replacement row used for drug ratios and seniority.
-            // drugMinRange is written to Value, not MinRange. MinRange is fixed at 0, so that row
-            // is MinRange 0, MaxRange 1000, Value 1.
-            int drugMinRange = 1;
+            // MinRange is fixed at 0, so that row is MinRange 0, MaxRange 1000, Value 1.
+            int drugValue = 1;
             // Allotments are ordered by Year and then Month, so the previous allotment is the one
             // before in calendar order, not the one with the next lower ID.
             var allots = perforPerAllotRepository.GetEntities(t => t.HospitalId == allot.HospitalId)
@@ -396,7 +395,7 @@ namespace Performance.Services
                     // When IsOpenDrugprop is 2, the copied ranges are dropped and one row covering
                     // 0 to 1000 with value 1 is added instead.
                     drugProp = new List<cof_drugprop>() { new cof_drugprop {
-                        AllotID = allot.ID,MaxRange=drugMaxRange,MinRange=0,Value=drugMinRange } };
+                        AllotID = allot.ID,MaxRange=drugMaxRange,MinRange=0,Value=drugValue } };
                 }
                 _drugpropRepository.AddRange(drugProp.ToArray());
             }
@@ -451,7 +450,7 @@ namespace Performance.Services
                     // Same replacement as for drug ratios: a single seniority row from 0 to 1000
                     // with value 1, whatever the previous allotment held.
                     workyear = new List<cof_workyear>() { new cof_workyear {
-                        AllotID = allot.ID,MaxRange=drugMaxRange,MinRange=0,Value=drugMinRange } };
+                        AllotID = allot.ID,MaxRange=drugMaxRange,MinRange=0,Value=drugValue } };
                 }
                 _workyearRepository.AddRange(workyear.ToArray());
             }
