@@ -82,7 +82,7 @@ namespace Performance.Services
             {
                 List<cof_again> cofAgains = this.perforCofagainRepository.GetEntities(t => t.AllotID == againAllot.AllotID);
                 decimal? nurseFactor = cofAgains.FirstOrDefault(t => t.Type == (int)PerAgainTypeEnum.Nurse)?.Value;
-                decimal? workerFactor2 = cofAgains.FirstOrDefault(t => t.Type == (int)PerAgainTypeEnum.Workload)?.Value;
+                decimal? fullAttendanceDays = cofAgains.FirstOrDefault(t => t.Type == (int)PerAgainTypeEnum.Workload)?.Value;
                 decimal? workloadFactor = cofAgains.FirstOrDefault(t => t.Type == (int)PerAgainTypeEnum.Doctor)?.Value;
                 decimal? departmentTotal = 0;
                 if (roles != null && roles.FirstOrDefault() != null && this.application.NurseRole == roles.FirstOrDefault().Type)
@@ -109,8 +109,8 @@ namespace Performance.Services
                 //   个人 出勤年资系数
                 foreach (PerAgainEmployee employee in perAgainExcel.AgainEmployee)
                 {
-                    employee.JobAttendanceFactor = employee.JobFactor * employee.Attendance / workerFactor2;
-                    employee.YearAttendanceFactor = employee.Attendance * employee.YearFactor / workerFactor2;
+                    employee.JobAttendanceFactor = employee.JobFactor * employee.Attendance / fullAttendanceDays;
+                    employee.YearAttendanceFactor = employee.Attendance * employee.YearFactor / fullAttendanceDays;
                 }
                 decimal? departmentFactorAvg = departmentTotal / perAgainExcel.AgainEmployee.Sum(t => t.YearAttendanceFactor);
 
@@ -128,12 +128,12 @@ namespace Performance.Services
                 PerAgainSituation situation = new PerAgainSituation()
                 {
                     DepartmentTotal = departmentTotal,
-                    BossPerfor = departmentFactorAvg * nurseBoss / workerFactor2,
+                    BossPerfor = departmentFactorAvg * nurseBoss / fullAttendanceDays,
                     NightShift = perAgainExcel.AgainEmployee.Sum(t => t.NightShift),
                     Award = perAgainExcel.AgainEmployee.Sum(t => t.Award),
                     Allowance = perAgainExcel.AgainEmployee.Sum(t => t.Allowance),
                     AlonePerfor = perAgainExcel.AgainEmployee.Sum(t => t.AlonePerfor),
-                    Attendance = workerFactor2,
+                    Attendance = fullAttendanceDays,
                     DepartmentFactorAvg = departmentFactorAvg,
                 };
                 // 计算项
@@ -300,8 +300,8 @@ namespace Performance.Services
                 startpoint = 9;
                 perAgainExcel.Header.Children.ForEach(t =>
                 {
-                    decimal? PerAgainData = againList.FirstOrDefault(s => t.SignID == s.SignID)?.CellValue;
-                    rowbody.Data.Add(new Cell(startpoint, PerAgainData, 1, 1, false, false, ""));
+                    decimal? cellValue = againList.FirstOrDefault(s => t.SignID == s.SignID)?.CellValue;
+                    rowbody.Data.Add(new Cell(startpoint, cellValue, 1, 1, false, false, ""));
                     startpoint++;
                 });
 

@@ -149,10 +149,10 @@ namespace Performance.Services
             }
 
             var ratioIds = request.Where(t => t.Type == 2).Select(t => t.Id).ToList();
-            var data1 = perbudgetratioRepository.GetEntities(w => ratioIds.Contains(w.Id));
-            if (data1 != null && data1.Any())
+            var ratioData = perbudgetratioRepository.GetEntities(w => ratioIds.Contains(w.Id));
+            if (ratioData != null && ratioData.Any())
             {
-                foreach (var item in data1)
+                foreach (var item in ratioData)
                 {
                     var budgetRatio = request.FirstOrDefault(t => t.Type == 2 && t.Id == item.Id);
                     if (budgetRatio != null)
@@ -178,7 +178,7 @@ namespace Performance.Services
                         item.TheTotalHospitalBalance = budgetRatio.TheTotalHospitalBalance;
                     }
                 }
-                perbudgetratioRepository.UpdateRange(data1.ToArray());
+                perbudgetratioRepository.UpdateRange(ratioData.ToArray());
             }
             return true;
         }

@@ -76,10 +76,10 @@ namespace Performance.Services
                 {
                     throw new PerformanceException("[" + ((UnitType)request.UnitType).ToString() + "]" + "已存在优先级" + "\"" + same.Target + "(" + request.Priority + ")" + "\"" + ",请重新选择");
                 }
-                var o1 = guarantee.FirstOrDefault(t => t.Target == request.Target);
-                if (o1 != null)
+                var sameTarget = guarantee.FirstOrDefault(t => t.Target == request.Target);
+                if (sameTarget != null)
                 {
-                    throw new PerformanceException("[" + ((UnitType)request.UnitType).ToString() + "]" + "已存在优先级" + "\"" + request.Target + "(" + o1.Priority + ")" + "\"" + ",请重新选择");
+                    throw new PerformanceException("[" + ((UnitType)request.UnitType).ToString() + "]" + "已存在优先级" + "\"" + request.Target + "(" + sameTarget.Priority + ")" + "\"" + ",请重新选择");
                 }
             }
             var model = new List<cof_guarantee>();

@@ -309,8 +309,8 @@ namespace Performance.Services
                 var value = values.FirstOrDefault(w => w.Title.ToLower() == key)?.Values;
                 if (value != null && value.Any())
                 {
-                    var values0 = Array.ConvertAll(value.ToArray(), input => int.Parse(input));
-                    data.Add(key, values0.Max());
+                    var numbers = Array.ConvertAll(value.ToArray(), input => int.Parse(input));
+                    data.Add(key, numbers.Max());
                 }
             }
             if (data.Keys.Contains("year"))

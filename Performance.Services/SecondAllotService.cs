@@ -144,8 +144,8 @@ namespace Performance.Services
             foreach (var item in generateAllotList)
             {
                 // 绩效
-                var result = allotList.FirstOrDefault(t => t.ID == item);
-                if (result != null)
+                var allot = allotList.FirstOrDefault(t => t.ID == item);
+                if (allot != null)
                 {
                     res_account res_account = null;
                     if (role.Type == application.DirectorRole)
@@ -164,8 +164,8 @@ namespace Performance.Services
                         var secondallot = new ag_secondallot()
                         {
                             AllotId = item,
-                            Year = result.Year,
-                            Month = result.Month,
+                            Year = allot.Year,
+                            Month = allot.Month,
                             Department = user.Department,
                             UnitType = ((UnitType)res_account.UnitType).ToString(),
                             RealGiveFee = res_account.RealGiveFee,
@@ -190,10 +190,10 @@ namespace Performance.Services
                 }
             }
 
-            var result1 = AutoMapper.Mapper.Map<List<SecondListResponse>>(seconList);
+            var result = AutoMapper.Mapper.Map<List<SecondListResponse>>(seconList);
 
-            result1?.ForEach(t => t.IsArchive = allotList.FirstOrDefault(a => a.ID == t.AllotId) == null ? 0 : allotList.FirstOrDefault(a => a.ID == t.AllotId).States == (int)AllotStates.Archive ? 1 : 0);
-            return result1;
+            result?.ForEach(t => t.IsArchive = allotList.FirstOrDefault(a => a.ID == t.AllotId) == null ? 0 : allotList.FirstOrDefault(a => a.ID == t.AllotId).States == (int)AllotStates.Archive ? 1 : 0);
+            return result;
         }
 
         /// <summary>
