@@ -159,17 +159,17 @@ namespace Performance.Services
             {
                 throw new PerformanceException("当前绩效记录已存在");
             }
-            var obj = Mapper.Map<per_allot>(request);
-            obj.CreateDate = DateTime.Now;
-            obj.CreateUser = userID;
+            var allot = Mapper.Map<per_allot>(request);
+            allot.CreateDate = DateTime.Now;
+            allot.CreateUser = userID;
             // New batches start in Default, with the enum description as the remark.
-            obj.States = (int)AllotStates.Default;
-            obj.Remark = EnumHelper.GetDescription(AllotStates.Default);
-            if (!_allotRepository.Add(obj))
+            allot.States = (int)AllotStates.Default;
+            allot.Remark = EnumHelper.GetDescription(AllotStates.Default);
+            if (!_allotRepository.Add(allot))
             {
                 throw new PerformanceException("保存失败");
             }
-            return obj;
+            return allot;
         }
 
         /// <summary>
@@ -246,8 +246,7 @@ namespace Performance.Services
         /// </summary>
         public per_allot GetAllot(int allotId)
         {
-            var result = _allotRepository.GetEntity(t => t.ID == allotId);
-            return result;
+            return _allotRepository.GetEntity(t => t.ID == allotId);
         }
 
 
@@ -256,8 +255,7 @@ namespace Performance.Services
         /// </summary>
         public bool Update(per_allot allot)
         {
-            var result = _allotRepository.Update(allot);
-            return result;
+            return _allotRepository.Update(allot);
         }
 
         /// <summary>
