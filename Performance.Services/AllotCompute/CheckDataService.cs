@@ -160,7 +160,7 @@ namespace Performance.Services.AllotCompute
                 string message = $"{sheet.SheetName}" + $" -- 数据符合规范；";
                 var list = new List<int>();
                 bool isEmpty = true;
-                int num = 0;
+                int invalidRowCount = 0;
                 if (sheet.SheetName.StartsWith("医院人员名单"))   //判断是否医院人员名单
                 {
                     // The empty string is accepted here, so a blank account type passes, but a
@@ -177,7 +177,7 @@ namespace Performance.Services.AllotCompute
                             isEmpty = false;
                             // Reported row numbers are RowNumber + 1.
                             list.Add(item.RowNumber + 1);
-                            num += 1;
+                            invalidRowCount += 1;
                         }
                     }
 
@@ -193,7 +193,7 @@ namespace Performance.Services.AllotCompute
                         {
                             isEmpty = false;
                             list.Add(item.RowNumber + 1);
-                            num += 1;
+                            invalidRowCount += 1;
                         }
                     }
 
@@ -216,7 +216,7 @@ namespace Performance.Services.AllotCompute
                                 {
                                     isEmpty = false;
                                     list.Add(perGroup.Key + 1);
-                                    num += 1;
+                                    invalidRowCount += 1;
                                 }
                             }
                         }
@@ -230,7 +230,7 @@ namespace Performance.Services.AllotCompute
                         {
                             isEmpty = false;
                             list.Add(item.RowNumber + 1);
-                            num += 1;
+                            invalidRowCount += 1;
                         }
                     }
                 }
@@ -242,7 +242,7 @@ namespace Performance.Services.AllotCompute
                         {
                             isEmpty = false;
                             list.Add(item.RowNumber + 1);
-                            num += 1;
+                            invalidRowCount += 1;
                         }
                     }
                 }
@@ -250,7 +250,7 @@ namespace Performance.Services.AllotCompute
                 if (!isEmpty)
                 {
                     sign = false;
-                    message = $"{sheet.SheetName}" + $" -- 有{num}行数据不合规范，行号是{string.Join("、", list.ToArray())}；";
+                    message = $"{sheet.SheetName}" + $" -- 有{invalidRowCount}行数据不合规范，行号是{string.Join("、", list.ToArray())}；";
                 }
 
                 // Row problems are logged at level 2, while unrecognised sheets and header faults

@@ -339,11 +339,11 @@ namespace Performance.Services.AllotCompute
                         var accountingUnit = depts.GroupBy(t => new { t.UnitType, t.AccountingUnit }).Select(t => (t.Key.UnitType, t.Key.AccountingUnit, Count: t.Count())).Where(t => t.Count > 1);
                         if (accountingUnit != null && accountingUnit.Any())
                         {
-                            foreach (var item2 in depts)
+                            foreach (var dept in depts)
                             {
-                                if (accountingUnit.Any(group => group.UnitType == item2.UnitType && group.AccountingUnit == item2.AccountingUnit))
+                                if (accountingUnit.Any(group => group.UnitType == dept.UnitType && group.AccountingUnit == dept.AccountingUnit))
                                 {
-                                    item2.Remark = $"特殊科室，共用核算单元";
+                                    dept.Remark = $"特殊科室，共用核算单元";
                                 }
                             }
                         }
