@@ -104,7 +104,7 @@ namespace Performance.Services.AllotCompute
         /// <param name="baiscnormList"></param>
         public void SpecialUnitCompute(PerExcel excel,per_allot allot, List<res_baiscnorm> baiscnormList)
         {
-            int cow = 1;
+            int defaultAdjust = 1;
             var sheet = excel.PerSheet.FirstOrDefault(t => t.SheetType == SheetType.SpecialPerfor);
             // If there is no special sheet, or it is empty, nothing is computed or saved.
             if(sheet==null || sheet.PerData.Count==0)
@@ -116,20 +116,20 @@ namespace Performance.Services.AllotCompute
             // loop below are still there when dataList is enumerated again for grouping and
             // totals.
             var dataList = sheet.PerData.Select(t => (PerDataSpecialUnit)t);
-            List<im_employee_clinic> imemployeeclinicList1 = perforImemployeeclinicRepository.GetEntities(t => t.AllotID == allot.ID);
+            List<im_employee_clinic> imemployeeclinicList = perforImemployeeclinicRepository.GetEntities(t => t.AllotID == allot.ID);
 
             // When isAverage is true, the budget's adjust and grant replace the per-row and
             // per-person values below.
             bool isAverage = budgetService.GetAdjustAndGrant(allot, out decimal adjust, out decimal grant);
             foreach (var item in dataList)
             {
-                if (imemployeeclinicList1 != null&&
-                    imemployeeclinicList1.FirstOrDefault(t => t.AccountingUnit == item.AccountingUnit) != null)
+                if (imemployeeclinicList != null&&
+                    imemployeeclinicList.FirstOrDefault(t => t.AccountingUnit == item.AccountingUnit) != null)
                 {
                     // Only the first clinic row of the unit is used. A missing factor counts as 1.
-                    item.Efficiency =   imemployeeclinicList1.FirstOrDefault(t => t.AccountingUnit == item.AccountingUnit).Efficiency ?? 1;
-                    item.Scale =   imemployeeclinicList1.FirstOrDefault(t => t.AccountingUnit == item.AccountingUnit).Scale ?? 1;
-                    item.Management =   imemployeeclinicList1.FirstOrDefault(t => t.AccountingUnit == item.AccountingUnit).Management ?? 1;
+                    item.Efficiency =   imemployeeclinicList.FirstOrDefault(t => t.AccountingUnit == item.AccountingUnit).Efficiency ?? 1;
+                    item.Scale =   imemployeeclinicList.FirstOrDefault(t => t.AccountingUnit == item.AccountingUnit).Scale ?? 1;
+                    item.Management =   imemployeeclinicList.FirstOrDefault(t => t.AccountingUnit == item.AccountingUnit).Management ?? 1;
                 }
                 // The indicator is matched to PerforType by its description. Rows that match
                 // nothing keep the Quantity that was read in.
@@ -170,58 +170,57 @@ namespace Performance.Services.AllotCompute
             });
             List<ComputeEmployee> computeAccount = Mapper.Map<List<ComputeEmployee>>(perforImemployeeclinicRepository.GetEntities(t => t.AllotID == allot.ID && t.UnitType==UnitType.SpecialUnit.ToString()));
             List<ComputeResult> computeResults = new List<ComputeResult>();
-            foreach (var group1 in group)
+            foreach (var unitGroup in group)
             {
-                IEnumerable<PerDataSpecialUnit> dataGroup = dataList.Where(t => t.AccountingUnit == group1.AccountingUnit);
+                IEnumerable<PerDataSpecialUnit> dataGroup = dataList.Where(t => t.AccountingUnit == unitGroup.AccountingUnit);
                 decimal? total = dataGroup.Sum(t =>
                 {
                     // The head count multiplies only recognised indicators. A null or zero count
                     // becomes 1.
-                    var number = typeList.Any(o => o.Description == t.QuantitativeIndicators) ? group1.Number : null;
+                    var number = typeList.Any(o => o.Description == t.QuantitativeIndicators) ? unitGroup.Number : null;
                     number = (number == null || number == 0) ? 1 : number;
                     // For example, Quantity 400, value 0.5 and Number 10 give 2000. Sum skips rows
                     // whose product is null.
                     return t.Quantity * t.QuantitativeIndicatorsValue * number;
                 });
-                var adjustValue = isAverage ? adjust : group1.Adjust;
+                var adjustValue = isAverage ? adjust : unitGroup.Adjust;
 
                 foreach (var item in dataGroup)
                 {
                     res_specialunit data = new res_specialunit
                     {
                         AllotID = allot.ID,
-                        AccountingUnit = group1.AccountingUnit,
-                        Department = group1.AccountingUnit,
-                        Number = group1.Number,
+                        AccountingUnit = unitGroup.AccountingUnit,
+                        Department = unitGroup.AccountingUnit,
+                        Number = unitGroup.Number,
                         QuantitativeIndicators = item.QuantitativeIndicators,
                         Quantity = item.Quantity,
                         QuantitativeIndicatorsValue = item.QuantitativeIndicatorsValue,
-                        ScoringAverage = group1.ScoringAverage,                        
-                        OtherPerfor = group1.OtherPerfor,
-                        Punishment = group1.Punishment,
-                        Adjust = adjustValue == 0 ? cow : adjustValue //调节系数
+                        ScoringAverage = unitGroup.ScoringAverage,                        
+                        OtherPerfor = unitGroup.OtherPerfor,
+                        Punishment = unitGroup.Punishment,
+                        Adjust = adjustValue == 0 ? defaultAdjust : adjustValue //调节系数
                     };
-                    res_specialunit res_specialunit = data;
                     // GiveFee is the total plus other pay plus the punishment amount, all as
                     // stored. For example, 2000 + 300 + (-100) = 2200.
-                    res_specialunit.GiveFee = total + (group1.OtherPerfor ?? 0);
-                    res_specialunit.GiveFee = res_specialunit.GiveFee + (group1.Punishment ?? 0);
-                    res_specialunit.RealGiveFee = res_specialunit.GiveFee * (adjustValue==0?cow:adjustValue);
+                    data.GiveFee = total + (unitGroup.OtherPerfor ?? 0);
+                    data.GiveFee = data.GiveFee + (unitGroup.Punishment ?? 0);
+                    data.RealGiveFee = data.GiveFee * (adjustValue==0?defaultAdjust:adjustValue);
                     // Avg is null when Number is 0, so there is no division by zero.
-                    res_specialunit.Avg = group1.Number==0?null: res_specialunit.GiveFee / group1.Number;
-                    res_specialunit.ResultsTotalFee = total;
-                    specialList.Add(res_specialunit);
+                    data.Avg = unitGroup.Number==0?null: data.GiveFee / unitGroup.Number;
+                    data.ResultsTotalFee = total;
+                    specialList.Add(data);
                 }
 
                 // One result is produced per special-unit employee of this unit, all sharing the
                 // unit total.
-                foreach(var item in computeAccount.Where(t => t.AccountingUnit == group1.AccountingUnit))
+                foreach(var item in computeAccount.Where(t => t.AccountingUnit == unitGroup.AccountingUnit))
                 {
-                    var isAdjust = isAverage ? adjust : item.Adjust;
+                    var employeeAdjust = isAverage ? adjust : item.Adjust;
                     ComputeResult computeResult = new ComputeResult
                     {
                         UnitType = UnitType.SpecialUnit.ToString(),
-                        AccountingUnit = group1.AccountingUnit,
+                        AccountingUnit = unitGroup.AccountingUnit,
                         AccountType = AccountUnitType.Perfor.ToString(),
                         EmployeeName=item.DoctorName,
                         FitPeople = item.FitPeople,
@@ -229,10 +228,10 @@ namespace Performance.Services.AllotCompute
                         ScoreAverageRate =item.ScoreAverageRate,
                         Punishment = item.Punishment,
                         OtherPerfor = item.OtherPerfor,
-                        Number = group1.Number,
+                        Number = unitGroup.Number,
                         PerforTotal =total,
-                        Avg = group1.Number==0?0: total/group1.Number,
-                        Adjust = isAdjust,
+                        Avg = unitGroup.Number==0?0: total/unitGroup.Number,
+                        Adjust = employeeAdjust,
                         Grant = isAverage ? grant : item.Management,                        
                     };
                     computeResult.Efficiency = computeResult.Avg * (item.Efficiency??1);
