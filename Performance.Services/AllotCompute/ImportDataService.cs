@@ -102,7 +102,7 @@ namespace Performance.Services.AllotCompute
 
                     if (SheetType.Unidentifiable != type)
                     {
-                        this.logManageService.WriteMsg("开始读取excel文件", "开始读取sheet -- " + sheet.SheetName, 1, allot.ID, "ReceiveMessage", true);
+                        this.logManageService.WriteMsg("开始读取excel文件", "开始读取sheet -- " + sheet.SheetName, (int)LogLevel.Information, allot.ID, "ReceiveMessage", true);
                         try
                         {
                             PerSheet perSheet = this.perSheetService.Sheet(sheet, isHospital);
@@ -114,14 +114,14 @@ namespace Performance.Services.AllotCompute
                         {
                             // The failure is logged at level 4, not the progress level 1, and then
                             // rethrown so the import stops.
-                            this.logManageService.WriteMsg("读取excel文件", exp.Message.ToString(), 4, allot.ID, "ReceiveMessage", true);
+                            this.logManageService.WriteMsg("读取excel文件", exp.Message.ToString(), (int)LogLevel.Exception, allot.ID, "ReceiveMessage", true);
                             throw exp;
                         }
                     }
                     if (sheet.SheetName.Contains("开单医院"))
                         isHospital = true;
                 }
-                logManageService.WriteMsg("开始读取excel文件", "excel文件基础数据读取完成!", 1, allot.ID, "ReceiveMessage", true);
+                logManageService.WriteMsg("开始读取excel文件", "excel文件基础数据读取完成!", (int)LogLevel.Information, allot.ID, "ReceiveMessage", true);
                 return excel;
             }
         }
@@ -342,7 +342,7 @@ namespace Performance.Services.AllotCompute
             // sheets creates the shared record.
             foreach (PerSheet sheet in excel.PerSheet)
             {
-                this.logManageService.WriteMsg("保存基础数据", "开始保存数据 -- " + sheet.SheetName, 1, allotId, "ReceiveMessage", true);
+                this.logManageService.WriteMsg("保存基础数据", "开始保存数据 -- " + sheet.SheetName, (int)LogLevel.Information, allotId, "ReceiveMessage", true);
                 if (sheet.SheetType == SheetType.Employee)
                     SaveEmployee(sheet, allotId);
                 else if (sheet.SheetType == SheetType.ClinicEmployee)
@@ -354,7 +354,7 @@ namespace Performance.Services.AllotCompute
                 else
                     SaveCommon(sheet, allotId);
             }
-            this.logManageService.WriteMsg("保存基础数据", "基础数据保存完成!", 1, allotId, "ReceiveMessage", true);
+            this.logManageService.WriteMsg("保存基础数据", "基础数据保存完成!", (int)LogLevel.Information, allotId, "ReceiveMessage", true);
             #endregion
             // This always returns true. A failure surfaces as an exception from a repository call.
             return true;

@@ -59,14 +59,14 @@ namespace Performance.Services.AllotCompute
             List<im_accountbasic> imaccountbasicList = perforImaccountbasicRepository.GetEntities(t => t.AllotID == allot.ID);
 
             List<ComputeEmployee> computeAccount = Mapper.Map<List<ComputeEmployee>>(imemployeeclinicList);
-            logManageService.WriteMsg("正在生成绩效", "临床科室主任、临床科室副主任、临床科室护士长 最终绩效数据计算", 1, allot.ID, "ReceiveMessage");
+            logManageService.WriteMsg("正在生成绩效", "临床科室主任、临床科室副主任、临床科室护士长 最终绩效数据计算", (int)LogLevel.Information, allot.ID, "ReceiveMessage");
             List<ComputeResult> accountResult = computeDirector.Compute(computeAccount,
                                                                                 imaccountbasicList, 
                                                                                 accountSheet, 
                                                                                 allot,
                                                                                 isMinimum);
-            // This list is filled in place. The clinical averages must be computed before the call
-            // at 81, because the other staff results are computed from these norms.
+            // This list is filled in place. The clinical averages must be computed before the
+            // other staff Compute call below, because those results are computed from these norms.
             List<res_baiscnorm> baiscnormResult = new List<res_baiscnorm>();
             //计算核算单位平均值
             baiscNormService.ComputeAvg(baiscnormResult, imaccountbasicList, accountResult); 
@@ -75,7 +75,7 @@ namespace Performance.Services.AllotCompute
 
             List<im_employee> imemployeeList = perforImEmployeeRepository.GetEntities(t => t.AllotID == allot.ID);
             computeAccount = Mapper.Map<List<ComputeEmployee>>(imemployeeList);
-            logManageService.WriteMsg("正在生成绩效", "院领导、业务中层、工勤人员 最终绩效数据计算", 1, allot.ID, "ReceiveMessage");
+            logManageService.WriteMsg("正在生成绩效", "院领导、业务中层、工勤人员 最终绩效数据计算", (int)LogLevel.Information, allot.ID, "ReceiveMessage");
             List<ComputeResult> otherResult = computeDirector.Compute(computeAccount, allot, baiscnormResult);
             // The averages for other staff are added to the same list. The list is returned even
             // when isMinimum is true.
@@ -94,7 +94,7 @@ namespace Performance.Services.AllotCompute
             {
                 t.AllotID = allot.ID;
             }); 
-            logManageService.WriteMsg("正在生成绩效", "保存最终绩效数据", 1, allot.ID, "ReceiveMessage");
+            logManageService.WriteMsg("正在生成绩效", "保存最终绩效数据", (int)LogLevel.Information, allot.ID, "ReceiveMessage");
             return baiscnormResult;
         }
 
