@@ -84,7 +84,7 @@ namespace Performance.Services.AllotCompute
 
             using (FileStream file = new FileStream(path, FileMode.Open))
             {
-                IWorkbook workbook = excel.Version == ExcelVersion.Xlsx ? (IWorkbook)(new XSSFWorkbook(file)) : (IWorkbook)(new HSSFWorkbook(file));
+                IWorkbook workbook = excel.Version == ExcelVersion.Xlsx ? new XSSFWorkbook(file) : new HSSFWorkbook(file);
                 // isHospital only changes after a sheet that is not recognised and whose name
                 // contains "开单医院". It affects the sheets that follow it, not earlier ones.
                 bool isHospital = false;
@@ -133,7 +133,7 @@ namespace Performance.Services.AllotCompute
             {
                 AllotID = allotId,
                 SheetName = sheet.SheetName,
-                Source = 1,//读取excel文件
+                Source = (int)SheetSource.Upload,//读取excel文件
                 SheetType = (int)sheet.SheetType
             };
             this.perforPerSheetRepository.Add(perSheet);
@@ -177,7 +177,7 @@ namespace Performance.Services.AllotCompute
             {
                 AllotID = allotId,
                 SheetName = sheet.SheetName,
-                Source = 1,//读取excel文件
+                Source = (int)SheetSource.Upload,//读取excel文件
                 SheetType = (int)sheet.SheetType
             };
             this.perforPerSheetRepository.Add(perSheet);
@@ -217,11 +217,11 @@ namespace Performance.Services.AllotCompute
             // type is reused and set to 9, so rows from both sheets carry the same SheetID.
             // Whichever of the two is saved first creates the record, and only the first match is
             // reused.
-            List<int> types = new List<int> { 16, 9 };
+            List<int> types = new List<int> { (int)SheetType.AccountBasicSpecial, (int)SheetType.AccountBasic };
             per_sheet perSheet = this.perforPerSheetRepository.GetEntities(w => w.AllotID == allotId && w.SheetType.HasValue && types.Contains(w.SheetType.Value))?.FirstOrDefault();
             if (perSheet != null)
             {
-                perSheet.SheetType = 9;
+                perSheet.SheetType = (int)SheetType.AccountBasic;
                 this.perforPerSheetRepository.Update(perSheet);
             }
             else
@@ -230,7 +230,7 @@ namespace Performance.Services.AllotCompute
                 {
                     AllotID = allotId,
                     SheetName = sheet.SheetName,
-                    Source = 1,//读取excel文件
+                    Source = (int)SheetSource.Upload,//读取excel文件
                     SheetType = (int)sheet.SheetType
                 };
                 this.perforPerSheetRepository.Add(perSheet);
@@ -254,7 +254,7 @@ namespace Performance.Services.AllotCompute
             {
                 AllotID = allotId,
                 SheetName = sheet.SheetName,
-                Source = 1,//读取excel文件
+                Source = (int)SheetSource.Upload,//读取excel文件
                 SheetType = (int)sheet.SheetType
             };
             this.perforPerSheetRepository.Add(perSheet);
@@ -274,7 +274,7 @@ namespace Performance.Services.AllotCompute
         private void SaveCommon(PerSheet sheet, int allotId)
         {
             per_sheet perSheet = null;
-            List<int> types = new List<int> { 16, 9 };
+            List<int> types = new List<int> { (int)SheetType.AccountBasicSpecial, (int)SheetType.AccountBasic };
             // Merging into an existing record only applies when this sheet's own type is 16 or 9.
             // Any other type always gets a new record.
             if (types.Any(type => type == (int)sheet.SheetType))
@@ -282,7 +282,7 @@ namespace Performance.Services.AllotCompute
                 perSheet = this.perforPerSheetRepository.GetEntities(w => w.AllotID == allotId && w.SheetType.HasValue && types.Contains(w.SheetType.Value))?.FirstOrDefault();
                 if (perSheet != null)
                 {
-                    perSheet.SheetType = 9;
+                    perSheet.SheetType = (int)SheetType.AccountBasic;
                     this.perforPerSheetRepository.Update(perSheet);
                 }
             }
@@ -292,7 +292,7 @@ namespace Performance.Services.AllotCompute
                 {
                     AllotID = allotId,
                     SheetName = sheet.SheetName,
-                    Source = 1,//读取excel文件
+                    Source = (int)SheetSource.Upload,//读取excel文件
                     SheetType = (int)sheet.SheetType
                 };
                 this.perforPerSheetRepository.Add(perSheet);
