@@ -69,9 +69,9 @@ namespace Performance.Services
             // below. Types without a key read res_compute by AccountType alone.
             Dictionary<int, List<string>> accountDic = new Dictionary<int, List<string>>
             {
-                { 2, new List<string>{UnitType.临床.ToString(), UnitType.医技.ToString() } },
-                { 3, new List<string>{ UnitType.护理.ToString() } },
-                { 1, new List<string>{UnitType.医技临床.ToString(),UnitType.临床辅助.ToString() } },
+                { (int)AccountUnitType.临床科室, new List<string>{UnitType.临床.ToString(), UnitType.医技.ToString() } },
+                { (int)AccountUnitType.护理部, new List<string>{ UnitType.护理.ToString() } },
+                { (int)AccountUnitType.医技执行科室, new List<string>{UnitType.医技临床.ToString(),UnitType.临床辅助.ToString() } },
             };
 
             if (accountDic.Keys.Any(t => t.Equals(type)))
@@ -100,7 +100,7 @@ namespace Performance.Services
                 // For types 2 and 3, this adds the rows a joined person has in other accounting
                 // units under the same account type. Only the first joined row for each person is
                 // compared.
-                if (type != 1)
+                if (type != (int)AccountUnitType.医技执行科室)
                 {
                     var list = resList.Where(t => t.AccountType == ((AccountUnitType)type).ToString() && joinData.Select(join => join.EmployeeName).Contains(t.EmployeeName));
                     if (list != null && list.Any())
@@ -447,7 +447,7 @@ namespace Performance.Services
             string typeValue;
             // Sheets are listed in this SheetType order, and within one type in the order the
             // repository returns them.
-            List<int> imType = new List<int>() { 3, 4, 5, 7 };
+            List<int> imType = new List<int>() { (int)SheetType.Income, (int)SheetType.OtherIncome, (int)SheetType.Expend, (int)SheetType.Workload };
             res_account doctor = perforResaccountRepository.GetEntity(t => t.ID == accountId);
             typeValue = EnumHelper.GetItems<UnitType>().FirstOrDefault(t => t.Value == doctor.UnitType).Name.ToString();
             DeptDataDetails resultData = new DeptDataDetails
