@@ -7,10 +7,3 @@ namespace Performance.Services
     {
     }
 }
-
-namespace Performance.Services.AllotCompute.DataCompute
-{
-    internal static class DataComputeNamespace
-    {
-    }
-}

@@ -1,6 +1,5 @@
 using Performance.DtoModels;
 using Performance.EntityModels;
-using Performance.Infrastructure.Helper;
 using Performance.Repository;
 using System;
 using System.Collections.Generic;

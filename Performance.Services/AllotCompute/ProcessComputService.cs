@@ -6,7 +6,6 @@ using Performance.DtoModels;
 using Performance.EntityModels;
 using Performance.Infrastructure;
 using Performance.Repository;
-using Performance.Services.AllotCompute.DataCompute;
 using System;
 using System.Collections.Generic;
 using System.Linq;
