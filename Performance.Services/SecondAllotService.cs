@@ -511,13 +511,13 @@ namespace Performance.Services
             if (templist != null && templist.Any())
             {
                 var usetemp = this.perforAgusetempRepository.GetEntity(t => t.HospitalId == hospitalid && t.Department == department);
-                var templateIdList = AutoMapper.Mapper.Map<List<SecondTempResponse>>(templist);
+                var tempResponseList = AutoMapper.Mapper.Map<List<SecondTempResponse>>(templist);
                 if (usetemp != null)
                 {
-                    templateIdList.ForEach(t => t.IsSelected = t.Id == usetemp.UseTempId);
+                    tempResponseList.ForEach(t => t.IsSelected = t.Id == usetemp.UseTempId);
                 }
 
-                return templateIdList;
+                return tempResponseList;
             }
 
             return new List<SecondTempResponse>();
